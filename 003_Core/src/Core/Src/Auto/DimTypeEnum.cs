@@ -1,0 +1,8 @@
+namespace Core.Src.Auto
+{
+    public enum DimTypeEnum
+    {
+        Deviation,
+        Size,
+    }
+}

@@ -1,0 +1,18 @@
+namespace ExtLib.Src
+{
+    public enum InstallTypeEnum
+    {
+        /// <summary>
+        /// AutoCAD
+        /// </summary>
+        AutoCAD,
+        /// <summary>
+        /// GstarCAD
+        /// </summary>
+        GstarCAD,
+        /// <summary>
+        /// GstarArch
+        /// </summary>
+        GstarArch,
+    }
+}
