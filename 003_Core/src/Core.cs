@@ -16,8 +16,8 @@ using Core.Src.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ObmeTo.Model;
-using formMsg = AcWinForms.MessageBox;
+using CalvoRio.Model;
+using formMsg = System.Windows.Forms.MessageBox;
 
 #pragma warning disable CA1416
 
@@ -49,7 +49,7 @@ namespace Core.Src
         /// <param name="e">事件刷新入参</param>
         public static void Docs_DocumentToBeDestroyed(object sender, DocumentCollectionEventArgs e)
         {
-            int index = SupportFile.SearchGroupIndex_ByDoc(mGroups, AdApplication.DocumentManager.MdiActiveDocument);
+            int index = SupportFile.SearchGroupIndex_ByDoc(mGroups, e.Document);
             if (index != GlobalFixedConfig.mCode_Map[CodeEnum.Fail])
             {
                 mGroups[index].Destroy();

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Encap = Core.Src.Encap;
-using formMsg = AcWinForms.MessageBox;
+using formMsg = System.Windows.Forms.MessageBox;
 
 namespace Core.Src
 {

@@ -4,7 +4,7 @@ using Core.Src.Auto;
 using Core.Src.Comm;
 using Core.Src.Input;
 using Core.Src.Log;
-using Core.Src.Model;
+// using Core.Src.Model;
 using Core.Src.Slice;
 using Core.Src.Support;
 using System;

@@ -10,8 +10,8 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.GraphicsInterface;
 
-using Encap.mEncap4Lang;
-using Core.Src.Shielding;
+// using Encap.mEncap4Lang;
+// using Core.Src.Shielding;
 using Core.Src.Support;
 #endregion
 
@@ -144,7 +144,7 @@ namespace Core.Src.Slice
                 }
                 catch(System.Exception)
                 {
-                    MessageBox.Show(mLangInfo.mMsgBox_InvalidUpSetHeight_Text, mLangInfo.mMsgBox_Warning);
+                    MessageBox.Show(Encap.mEncap4Lang.mLangInfo.mMsgBox_InvalidUpSetHeight_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Warning);
                 }
             }
             if((doc != null) && (IsSecNull(doc) == false))

@@ -12,7 +12,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Internal;
 using Autodesk.AutoCAD.GraphicsInterface;
 
-using Encap.mEncap4Lang;
+// using Encap.mEncap4Lang;
 using Core.Src.Support;
 #endregion
 

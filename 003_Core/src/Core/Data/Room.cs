@@ -1,4 +1,4 @@
-using scan_match.Support;
+// using scan_match.Support;
 using System.Collections.Generic;
 
 namespace scan_match.Data

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using CWin = System.Windows;
-using AMgdItf.Interface.Interface;
+// using AMgdItf.Interface.Interface;
 
 using Core.Src.Comm;
 using Core.Src.MultiLang;

@@ -53,7 +53,7 @@ namespace CalvoRio.Saas
         public FromServerException(String message) : base(message) { }
     }
 
-    public class OTACheckReturn {
+    public class OtaInfo {
         public string sw_version_no { get; set; }
         public string release_notes { get; set; }
         public string download_url { get; set; }

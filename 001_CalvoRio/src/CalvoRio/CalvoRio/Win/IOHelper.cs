@@ -138,7 +138,7 @@ namespace CalvoRio
                 byte[] buffer = new byte[fileStream.Length];
                 fileStream.Read(buffer, 0, buffer.Length);
 
-                string tempFile = strFile.Substring(staticFile.LastIndexOf("\\") + 1);
+                string tempFile = strFile.Substring(staticFile.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 ZipEntry entry = new ZipEntry(tempFile);
 
                 entry.DateTime = System.DateTime.Now;

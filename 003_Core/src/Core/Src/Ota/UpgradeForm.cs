@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Core.Src.Comm;
 using Core.Src.Support;
 using Newtonsoft.Json;
-using ObmeTo.Saas;
+using CalvoRio.Saas;
 
 namespace Core.Src.Ota{
     public class UpgradeForm : Form{

@@ -13,10 +13,10 @@ using System.Diagnostics;
 using Core.Src.Comm;
 using System.Security.Cryptography;
 using EditorInput = Autodesk.AutoCAD.EditorInput;
-using Core.Src.Comm.Update;
-using Core.Src.UserControls.Ucs_Left_Comply;
+// using Core.Src.Comm.Update;
+// using Core.Src.UserControls.Ucs_Left_Comply;
 using System.Security.Principal;
-using Range = Autodesk.AutoCAD.DatabaseServices.Range;
+// using Range = Autodesk.AutoCAD.DatabaseServices.Range;
 namespace Core.Src.Support
 {
 public class SupportUniversal
@@ -1098,8 +1098,8 @@ public class SupportUniversal
             P.StartInfo.RedirectStandardOutput = true;
             P.StartInfo.RedirectStandardError = true;
 
-            P.StartInfo.ArgumentList.Add("-check");
-            P.StartInfo.ArgumentList.Add(dll_FilePath ?? "");
+            P.StartInfo.Arguments = "-check";
+            P.StartInfo.Arguments += $" \"{dll_FilePath ?? ""}\"";
             P.Start();
             P.StandardInput.AutoFlush = true;
             string output = P.StandardOutput.ReadToEnd();

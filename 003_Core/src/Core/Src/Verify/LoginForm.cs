@@ -2,13 +2,14 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using ObmeTo.Helper;
-using ObmeTo.Model;
-using ObmeTo.Logging;
-using Saas = ObmeTo.Saas;
+using CalvoRio.Helper;
+using CalvoRio.Model;
+using CalvoRio.Logging;
 
 namespace Core.Src.Verify
 {
+    using Saas = CalvoRio.Saas;
+
     /// <summary>
     /// 登录界面
     /// </summary>

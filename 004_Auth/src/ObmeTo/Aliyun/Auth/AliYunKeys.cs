@@ -1,4 +1,4 @@
-namespace ObmeTo.Aliyun.Auth
+namespace CalvoRio.Aliyun.Auth
 {
     public class AliYunKeys
     {

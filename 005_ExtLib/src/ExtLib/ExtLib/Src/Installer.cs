@@ -75,7 +75,7 @@ namespace ExtLib.Src
 
                 List<string> output2LogStr = new List<string>()
                 {
-                    string.Format(">>>>========>>>> Installer.OnAfterUninstall() Start <<<<========<<<<", Array.Empty<object>()),
+                    string.Format(">>>>========>>>> Installer.OnAfterInstall() Start <<<<========<<<<", Array.Empty<object>()),
                     string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId),
                     string.Format("    targetDir: {0}", targetDir),
                     string.Format("    targetDirSub: {0}", targetParentDir),
@@ -241,7 +241,7 @@ namespace ExtLib.Src
                     string[] subKeyNames_R = autoCAD_KeyPath.GetSubKeyNames();
                     foreach (string subKeyName_R in subKeyNames_R)
                     {
-                        if (subKeyName_R != null && subKeyName_R.StartsWith("R"))
+                        if (subKeyName_R != null && subKeyName_R.StartsWith("R", StringComparison.OrdinalIgnoreCase))
                         {
                             double verNum_Value = double.Parse(subKeyName_R.Substring(1));
                             double verNum_Min = double.Parse(InstallConfig.mInstallAutodesk_MinVerNum);
@@ -253,7 +253,7 @@ namespace ExtLib.Src
                                     string[] subKeyNames_ACAD = subKey_R.GetSubKeyNames();
                                     foreach (string subKeyName_ACAD in subKeyNames_ACAD)
                                     {
-                                        if (subKeyName_ACAD != null && subKeyName_ACAD.StartsWith("ACAD-") && subKeyName_ACAD.Contains(":"))
+                                        if (subKeyName_ACAD != null && subKeyName_ACAD.StartsWith("ACAD-", StringComparison.OrdinalIgnoreCase) && subKeyName_ACAD.Contains(":"))
                                         {
                                             RegistryKey acadKey = subKey_R.OpenSubKey(subKeyName_ACAD, true);
                                             if (acadKey != null)
@@ -473,7 +473,7 @@ namespace ExtLib.Src
                     string[] subKeyNames_S = userKey.GetSubKeyNames();
                     foreach (string subKeyName_S in subKeyNames_S)
                     {
-                        if (subKeyName_S != null && subKeyName_S.StartsWith("S"))
+                        if (subKeyName_S != null && subKeyName_S.StartsWith("S", StringComparison.OrdinalIgnoreCase))
                         {
                             RegistryKey subKey_S = userKey.OpenSubKey(subKeyName_S, true);
                             if (subKey_S != null)
@@ -485,7 +485,7 @@ namespace ExtLib.Src
                                     string[] subKeyNames_R = tempKey_gstarKeyPath.GetSubKeyNames();
                                     foreach (string subKeyName_R in subKeyNames_R)
                                     {
-                                        if (subKeyName_R != null && subKeyName_R.StartsWith("R"))
+                                        if (subKeyName_R != null && subKeyName_R.StartsWith("R", StringComparison.OrdinalIgnoreCase))
                                         {
                                             isExistRenChent = true;
                                             break;
@@ -511,7 +511,7 @@ namespace ExtLib.Src
                 string[] subKeyNames_R = targetKey_gstarKeyPath.GetSubKeyNames();
                 foreach (string subKeyName_R in subKeyNames_R)
                 {
-                    if (subKeyName_R != null && subKeyName_R.StartsWith("R"))
+                    if (subKeyName_R != null && subKeyName_R.StartsWith("R", StringComparison.OrdinalIgnoreCase))
                     {
                         int verNum_Value = int.Parse(subKeyName_R.Substring(1));
                         int verNum_Min = int.Parse(InstallConfig.mInstallGstar_MinVerNum);
@@ -724,14 +724,14 @@ namespace ExtLib.Src
                 string[] segments = applicationsKeyPath.Split(new char[] { '\\' });
                 if (segments != null && segments.Length >= 3)
                 {
-                    string verStr_Temp = segments[segments.Length - 3];//R18.2
+                    string verStr_Temp = segments[segments.Length - 3].ToUpper();//R18.2
                     if (verStr_Temp != null && verStr_Temp.StartsWith("R"))
                     {
                         verStr = verStr_Temp;
                     }
                 }
             }
-            if (applicationsKeyPath.Contains(InstallFixedConfig.mAutoCAD_KeyPath))
+            if (applicationsKeyPath.IndexOf(InstallFixedConfig.mAutoCAD_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 if (verStr.Contains("R18") || verStr.Contains("R19") || verStr.Contains("R20") || verStr.Contains("R21") || verStr.Contains("R22") || verStr.Contains("R23") || verStr.Contains("R24"))
                 {
@@ -742,7 +742,7 @@ namespace ExtLib.Src
                     coreDll_FilePath = InstallFixedConfig.mCoreDll_Autodesk2025_FilePath;
                 }
             }
-            else if (applicationsKeyPath.Contains(InstallFixedConfig.mGstarCAD_KeyPath) || applicationsKeyPath.Contains(InstallFixedConfig.mGstarArch_KeyPath))
+            else if (applicationsKeyPath.IndexOf(InstallFixedConfig.mGstarCAD_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0 || applicationsKeyPath.IndexOf(InstallFixedConfig.mGstarArch_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 if (verStr == "R22" || verStr == "R23")
                 {
@@ -755,16 +755,16 @@ namespace ExtLib.Src
             }
 
             string tarVortexCuixSuffix = "";
-            if (applicationsKeyPath.Contains(InstallFixedConfig.mAutoCAD_KeyPath))
+            if (applicationsKeyPath.IndexOf(InstallFixedConfig.mAutoCAD_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 //AutoCAD不用处理
                 tarVortexCuixSuffix = "";
             }
-            else if (applicationsKeyPath.Contains(InstallFixedConfig.mGstarCAD_KeyPath))
+            else if (applicationsKeyPath.IndexOf(InstallFixedConfig.mGstarCAD_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 tarVortexCuixSuffix = InstallConfig.mTarVortexCuix_GstarCAD_FolderPathSuffix;
             }
-            else if (applicationsKeyPath.Contains(InstallFixedConfig.mGstarArch_KeyPath))
+            else if (applicationsKeyPath.IndexOf(InstallFixedConfig.mGstarArch_KeyPath, StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 tarVortexCuixSuffix = InstallConfig.mTarVortexCuix_GstarArch_FolderPathSuffix;
             }

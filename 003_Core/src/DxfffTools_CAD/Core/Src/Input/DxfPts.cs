@@ -7,18 +7,18 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 
-using Core.Src.AutoCAD;
-using Core.Src.Auth;
-using Core.Src.Check;
+// using Core.Src.AutoCAD;
+// using Core.Src.Auth;
+// using Core.Src.Check;
 using Core.Src.Comm;
 using Core.Src.DotnetLiblas;
-using Core.Src.Exception4Operate;
+// using Core.Src.Exception4Operate;
 using Core.Src.Input;
 using Core.Src.Log;
 using Core.Src.MultiLang;
 using Core.Src.Slice;
 using Core.Src.Support;
-using Core.Src.Update;
+// using Core.Src.Update;
 
 namespace Core.Src.Input
 {

@@ -5,18 +5,18 @@ using System.Text;
 using System.Windows.Forms;
 using System.Resources;
 
-using Core.Src.AutoCAD;
+// using Core.Src.AutoCAD;
 using Core.Src.Comm;
 using Core.Src.Input;
 using Core.Src.DotnetLiblas;
-using Core.Src.Check;
+// using Core.Src.Check;
 using Core.Src.Log;
 using Core.Src.Support;
 using Core.Src.Slice;
-using Core.Src.Auth;
-using Core.Src.Update;
-using Core.Src.Reg;
-using Core.Src.Cam;
+// using Core.Src.Auth;
+// using Core.Src.Update;
+// using Core.Src.Reg;
+// using Core.Src.Cam;
 
 namespace Core.Src.MultiLang
 {

@@ -2,8 +2,8 @@ using System.Configuration;
 using System.Windows.Forms;
 
 using Core.Src.Comm;
-using Core.Src.Cam;
-using Core.Src.Update;
+// using Core.Src.Cam;
+// using Core.Src.Update;
 using Core.Src.Support;
 
 namespace Core.Src.MultiLang

@@ -251,7 +251,7 @@ namespace Core.Src.Comm
                 mDll3rd_FolderPath = Path.Combine(mTool_FolerPath, "Dll3rd");
 
                 mManaged_FolderPath = Path.Combine(mDll3rd_FolderPath, "Managed");
-                var tempCadStr = mRootDll_IsCoreDll_FolderPath.Substring(mRootDll_IsCoreDll_FolderPath.IndexOf("_") + 1);
+                var tempCadStr = Path.GetFileName(mRootDll_IsCoreDll_FolderPath).Substring(Path.GetFileName(mRootDll_IsCoreDll_FolderPath).IndexOf("_") + 1);
                 mCad_FolderPath = Path.Combine(mManaged_FolderPath, tempCadStr);
                 mCalvoRio_FolderPath = Path.Combine(mManaged_FolderPath, "CalvoRio");
 
