@@ -18,7 +18,7 @@ typedef struct {
 
 void *LASReader_Create(const char *las_FilePath)
 {
-    las_file *lf = las_open(las_FilePath, NULL, 0);
+    las_file *lf = las_open(las_FilePath);
     if (!lf) return NULL;
     reader *r = calloc(1, sizeof *r);
     r->h = lf->h;

@@ -11,15 +11,14 @@ static int32_t rdi32(const unsigned char *b) { return (int32_t)(uint32_t)rdu(b, 
 /* minimum record length of point formats 0-10 */
 static const int min_len[11] = { 20, 28, 26, 34, 57, 63, 30, 36, 38, 59, 67 };
 
-las_file *las_open(const char *path, char *err, size_t errlen)
+las_file *las_open(const char *path)
 {
     unsigned char h[375];
-    const char *why = NULL;
     las_file *lf = NULL;
     FILE *f = path ? fopen(path, "rb") : NULL;
-    if (!f) { why = "cannot open the file"; goto fail; }
+    if (!f) goto fail;
     size_t got = fread(h, 1, sizeof h, f);
-    if (got < 227 || memcmp(h, "LASF", 4) != 0) { why = "not a LAS file (no LASF signature)"; goto fail; }
+    if (got < 227 || memcmp(h, "LASF", 4) != 0) goto fail;
     lf = calloc(1, sizeof *lf);
     las_header *H = &lf->h;
     H->ver_major = h[24]; H->ver_minor = h[25];
@@ -34,21 +33,20 @@ las_file *las_open(const char *path, char *err, size_t errlen)
         H->max[i] = rdd(h + 179 + 16 * i);
         H->min[i] = rdd(h + 187 + 16 * i);
     }
-    if (H->ver_major != 1 || H->ver_minor > 4) { why = "unsupported LAS version"; goto fail; }
+    if (H->ver_major != 1 || H->ver_minor > 4) goto fail;
     if (H->ver_minor >= 4 && got >= 255 && H->header_size >= 255) {
         uint64_t c64 = rdu(h + 247, 8);
         if (c64) H->count = c64;
     }
-    if (H->format & 0xC0) { why = "compressed (LAZ) point data"; goto fail; }
-    if (H->format > 10) { why = "unknown point data format"; goto fail; }
-    if (H->rec_len < min_len[H->format]) { why = "point record length too short for its format"; goto fail; }
-    if (H->data_offset < H->header_size || H->scale[0] == 0 || H->scale[1] == 0 || H->scale[2] == 0) { why = "bad header"; goto fail; }
+    if (H->format & 0xC0) goto fail;
+    if (H->format > 10) goto fail;
+    if (H->rec_len < min_len[H->format]) goto fail;
+    if (H->data_offset < H->header_size || H->scale[0] == 0 || H->scale[1] == 0 || H->scale[2] == 0) goto fail;
     lf->f = f;
     lf->buf = malloc(H->rec_len);
     lf->next = (uint64_t)-1;
     return lf;
 fail:
-    if (err && errlen) snprintf(err, errlen, "%s: %s", path ? path : "(null)", why);
     if (f) fclose(f);
     free(lf);
     return NULL;

@@ -27,8 +27,8 @@ typedef struct {
     unsigned char *buf;        /* one record */
 } las_file;
 
-/* Opens and checks the file; returns NULL and fills err (if given) when it cannot be read. */
-las_file *las_open(const char *path, char *err, size_t errlen);
+/* Opens and checks the file (signature, version, format, record length); NULL when it cannot be read. */
+las_file *las_open(const char *path);
 /* Reads record idx into p; returns 0 on success, -1 past the end or on a read error. */
 int las_read_at(las_file *lf, uint64_t idx, las_point *p);
 void las_close(las_file *lf);

@@ -8,18 +8,11 @@
 
 typedef struct { las_file *lf; las_point pt; uint64_t cur; } reader;
 
-static __thread char last_err[600];
-
 void *LASReader_Create(const char *filename)
 {
-    last_err[0] = 0;
-    las_file *lf = las_open(filename, last_err, sizeof last_err);
+    las_file *lf = las_open(filename);
     if (!lf) return NULL;
-    if (lf->h.format > 5) {
-        snprintf(last_err, sizeof last_err, "%s: point data format %d is not supported by libLAS", filename, lf->h.format);
-        las_close(lf);
-        return NULL;
-    }
+    if (lf->h.format > 5) { las_close(lf); return NULL; }    /* LAS 1.4-only formats: not for libLAS */
     reader *r = calloc(1, sizeof *r);
     r->lf = lf;
     return r;
@@ -31,7 +24,8 @@ void LASReader_Destroy(void *h)
     if (r) { las_close(r->lf); free(r); }
 }
 
-/* The point returned is owned by the reader and valid until its next read. NULL at the end. */
+/* The point returned is owned by the reader and valid until its next read. NULL at the end (as in libLAS,
+   sequential reading does not start over: GetPointAt reads any record). */
 void *LASReader_GetNextPoint(void *h)
 {
     reader *r = h;
@@ -43,20 +37,7 @@ void *LASReader_GetNextPoint(void *h)
 void *LASReader_GetPointAt(void *h, uint32_t position)
 {
     reader *r = h;
-    if (!r || las_read_at(r->lf, position, &r->pt) != 0) {
-        snprintf(last_err, sizeof last_err, "point %u is out of range", position);
-        return NULL;
-    }
-    return &r->pt;
-}
-
-/* Sets the record GetNextPoint returns next; 0 (LE_None) on success, 3 (LE_Failure) out of range. */
-int LASReader_Seek(void *h, uint32_t position)
-{
-    reader *r = h;
-    if (!r || position > r->lf->h.count) return 3;
-    r->cur = position;
-    return 0;
+    return r && las_read_at(r->lf, position, &r->pt) == 0 ? &r->pt : NULL;
 }
 
 /* As in libLAS, a copy of the header: free it with LASHeader_Destroy. */
@@ -82,6 +63,3 @@ double LASHeader_GetMaxZ(void *h) { return h ? ((las_header *)h)->max[2] : 0; }
 double LASPoint_GetX(void *p) { return p ? ((las_point *)p)->x : 0; }
 double LASPoint_GetY(void *p) { return p ? ((las_point *)p)->y : 0; }
 double LASPoint_GetZ(void *p) { return p ? ((las_point *)p)->z : 0; }
-
-/* As in libLAS, a malloc'd copy (the marshaller frees it); NULL when there was no error. */
-char *LASError_GetLastErrorMsg(void) { return last_err[0] ? strdup(last_err) : NULL; }
