@@ -38,10 +38,8 @@ las_file *las_open(const char *path)
         uint64_t c64 = rdu(h + 247, 8);
         if (c64) H->count = c64;
     }
-    if (H->format & 0xC0) goto fail;
-    if (H->format > 10) goto fail;
-    if (H->rec_len < min_len[H->format]) goto fail;
-    if (H->data_offset < H->header_size || H->scale[0] == 0 || H->scale[1] == 0 || H->scale[2] == 0) goto fail;
+    if ((H->format & 0xC0) || H->format > 10 || H->rec_len < min_len[H->format]    /* LAZ, unknown format */
+        || H->data_offset < H->header_size || H->scale[0] == 0 || H->scale[1] == 0 || H->scale[2] == 0) goto fail;
     lf->f = f;
     lf->buf = malloc(H->rec_len);
     lf->next = (uint64_t)-1;
