@@ -22,7 +22,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 void P(int code, Point3d p) { G(code, p.X); G(code + 10, p.Y); G(code + 20, p.Z); }
                 G(0, "SECTION"); G(2, "TABLES"); G(0, "TABLE"); G(2, "LAYER");
                 foreach (LayerTableRecord l in Layers.mRecords.Where(r => !r.IsErased)) { G(0, "LAYER"); G(2, l.Name); G(62, l.Color.ColorIndex); }
-                G(0, "ENDTAB"); G(0, "ENDSEC");
+                G(0, "ENDTAB"); WriteVports(G); G(0, "ENDSEC");
                 G(0, "SECTION"); G(2, "BLOCKS");
                 foreach (BlockTableRecord b in Blocks.mRecords.Where(r => !r.IsErased && !r.Name.StartsWith("*")))
                 {
@@ -97,6 +97,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     string name = Str(g, 2);
                     if (!Layers.Has(name)) Layers.Add(new LayerTableRecord { Name = name, Color = Color.FromColorIndex(ColorMethod.ByAci, (short)Math.Abs(Num(g, 62, 7))) });
                 }
+                else if (code == 0 && (value == "TABLE" || value == "VPORT") && section == "TABLES") ReadVport(value, g);
                 else if (code == 0 && value == "BLOCK")
                 {
                     string name = Str(g, 2);
