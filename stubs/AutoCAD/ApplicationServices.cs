@@ -43,11 +43,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public partial class DocumentCollection : IEnumerable
     {
         private readonly List<Document> mDocs = new List<Document>();
-        public Document MdiActiveDocument { get; set; }
+        public Document MdiActiveDocument { get => mActiveDocument; set => Activate(value); }
         public int Count => mDocs.Count;
         public event DocumentCollectionEventHandler DocumentCreated;
         public event DocumentCollectionEventHandler DocumentToBeDestroyed;
-        public event DocumentCollectionEventHandler DocumentDestroyed;
+        public event DocumentDestroyedEventHandler DocumentDestroyed;
         /// <summary>Commands queued by Document.SendStringToExecute, run by the host.</summary>
         public readonly Queue<string> PendingCommands = new Queue<string>();
 
@@ -64,16 +64,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
             return Add(new Document(db, Path.Combine(Directory.GetCurrentDirectory(), $"Drawing{n}.dwg")));
         }
 
-        public Document AppContextOpenDocument(string fileName)
+        private Document OpenFile(string fileName, bool readOnly)
         {
             if (!File.Exists(fileName)) throw new FileNotFoundException(fileName);
             var db = new Database(false, false);
             db.ReadDxf(fileName);
             db.Filename = fileName;
-            return Add(new Document(db, fileName));
+            return Add(new Document(db, fileName) { IsReadOnly = readOnly });
         }
 
-        public Document Open(string fileName, bool forReadOnly = false) => AppContextOpenDocument(fileName);
+        public Document Open(string fileName, bool forReadOnly = false) => OpenWithEvents(fileName, forReadOnly);
 
         private Document Add(Document doc)
         {
@@ -89,7 +89,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             mDocs.Remove(doc);
             doc.IsDisposed = true;
             if (MdiActiveDocument == doc) MdiActiveDocument = mDocs.Count > 0 ? mDocs[mDocs.Count - 1] : null;
-            DocumentDestroyed?.Invoke(this, new DocumentCollectionEventArgs(doc));
+            Destroyed(doc);
         }
     }
 

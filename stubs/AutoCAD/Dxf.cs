@@ -14,7 +14,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        public void SaveAs(string fileName, DwgVersion version)
+        private void WriteDxf(string fileName, DwgVersion version)
         {
             using (var w = new StreamWriter(fileName))
             {
