@@ -171,7 +171,7 @@ public class MsgForm : Form
         {
             mMain_Task.Dispose();
         }
-        Dispose();
+        Close();
         List<string> _contents = new List<string>
         {
             string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId),

@@ -172,7 +172,7 @@ namespace Core.Src.Input
             {
                 logContents.Add($"this.ReadPsInfo()");
                 int gap = SupportUniversal.GetGap(sceneTypeEnum, (int)metadata.mPsSize, GlobalConfig.mDownsampleFlag_4ReadPsWhole);
-                PsInfo psInfo = this.ReadPsInfo(metadata.mReader, metadata.mPsSize, gap);
+                PsInfo psInfo = this.ReadPsInfo(new LASReader(metadata.mLas_FilePath), metadata.mPsSize, gap);
                 mPsWhole = psInfo;
             }
             UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents);
