@@ -208,6 +208,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             mVerticalDirection = verticalDirection; ViewingDirection = viewingDirection;
         }
         internal override IEnumerable<Point3d> Points => Boundary;
-        public override void TransformBy(Matrix3d m) { for (int i = 0; i < Boundary.Count; i++) Boundary[i] = m * Boundary[i]; }
+        /// <summary>Moves the whole boundary, then raises Modified once (as a grip edit of the section does).</summary>
+        public override void TransformBy(Matrix3d m)
+        {
+            Boundary.Owner = null;
+            for (int i = 0; i < Boundary.Count; i++) Boundary[i] = m * Boundary[i];
+            Boundary.Owner = this;
+            OnModified();
+        }
     }
 }

@@ -128,6 +128,8 @@ namespace Core.Src.Slice
                     //LogFun
 
                     loaded_Flag = (mHandle != IntPtr.Zero);
+                    SetMat(mGroup.mPsOperator_Display.mTranslationMat);
+                    if (prepareFloorCeilZ(mHandle)) { mFloorZ = getFloorZ(mHandle); mCeilZ = getCeilZ(mHandle); }
                 }
                 catch (SEHException seh)
                 {
@@ -370,10 +372,7 @@ namespace Core.Src.Slice
                         break;
                     }
                     var res = Invoke_GenSliceDxf(mSliceRecords[i]);
-                    if (res)
-                    {
-                        genSliceDxf_InvokeFlags.Add(res);
-                    }
+                    genSliceDxf_InvokeFlags.Add(res);
                 }
                 if (main_CancelTokenSource.IsCancellationRequested)
                 {
