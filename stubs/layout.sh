@@ -21,3 +21,4 @@ NM="$P/Tool/Dll3rd/NotManaged"; mkdir -p "$NM/Liblas" "$NM/Pdal" "$NM/Rotate" "$
 cp out/native/liblas_c.so "$NM/Liblas/"; cp out/native/libEncapPdal.so "$NM/Pdal/"; cp out/native/libLineDetector.so "$NM/Rotate/"
 cp out/native/libPcdSeg.so "$NM/Slice/"; cp out/native/libMVS.so "$P/Tool/Func/PTS2CAD/"
 cp 003_Core/Core.dll.config "$CORE/"
+mkdir -p "$P/Tool/Func/dist" && cp $BIN/FloorPlan/floor_plan.exe "$P/Tool/Func/dist/"
