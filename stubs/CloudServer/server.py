@@ -14,18 +14,32 @@ Cloud account service (POST, JSON body; answer {"result": "success", "data": "<J
   GET /download/<file>     a file of the settings' download_folder
 OSS object store (what stubs/AliyunOss's OssClient sends to): PUT/GET/HEAD /oss/<bucket>/<key>,
 PUT /oss/<bucket>/<key>?acl; objects are kept as files in the settings' oss_folder.
+Algorithm task service (AutoDrawCloud's cloud route, Core.Src.Saas.HttpApi; POST form fields, answer
+{"code": 0, "data": {...}} or {"code": <error>, "msg": ...}; token = md5 of the other fields' values in key
+order + the settings' console_access_key; a session not signed in answers code 12005, sign in again):
+  /algo/task/submit        objName, sessionId: the uploaded zip (object objName of the settings' algo_bucket)
+                           is unzipped and the floor_plan.exe stand-in (settings' floor_plan, run by mono) runs
+                           on its points; answers the taskId
+  /algo/task/query         taskId, sessionId: state Processing while it runs, then Fail, or Finished with
+                           objName: Result/<taskId>.zip holding <taskId>.json, the walls' sides as
+                           [{"start": {"x", "y"}, "end": {"x", "y"}}, ...] in mm
 
 Usage: python3 server.py [settings.json]   (host, port and files from the settings; relative paths are
 taken from this folder)
 """
 import base64
 import datetime
+import hashlib
 import json
 import os
 import secrets
+import subprocess
 import sys
+import tempfile
+import threading
+import zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
-from urllib.parse import quote, unquote, urlsplit
+from urllib.parse import parse_qsl, quote, unquote, urlsplit
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 SETTINGS = json.load(open(sys.argv[1] if len(sys.argv) > 1 else os.path.join(HERE, 'settings.json')))
@@ -169,7 +183,69 @@ def ota_check(body, host):
 
 
 API = {'/user/login': login, '/aliyun/sts': sts, '/device/ota/pctd/check': ota_check}
-# ([draw] adds the algorithm task service's submit/query here.)
+
+
+# --- algorithm task service
+TASKS = {}  # task id -> {'state': 'Processing' | 'Finished' | 'Fail', 'objName': result object}
+
+
+def checked(form):
+    token = form.pop('token', '')
+    expected = ''.join(v for _, v in sorted(form.items())) + SETTINGS['console_access_key']
+    if token != hashlib.md5(expected.encode('utf-8')).hexdigest():
+        raise ApiError(401, 'bad token')
+    if form.get('sessionId') not in SESSIONS:
+        raise ApiError(12005, 'not signed in')
+    return form
+
+
+def run_task(task_id, zip_path):
+    """Unzips the upload, runs floor_plan.exe on its points (identity matrix) and stores the walls' sides."""
+    task, folder = TASKS[task_id], tempfile.mkdtemp(prefix='task_')
+    try:
+        with zipfile.ZipFile(zip_path) as z:
+            cloud = os.path.join(folder, z.namelist()[0])
+            z.extractall(folder)
+        with open(os.path.join(folder, 'mat.txt'), 'w') as f:
+            f.write('1 0 0\n0 1 0\n0 0 1\n')
+        run = subprocess.run(['mono', setting_path('floor_plan'), cloud, os.path.join(folder, 'mat.txt')], capture_output=True)
+        if run.returncode != 0:
+            raise ValueError(run.stderr.decode(errors='replace'))
+        walls = json.load(open(os.path.join(folder, 'result', 'floor_plan.json')))['walls']
+        xs, ys = [p[0] for w in walls for p in w], [p[1] for w in walls for p in w]
+        ratio = 1 if ((max(xs) - min(xs)) ** 2 + (max(ys) - min(ys)) ** 2) ** 0.5 > 1000 else 1000  # to mm, as the plug-in
+        sides = [{'start': {'x': a[0] * ratio, 'y': a[1] * ratio}, 'end': {'x': b[0] * ratio, 'y': b[1] * ratio}}
+                 for w in walls for a, b in zip(w, w[1:])]
+        obj_name = 'Result/%s.zip' % task_id
+        result = os.path.join(setting_path('oss_folder'), SETTINGS['algo_bucket'], obj_name)
+        os.makedirs(os.path.dirname(result), exist_ok=True)
+        with zipfile.ZipFile(result, 'w') as z:
+            z.writestr(task_id + '.json', json.dumps(sides))
+        task.update(state='Finished', objName=obj_name)
+    except (OSError, ValueError, KeyError, IndexError, zipfile.BadZipFile) as e:
+        print('task %s failed: %s' % (task_id, e), flush=True)
+        task['state'] = 'Fail'
+
+
+def submit(form):
+    form = checked(form)
+    zip_path = os.path.join(setting_path('oss_folder'), SETTINGS['algo_bucket'], form.get('objName', ''))
+    if not os.path.isfile(zip_path):
+        raise ApiError(404, 'no such object')
+    task_id = secrets.token_hex(8)
+    TASKS[task_id] = {'state': 'Processing', 'objName': ''}
+    threading.Thread(target=run_task, args=(task_id, zip_path), daemon=True).start()
+    return {'taskId': task_id}
+
+
+def query(form):
+    task = TASKS.get(checked(form).get('taskId'))
+    if task is None:
+        raise ApiError(404, 'no such task')
+    return dict(task)
+
+
+ALGO_API = {'/algo/task/submit': submit, '/algo/task/query': query}
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -192,6 +268,13 @@ class Handler(BaseHTTPRequestHandler):
         return os.path.join(setting_path('oss_folder'), path[len('/oss/'):]) if path.startswith('/oss/') else None
 
     def do_POST(self):
+        algo = ALGO_API.get(urlsplit(self.path).path)
+        if algo is not None:
+            try:
+                res = {'code': 0, 'data': algo(dict(parse_qsl(self.read_body().decode('utf-8'))))}
+            except ApiError as e:
+                res = {'code': e.code, 'msg': e.msg}
+            return self.answer(200, json.dumps(res).encode('utf-8'), 'application/json;charset=utf-8')
         api = API.get(urlsplit(self.path).path)
         if api is None:
             return self.answer(404)
