@@ -474,7 +474,10 @@ namespace Core.Src
             {
                 if (isSwitchDraw == 0)
                     mGroups[groupIndex].Destroy_WhenSwitchAutoDraw();
-                mGroups[groupIndex].mAutoDrawCloud.Encap_FloorPlanExe(groupIndex);
+                if (GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum == AlgoTypeEnum.Cloud)
+                    mGroups[groupIndex].mAutoDrawCloud.Encap_InvokeAlgoCloud(groupIndex);
+                else
+                    mGroups[groupIndex].mAutoDrawCloud.Encap_FloorPlanExe(groupIndex);
             }
         }
 

@@ -351,6 +351,8 @@ namespace Core.Src.Auto
             // Draw
             List<Point3dCollection> polys = GetVertices_Polys_ByJson(mDownloadJson_FilePath, mat);
             SupportDraw.DrawPolys(doc, polys, mAutoDrawCloud_LtrName, 2);
+            if (group.mState.IsEuqalTo(StateEnum.Auto_CloudDrawing))
+                group.mState.SetState(StateEnum.Auto_CloudDrawed);
         }
         private List<Point3dCollection> GetVertices_Polys_ByJson(string downloadJson_FilePath, Matrix3d mat)
         {
