@@ -8,7 +8,7 @@
 // the mean offset of its points from the wall line at a quarter and three quarters of its length.
 // Writes, beside the cloud, result/floor_plan.json {"walls","doors","windows","polygons": [[[x,y],...],...]}
 // and result/deviations.json (a JSON line per wall: line, direction1/2, value1/2, point1/2), in the cloud's
-// units after the matrix. Exit code 0, or 1 (bad arguments) / 2 (no outline found) with a message.
+// units after the matrix. Exit code 0, or 1 (bad arguments) / 2 (too few points, no floor) with a message.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -89,6 +89,7 @@ public static class Program
         double k1 = diag > 1000 ? 1000 : 1, c = 0.05 * k1; // units of a metre (mm or m), cell size
         double[] zs = pts.Select(p => p[2]).OrderBy(z => z).ToArray();
         double floor = zs[zs.Length / 50], ceil = zs[zs.Length - 1 - zs.Length / 50];
+        if (zs.Count(z => Math.Abs(z - floor) < c) < zs.Length / 20) return "no floor found";
         double[][] band = pts.Where(p => p[2] > floor + 0.3 * k1 && p[2] < ceil - 0.1 * k1).ToArray();
         if (band.Length < 50) return "no wall points between floor and ceiling";
 
