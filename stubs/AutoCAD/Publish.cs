@@ -124,7 +124,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public partial class HostApplicationServices
     {
-        public static HostApplicationServices Current { get; } = new HostApplicationServices();
         public string Product { get; set; } = "AutoCAD";
     }
 }
