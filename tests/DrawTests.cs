@@ -2,16 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using CalvoRio.Helper;
-using CalvoRio.Saas;
 using Core.Src;
+using Core.Src.Comm;
+using Core.Src.Input;
 using Xunit;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Tests
 {
@@ -26,13 +28,6 @@ namespace Tests
         {
             this.host = host;
             this.cloud = cloud;
-        }
-
-        /// <summary>Signs in as LoginForm does on success (the try account of stubs/CloudServer).</summary>
-        private void SignIn()
-        {
-            ApiRequest.setCloudApiUrl(cloud.Url);
-            Encap.mUserInfo = ApiRequest.login("1001", EncryptHelper.DesEncrypt("Vortex2024", EncryptHelper.CLOUD_PASSWORD_DES_KEY), "tester").data;
         }
 
         /// <summary>Answers the modal dialog the action opens, from a timer ticking in the dialog's loop.</summary>
@@ -70,6 +65,89 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A scan of a 6 x 4 x 2.8 m room as a LAS 1.2 file (point format 0): floor and ceiling around a 0.4 m pillar, the
+        /// walls with a door in the first and a window in the third, turned by 20 degrees about z and moved away from the
+        /// origin; only the first two walls (a corner, no floor) when room is false.
+        /// </summary>
+        private static string Las(bool room)
+        {
+            var random = new Random(5);
+            var pts = new List<double[]>();
+            for (int i = 0; room && i < 12000; i++)
+            {
+                double x = random.NextDouble() * 6, y = random.NextDouble() * 4;
+                if (Math.Abs(x - 4.5) > 0.2 || Math.Abs(y - 2.5) > 0.2) { pts.Add(new[] { x, y, 0.0 }); pts.Add(new[] { x, y, 2.8 }); }
+            }
+            // walls (the first 3 cm out of line from end to end) and the pillar's faces: corner, direction, length
+            double[][] walls = { new[] { 0.0, 0, 1, 0, 6 }, new[] { 6.0, 0, 0, 1, 4 }, new[] { 6.0, 4, -1, 0, 6 }, new[] { 0.0, 4, 0, -1, 4 },
+                new[] { 4.3, 2.3, 1, 0, 0.4 }, new[] { 4.7, 2.3, 0, 1, 0.4 }, new[] { 4.7, 2.7, -1, 0, 0.4 }, new[] { 4.3, 2.7, 0, -1, 0.4 } };
+            foreach (double[] w in walls.Take(room ? 8 : 2))
+            {
+                int k = Array.IndexOf(walls, w);
+                for (int i = 0; i < w[4] * 1200; i++)
+                {
+                    double t = random.NextDouble() * w[4], z = random.NextDouble() * 2.8, off = k == 0 ? 0.03 * (t / 6 - 0.5) : 0;
+                    if ((k == 0 && t > 1 && t < 1.9 && z < 2.1) || (k == 2 && t > 2 && t < 3.5 && z > 0.9 && z < 2.1)) continue;
+                    pts.Add(new[] { w[0] + w[2] * t + w[3] * off, w[1] + w[3] * t - w[2] * off, z });
+                }
+            }
+            double c = Math.Cos(Math.PI / 9), s = Math.Sin(Math.PI / 9);
+            return Clouds.Las(Path.Combine(Clouds.Folder(), room ? "room.las" : "corner.las"),
+                pts.Select(p => new[] { c * p[0] - s * p[1] + 1000, s * p[0] + c * p[1] + 2000, p[2] + 12 }).ToList(), 0);
+        }
+
+        /// <summary>Imports a LAS cloud as a picked file is imported and squares it (RotateRibBtnClick).</summary>
+        private Group ImportRotated(string las)
+        {
+            Clouds.SignIn(cloud);
+            Group group = Clouds.Import(FileTypeEnum.Las, las);
+            Encap.RotateRibBtnClick();
+            Assert.Equal(StateEnum.Ps_Rotated, group.mState.GetState());
+            return group;
+        }
+
+        /// <summary>
+        /// Raises Idle as the host does until done holds, closing the message boxes the cloud route shows from its worker
+        /// thread; their captions are handed to done.
+        /// </summary>
+        private static List<string> Waiting(Func<List<string>, bool> done)
+        {
+            var captions = new List<string>();
+            var closed = new HashSet<Form>();
+            for (int i = 0; i < 400 && !done(captions); i++)
+            {
+                foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && closed.Add(f)).ToList())
+                {
+                    captions.Add(box.Text);
+                    box.BeginInvoke(new Action(box.Close));
+                }
+                Application.RaiseIdle();
+                Thread.Sleep(100);
+            }
+            return captions;
+        }
+
+        private Group CloudRoute(bool room)
+        {
+            GlobalConfig.mSubmit_ApiUrl = cloud.Url + "/algo/task/submit";
+            GlobalConfig.mQuery_ApiUrl = cloud.Url + "/algo/task/query";
+            GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum = AlgoTypeEnum.Cloud;
+            return ImportRotated(Las(room));
+        }
+
+        private static IEnumerable<Point3d> Vertices(Polyline3d poly) => poly.Cast<ObjectId>().Select(id => ((PolylineVertex3d)id.GetObject(OpenMode.ForRead)).Position);
+
+        private static void AssertSquaredRectangle(IEnumerable<Point3d> corners, double width, double depth)
+        {
+            Point3d[] p = corners.ToArray();
+            Assert.Equal(5, p.Length);
+            Assert.True(p[0].DistanceTo(p[4]) < 1, "closed");
+            var sides = Enumerable.Range(0, 4).Select(i => p[i + 1] - p[i]).ToArray();
+            Assert.All(sides, v => Assert.True(Math.Min(Math.Abs(v.X), Math.Abs(v.Y)) < 30, "along an axis: " + v.X + ", " + v.Y));
+            Assert.Equal(new[] { depth, depth, width, width }, sides.Select(v => Math.Round(v.Length / 100) * 100).OrderBy(l => l));
+        }
+
         private Document NewDrawing() =>
             Application.DocumentManager.AppContextNewDocument(Path.Combine(host.Root, "stubs", "AcadHost", "LocalRoot", "Template", "acadiso.dwt"));
 
@@ -92,7 +170,7 @@ namespace Tests
         [Fact]
         public void Project_SelectedAll_OntoThePlaneOfThePointsThinnestExtent()
         {
-            SignIn();
+            Clouds.SignIn(cloud);
             string dxf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dxf");
             Document template = NewDrawing();
             var random = new Random(1);
@@ -117,6 +195,114 @@ namespace Tests
             Assert.Equal(new Point3d(0, 0, 0), line.StartPoint);
             Assert.Equal(new Point3d(6000, 0, 2800), line.EndPoint);
             Assert.Equal(new Point3d(1500, 0, 1400), all.OfType<Circle>().Single().Center);
+        }
+    
+
+        [Fact]
+        public void AutoDrawCloud_LocalProgram_WallsDoorWindowPillarDeviations()
+        {
+            GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum = AlgoTypeEnum.Local;
+            Group group = ImportRotated(Las(true));
+
+            Encap.AutoDrawCloudRibBtnClick();
+
+            Document doc = group.mReader.mDoc;
+            AssertSquaredRectangle(Vertices(Entities(doc, "Wall_Ltr").Cast<Polyline3d>().Single()), 6000, 4000);
+            Assert.Single(Entities(doc, "Door_Ltr").OfType<BlockReference>());
+            Assert.Single(Entities(doc, "Window_Ltr").OfType<Polyline3d>());
+            Assert.Single(Entities(doc, "Polygon_Ltr").OfType<Hatch>());
+            // the deviations of the wall out of line, from its line to where it is at a quarter and three quarters of its length
+            double[] deviations = Entities(doc, "AutoDrawCloud_Ltr").Cast<AlignedDimension>().Select(d => d.XLine1Point.DistanceTo(d.XLine2Point)).Where(l => l > 2).ToArray();
+            Assert.Equal(2, deviations.Length);
+            Assert.Equal(15, deviations.Sum(), 0);
+            Assert.True(group.mState.IsEuqalTo(StateEnum.Auto_CloudDrawed));
+        }
+
+        [Fact]
+        public void AutoDim_RefusedBeforeAutoDraw_ThenEveryWallSide()
+        {
+            GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum = AlgoTypeEnum.Local;
+            Group group = ImportRotated(Las(true));
+            Document doc = group.mReader.mDoc;
+
+            Encap.AutoDimRibBtnClick();
+            Assert.Empty(Entities(doc, "AutoDim_Ltr"));
+            Encap.AutoDrawCloudRibBtnClick();
+            Encap.AutoDimRibBtnClick();
+
+            List<string> texts = Entities(doc, "AutoDim_Ltr").Cast<AlignedDimension>().Select(d => d.DimensionText).ToList();
+            Assert.Equal(2, texts.Count(t => Math.Abs(int.Parse(t) - 6000) < 30));
+            Assert.Equal(2, texts.Count(t => Math.Abs(int.Parse(t) - 4000) < 30));
+            Assert.True(group.mState.IsEuqalTo(StateEnum.Auto_Dimed));
+        }
+
+        [Fact]
+        public void AutoDrawCloud_CloudRoute_WallsOfTheTaskResult()
+        {
+            Group group = CloudRoute(true);
+
+            Encap.AutoDrawCloudRibBtnClick();
+            List<string> captions = Waiting(c => group.mState.IsEuqalTo(StateEnum.Auto_CloudDrawed));
+
+            Assert.Equal(new[] { Encap.mEncap4Lang.mLangInfo.mMsgBox_Success }, captions);
+            List<Polyline3d> sides = Entities(group.mReader.mDoc, "AutoDrawCloud_Ltr").Cast<Polyline3d>().ToList();
+            Assert.Equal(4, sides.Count);
+            AssertSquaredRectangle(sides.Select(l => l.StartPoint).Concat(new[] { sides[0].StartPoint }), 6000, 4000);
+        }
+
+        [Fact]
+        public void AutoDrawCloud_CloudRoute_TaskFails_FailureShownNothingDrawn()
+        {
+            Group group = CloudRoute(false);
+
+            Encap.AutoDrawCloudRibBtnClick();
+            List<string> captions = Waiting(c => c.Count > 0);
+
+            Assert.Equal(new[] { Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure }, captions);
+            Assert.Empty(Entities(group.mReader.mDoc, "AutoDrawCloud_Ltr"));
+        }
+
+        [Fact]
+        public void AutoDrawCloud_CloudRoute_SessionUnknown_SignInAgainShown()
+        {
+            Group group = CloudRoute(true);
+            group.mAutoDrawCloud.mDrawParams.mTaskId = "submitted-before";
+            Encap.mUserInfo.sessionId = "forgotten-by-the-service";
+
+            Encap.AutoDrawCloudRibBtnClick();
+            List<string> captions = Waiting(c => c.Count > 0);
+
+            Assert.Equal(new[] { Encap.mEncap4Lang.mLangInfo.mMsgBox_Warning }, captions);
+            Assert.Empty(Entities(group.mReader.mDoc, "AutoDrawCloud_Ltr"));
+        }
+    
+
+        [Fact]
+        public void AutoDrawLocal_AfterConfirmAll_WallsOfTheSliceOnItsPoints()
+        {
+            Group group = ImportRotated(Las(true));
+            Encap.UpRibBtnClick();
+            Editor.Input.Add("1400");   // the answer to "Input height:"
+            Encap.UpSetHeightRibBtnClick();
+            Encap.ConfirmOneRibBtnClick();
+            Encap.ConfirmAllRibBtnClick();
+            Application.RaiseIdle();   // the combine drawing opens
+            Document combine = Application.DocumentManager.MdiActiveDocument;
+
+            Encap.AutoDrawLocalRibBtnClick();
+
+            List<Entity> drawn = Entities(combine, "AutoDrawLocal_Ltr");
+            List<Polyline3d> walls = drawn.OfType<Polyline3d>().ToList();
+            Assert.Equal(3, walls.Count);   // the outline cut at the door and the window, and the pillar
+            AssertSquaredRectangle(Vertices(walls.Single(w => w.Closed || Vertices(w).Count() == 5)), 400, 400);
+            List<Point3d> corners = walls.SelectMany(Vertices).ToList(), slice = Entities(combine, "Slice_1").OfType<DBPoint>().Select(p => p.Position).ToList();
+            foreach (Func<Point3d, double> axis in new Func<Point3d, double>[] { p => p.X, p => p.Y })
+            {
+                Assert.InRange(corners.Min(axis) - slice.Min(axis), -30, 30);
+                Assert.InRange(corners.Max(axis) - slice.Max(axis), -30, 30);
+            }
+            Assert.NotEmpty(drawn.OfType<AlignedDimension>());
+            Assert.Equal(StateEnum.Auto_LocalDrawed, group.mState.GetState());
         }
     }
 }
