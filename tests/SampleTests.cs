@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -10,6 +12,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Core.Src.Comm;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using AcApplication = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
@@ -25,9 +28,11 @@ namespace Tests
         private readonly string oldDir = Directory.GetCurrentDirectory();
         private readonly string dir = Path.Combine(Path.GetTempPath(), "SampleTests_" + Guid.NewGuid().ToString("N"));
         private readonly Document doc;
+        private readonly HostFixture host;
 
         public SampleTests(HostFixture host)
         {
+            this.host = host;
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
             doc = AcApplication.DocumentManager.AppContextNewDocument(Path.Combine(host.Root, "stubs", "AcadHost", "LocalRoot", "Template", "acadiso.dwt"));
@@ -189,6 +194,41 @@ namespace Tests
             Assert.Equal(365, rows.Length);
             Assert.Equal("01.01    1, ", rows[0]);
             Assert.Equal("01.08    10, True", rows[7]);
+        }
+
+        [Fact]
+        public void TestFloorExe_RunsFloorPlanOnTheFixedCloud()
+        {
+            // a 5 x 4 m room, 2.8 m high, with a door (x 2-3 m, 2 m high) in its south wall, points 5 cm apart
+            var pts = new List<double[]>();
+            Func<int, double> at = i => i * 0.05;
+            for (int i = 0; i <= 100; i++) for (int j = 0; j <= 80; j++) { pts.Add(new[] { at(i), at(j), 0 }); pts.Add(new[] { at(i), at(j), 2.8 }); }
+            for (int k = 0; k <= 56; k++)
+            {
+                for (int i = 0; i <= 100; i++) { if (at(i) < 2 || at(i) > 3 || at(k) >= 2) pts.Add(new[] { at(i), 0, at(k) }); pts.Add(new[] { at(i), 4, at(k) }); }
+                for (int j = 0; j <= 80; j++) { pts.Add(new[] { 0, at(j), at(k) }); pts.Add(new[] { 5, at(j), at(k) }); }
+            }
+            Directory.CreateDirectory("D:/测试/dist");
+            using (var w = new BinaryWriter(File.Create("C:\\Users\\Administrator\\Downloads\\测试\\merge_points2.las")))
+            {
+                var h = new byte[227]; // LAS 1.2, point format 0 (20 bytes), scale 1 mm
+                Encoding.ASCII.GetBytes("LASF").CopyTo(h, 0); h[24] = 1; h[25] = 2; h[94] = h[96] = 227; h[105] = 20;
+                BitConverter.GetBytes(pts.Count).CopyTo(h, 107);
+                for (int k = 0; k < 3; k++) BitConverter.GetBytes(0.001).CopyTo(h, 131 + 8 * k);
+                w.Write(h);
+                foreach (var p in pts) { foreach (double v in p) w.Write((int)Math.Round(v * 1000)); w.Write(new byte[8]); }
+            }
+            File.WriteAllText("C:\\Users\\Administrator\\Downloads\\测试\\mat.txt", "1 0 0\n0 1 0\n0 0 1\n");
+            // Mono checks the Windows name as one file (executable) and runs it from the folders it names
+            string exe = Path.Combine(Path.GetDirectoryName(host.CoreFolder), "Tool", "Func", "dist", "floor_plan.exe");
+            File.Copy(exe, "D:/测试/dist/floor_plan.exe");
+            File.Copy(exe, "D:\\测试\\dist\\floor_plan.exe");
+            Process.Start("chmod", "+x \"D:\\测试\\dist\\floor_plan.exe\"").WaitForExit();
+            Run("TestFloorExe");
+            JObject plan = JObject.Parse(File.ReadAllText("result/floor_plan.json"));
+            Assert.Equal("[[[0,0],[5,0],[5,4],[0,4],[0,0]]]", plan["walls"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Single(plan["doors"]);
+            Assert.Equal(4, File.ReadAllLines("result/deviations.json").Length);
         }
     }
 }
