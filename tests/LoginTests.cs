@@ -36,6 +36,9 @@ namespace Tests
                         box.BeginInvoke(new Action(box.Close));
                     }
             }, null, 100, 100);
+            // the pointer off the forms: Mono's X11 driver starts and stops its one hover timer from whichever thread
+            // sees the pointer enter or leave a form, and its timer lists are not thread safe
+            Cursor.Position = new System.Drawing.Point(Screen.PrimaryScreen.Bounds.Right - 1, Screen.PrimaryScreen.Bounds.Bottom - 1);
             DateTime deadline = DateTime.Now.AddSeconds(60);
             bool done = false, driving = false;
             var timer = new Timer { Interval = 100 };
@@ -80,7 +83,9 @@ namespace Tests
             form.Controls["PasswordTextBox"].Text = password;
             ((ComboBox)form.Controls["CloudEnvComboBox"]).SelectedIndex = 2;
             ((CheckBox)form.Controls["AutoLoginCheckBox"]).Checked = autoLogin;
-            ((Button)form.Controls["LoginBtn"]).PerformClick();
+            Control login = form.Controls["LoginBtn"];
+            login.Focus(); // as a click does
+            ((Button)login).PerformClick();
         }
 
         [Fact]
