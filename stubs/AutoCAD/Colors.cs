@@ -1,7 +1,7 @@
 // Stand-in for AutoCAD's Autodesk.AutoCAD.Colors: ACI colours (by layer, by block, index).
 namespace Autodesk.AutoCAD.Colors
 {
-    public enum ColorMethod { ByLayer = 192, ByBlock = 193, ByColor = 194, ByAci = 195, None = 200 }
+    public enum ColorMethod { ByLayer = 192, ByBlock = 193, ByAci = 195 }
 
     public sealed partial class Color
     {

@@ -9,9 +9,9 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
+    public enum OpenMode { ForRead = 0, ForWrite = 1 }
     public enum DwgVersion { Current = 33, Newest = 33 }
-    public enum LineWeight { ByLayer = -1, ByBlock = -2, ByLineWeightDefault = -3, LineWeight000 = 0, LineWeight013 = 13, LineWeight025 = 25, LineWeight035 = 35, LineWeight050 = 50 }
+    public enum LineWeight { ByLayer = -1, ByLineWeightDefault = -3, LineWeight035 = 35 }
 
     public struct ObjectId : IEquatable<ObjectId>
     {
@@ -43,8 +43,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected void OnModified() => Modified?.Invoke(this, EventArgs.Empty);
         public void Erase() => Erase(true);
         public void Erase(bool erasing) { IsErased = erasing; }
-        public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
         public void Dispose() { }
         public virtual DBObject Clone()
         {
@@ -121,16 +119,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByAci, 7);
         public LineWeight LineWeight { get; set; } = LineWeight.ByLineWeightDefault;
-        public bool IsOff { get; set; }
-        public bool IsFrozen { get; set; }
-        public bool IsLocked { get; set; }
     }
 
     public partial class TextStyleTableRecord : SymbolTableRecord
     {
         public double TextSize { get; set; }
         public double PriorSize { get; set; }
-        public string FileName { get; set; } = "txt";
     }
 
     public partial class DimStyleTableRecord : SymbolTableRecord
@@ -175,10 +169,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point2d UpperRightCorner { get; set; } = new Point2d(1, 1);
         public Point2d CenterPoint { get; set; }
         public Vector3d ViewDirection { get; set; } = new Vector3d(0, 0, 1);
-        public Point3d Target { get; set; }
         public double Height { get; set; } = 100;
         public double Width { get; set; } = 100;
-        public double ViewTwist { get; set; }
     }
 
     public partial class Database : IDisposable

@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { OK = 5100, Cancel = -5002, None = 5000, Error = -5001 }
+    public enum PromptStatus { OK = 5100, Cancel = -5002, Error = -5001 }
 
     public partial class Editor
     {
@@ -29,7 +29,6 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             string line = ReadAnswer(options.Message);
             if (line == null) return new PromptResult(PromptStatus.Cancel, null);
-            if (line == "" && options.DefaultValue != null) line = options.DefaultValue;
             return new PromptResult(PromptStatus.OK, line);
         }
 
@@ -61,16 +60,12 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class PromptStringOptions : PromptOptions
     {
-        public bool AllowSpaces { get; set; }
-        public string DefaultValue { get; set; }
-        public bool UseDefaultValue { get; set; }
         public PromptStringOptions(string message) : base(message) { }
     }
 
     public class PromptSelectionOptions
     {
         public string MessageForAdding { get; set; }
-        public bool SingleOnly { get; set; }
     }
 
     public class PromptResult

@@ -9,10 +9,10 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum Poly3dType { SimplePoly = 0, QuadSplinePoly = 1, CubicSplinePoly = 2 }
-    public enum SectionState { Plane = 1, Boundary = 2, Volume = 4 }
-    public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2 }
-    public enum HatchPatternType { UserDefined = 0, PreDefined = 1, CustomDefined = 2 }
+    public enum Poly3dType { SimplePoly = 0 }
+    public enum SectionState { Plane = 1, Boundary = 2 }
+    public enum HatchLoopTypes { External = 1 }
+    public enum HatchPatternType { PreDefined = 1 }
 
     public partial class DBPoint : Entity
     {
@@ -103,14 +103,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class Polyline3d : Curve, IEnumerable
     {
         internal readonly List<PolylineVertex3d> Vertices = new List<PolylineVertex3d>();
-        public Poly3dType PolyType { get; set; }
         public Polyline3d() { }
         public Polyline3d(Poly3dType type, Point3dCollection vertices, bool closed)
         {
-            PolyType = type; Closed = closed;
+            Closed = closed;
             foreach (Point3d p in vertices) Vertices.Add(new PolylineVertex3d(p));
         }
-        public ObjectId AppendVertex(PolylineVertex3d vertex) { Vertices.Add(vertex); return Database == null ? ObjectId.Null : Database.Register(vertex).ObjectId; }
         public override Point3d StartPoint { get => Vertices[0].Position; set => Vertices[0].Position = value; }
         public override Point3d EndPoint { get => Vertices[Vertices.Count - 1].Position; set => Vertices[Vertices.Count - 1].Position = value; }
         public IEnumerator GetEnumerator() => Vertices.Select(v => Database.Register(v).ObjectId).ToList().GetEnumerator();
@@ -145,7 +143,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public string DimensionText { get; set; } = "";
         public ObjectId DimensionStyle { get; set; }
-        public Point3d TextPosition { get; set; }
     }
 
     public partial class AlignedDimension : Dimension
@@ -166,7 +163,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string PatternName { get; private set; } = "SOLID";
         public HatchPatternType PatternType { get; private set; }
         public double PatternScale { get; set; } = 1;
-        public int NumberOfLoops => Loops.Count;
         public void AppendLoop(HatchLoopTypes loopType, Point2dCollection vertices, DoubleCollection bulges) => Loops.Add(vertices.Cast<Point2d>().ToList());
         public void SetHatchPattern(HatchPatternType patternType, string patternName) { PatternType = patternType; PatternName = patternName; }
         public void EvaluateHatch(bool underEstimateNumLines) { }

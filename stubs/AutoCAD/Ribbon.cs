@@ -27,7 +27,6 @@ namespace Autodesk.Windows
         public bool IsEnabled { get; set; } = true;
         public RibbonItemSize Size { get; set; }
         public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public class RibbonLabel : RibbonItem { }

@@ -10,7 +10,7 @@ namespace Autodesk.AutoCAD.Runtime
     }
 
     [Flags]
-    public enum CommandFlags { Modal = 0, Transparent = 1, UsePickSet = 2, Redraw = 4, Session = 0x200000 }
+    public enum CommandFlags { Modal = 0, Session = 0x200000 }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public class CommandMethodAttribute : Attribute

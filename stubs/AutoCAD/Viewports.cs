@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 G(0, "VPORT"); G(2, v.Name); G(10, v.LowerLeftCorner.X); G(20, v.LowerLeftCorner.Y); G(11, v.UpperRightCorner.X); G(21, v.UpperRightCorner.Y);
                 G(12, v.CenterPoint.X); G(22, v.CenterPoint.Y); G(16, v.ViewDirection.X); G(26, v.ViewDirection.Y); G(36, v.ViewDirection.Z);
-                G(17, v.Target.X); G(27, v.Target.Y); G(37, v.Target.Z); G(40, v.Height); G(41, v.Height == 0 ? 1 : v.Width / v.Height); G(51, v.ViewTwist * 180 / Math.PI);
+                G(40, v.Height); G(41, v.Height == 0 ? 1 : v.Width / v.Height);
             }
             G(0, "ENDTAB");
         }
@@ -40,8 +40,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Vports.Add(new ViewportTableRecord
             {
                 Name = Str(g, 2), LowerLeftCorner = new Point2d(Num(g, 10, 0), Num(g, 20, 0)), UpperRightCorner = new Point2d(Num(g, 11, 1), Num(g, 21, 1)),
-                CenterPoint = new Point2d(Num(g, 12, 0), Num(g, 22, 0)), ViewDirection = Pt(g, 16) - Point3d.Origin, Target = Pt(g, 17),
-                Height = Num(g, 40, 100), Width = Num(g, 40, 100) * Num(g, 41, 1), ViewTwist = Num(g, 51, 0) * Math.PI / 180,
+                CenterPoint = new Point2d(Num(g, 12, 0), Num(g, 22, 0)), ViewDirection = Pt(g, 16) - Point3d.Origin,
+                Height = Num(g, 40, 100), Width = Num(g, 40, 100) * Num(g, 41, 1),
             });
         }
     }
