@@ -12,7 +12,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
     public static partial class Application
     {
         /// <summary>The variable's value, or null when this product has no such variable.</summary>
-        public static object TryGetSystemVariable(string name) => SystemVariables.TryGetValue(name, out object v) ? v : null;
+        public static object TryGetSystemVariable(string name) => GetSystemVariable(name);
     }
 }
 

@@ -50,6 +50,11 @@ namespace Core.Src.DotnetLiblas
                 hReader = IntPtr.Zero;
             }
         }
+
+        ~LASReader()
+        {
+            Dispose();
+        }
     }
 
     /// <summary>
