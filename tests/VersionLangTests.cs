@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
@@ -102,11 +103,13 @@ namespace Tests
             ComponentManager.Ribbon.Tabs.Add(tab);
             var group = (Group)FormatterServices.GetUninitializedObject(typeof(Group));
             group.mState = new State();
+            GlobalConfig.mDev_EnvCloudApiUrl = cloud.Url;
             try
             {
-                foreach (var (lang, login, panel, success, prompt) in new[] {
-                    ("en-US", "Login", "Common", "Success", "Displaying the point cloud, please wait......"),
-                    ("zh-CHS", "登录", "公用", "成功", "正在显示点云，稍等一下......") })
+                foreach (var (lang, login, panel, success, prompt, upgrade) in new[] {
+                    ("en-US", "Login", "Common", "Success", "Displaying the point cloud, please wait......",
+                        "Version Check and Upgrade|Current version:|Latest version:|Update Now"),
+                    ("zh-CHS", "登录", "公用", "成功", "正在显示点云，稍等一下......", "版本检测与升级|当前版本：|最新版本：|立即更新") })
                 {
                     Encap.LangRibBtnClick();
                     AcadApp.RaiseIdle();
@@ -124,6 +127,15 @@ namespace Tests
                     Assert.Equal(prompt, msgForm.Controls["PromptLabel"].Text);
                     msgForm.Dispose();
                     Assert.Equal(success, Encap.mEncap4Lang.mLangInfo.mMsgBox_Success);
+                    string upgradeTexts = null;
+                    Dialogs.Run<UpgradeForm>(Encap.VersionRibBtnClick, form =>
+                    {
+                        if (Find(form, "LatestVersionLabel").Text == "---") return false;
+                        upgradeTexts = string.Join("|", new[] { form.Text }.Concat(new[] { "CurrentLabel", "LatestLabel", "UpgradeBtn" }.Select(name => Find(form, name).Text)));
+                        form.Close();
+                        return true;
+                    });
+                    Assert.Equal(upgrade, upgradeTexts);
                     Assert.Equal((login, panel, "Lanterio"), (button.Text, source.Title, tab.Title));
                 }
             }

@@ -110,6 +110,7 @@ namespace Core.Src
         {
             // 未登录校验情况下(传入参数mCheckLogin=false)，对点击[登录按钮]和[升级按钮]无限制
             UpgradeForm upgradeForm = new UpgradeForm();
+            mEncap4Lang.ApplyResources(upgradeForm);
             upgradeForm.ShowDialog();
 
             // 如果软件版本号更新文件不存在，则重建文件
