@@ -185,7 +185,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private Vector3d mVerticalDirection;
         public BoundaryList Boundary { get; } = new BoundaryList();
         public Vector3d ViewingDirection { get; private set; }
-        public Vector3d Normal => Cross(ViewingDirection, mVerticalDirection);
+        public Vector3d Normal => Cross(mVerticalDirection, Boundary[1] - Boundary[0]);
         public Vector3d VerticalDirection { get => mVerticalDirection; set { mVerticalDirection = value; OnModified(); } }
         public SectionState State { get => mState; set { mState = value; OnModified(); } }
         public string Name { get; set; } = "";
