@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
@@ -131,7 +130,7 @@ namespace Tests
                     Dialogs.Run<UpgradeForm>(Encap.VersionRibBtnClick, form =>
                     {
                         if (Find(form, "LatestVersionLabel").Text == "---") return false;
-                        upgradeTexts = string.Join("|", new[] { form.Text }.Concat(new[] { "CurrentLabel", "LatestLabel", "UpgradeBtn" }.Select(name => Find(form, name).Text)));
+                        upgradeTexts = string.Join("|", form.Text, Find(form, "CurrentLabel").Text, Find(form, "LatestLabel").Text, Find(form, "UpgradeBtn").Text);
                         form.Close();
                         return true;
                     });
