@@ -119,11 +119,11 @@ namespace ExtLib.Src
             // 设置文件夹路径
             DirectoryInfo dirInfo = new DirectoryInfo(folderPath);
 
-            // 创建完全控制权限规则，适用于所有文件和子文件夹
+            // 创建权限规则（升级文件夹可修改，其余只读和执行），适用于所有文件和子文件夹
             InheritanceFlags inheritanceFlags = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
             FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule(
                 "Users",                                // 用户组 "Users"
-                FileSystemRights.FullControl,            // 权限
+                folderPath == InstallFixedConfig.mUpgrade_FolderPath ? FileSystemRights.Modify : FileSystemRights.ReadAndExecute, // 权限
                 inheritanceFlags,                        // 文件和子文件夹继承权限
                 PropagationFlags.None,                   // 传播标志
                 AccessControlType.Allow                 // 允许
