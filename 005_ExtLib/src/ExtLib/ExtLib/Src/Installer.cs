@@ -265,14 +265,18 @@ namespace ExtLib.Src
 
                                                     output2LogStr.Add(string.Format("    {0}", applicationsKey.Name));
                                                 }
+                                                acadKey.Close();
                                             }
                                         }
                                     }
+                                    subKey_R.Close();
                                 }
                             }
                         }
                     }
+                    autoCAD_KeyPath.Close();
                 }
+                app.Close();
             }
 
             output2LogStr.Add(string.Format("********>> Installer.OpenAllApplicationsKey_Autodesk() End <<********"));
@@ -479,6 +483,7 @@ namespace ExtLib.Src
                             if (subKey_S != null)
                             {
                                 RegistryKey tempKey_gstarKeyPath = subKey_S.OpenSubKey(gstarKeyPath, true);
+                                subKey_S.Close();
                                 if (tempKey_gstarKeyPath != null)
                                 {
                                     bool isExistRenChent = false;
@@ -497,10 +502,12 @@ namespace ExtLib.Src
                                         targetKey_gstarKeyPath = tempKey_gstarKeyPath;
                                         break;
                                     }
+                                    tempKey_gstarKeyPath.Close();
                                 }
                             }
                         }
                     }
+                    userKey.Close();
                 }
             }
 
@@ -535,10 +542,13 @@ namespace ExtLib.Src
                                     result.Add(optKey_Applications);
                                     output2LogStr.Add(string.Format("    {0}", optKey_Applications.Name));
                                 }
+                                curKey_zhCN.Close();
                             }
+                            subKey_R.Close();
                         }
                     }
                 }
+                targetKey_gstarKeyPath.Close();
             }
 
             output2LogStr.Add(string.Format("********>> Installer.OpenApplicationsKey_Gstar() End <<********"));
