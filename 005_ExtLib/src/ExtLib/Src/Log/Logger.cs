@@ -16,6 +16,7 @@ namespace ExtLib.Src.Log
         public static void InitTraceListener(string log_FilePath)
         {
             //清空所有監聽器
+            Trace.Close();
             Trace.Listeners.Clear();
             //自動刷新
             Trace.AutoFlush = true;
