@@ -81,4 +81,14 @@ public class InstallerTests
         Assert.Null(Vortex(Registry.LocalMachine, Acad + @"R21.0\ACAD-0001:804"));
         Assert.Null(Vortex(Registry.Users, Gstar + @"R21\zh-CN"));
     }
+
+    // The resolver the Installer registers is asked again for a library it loaded (from another load context).
+    [Fact]
+    public void AssemblyResolve_AskedAgain_ReturnsTheLoadedLibraryAgain()
+    {
+        var args = new ResolveEventArgs("ICSharpCode.SharpZipLib, Version=1.4.2.13, Culture=neutral, PublicKeyToken=1b03e6acf1164f73");
+        Assembly loaded = InstallFixedConfig.CurrentDomain_AssemblyResolve(null, args);
+        Assert.NotNull(loaded);
+        Assert.Same(loaded, InstallFixedConfig.CurrentDomain_AssemblyResolve(null, args));
+    }
 }

@@ -169,8 +169,8 @@ namespace ExtLib.Src
         {
             Assembly assemblyRes = null;
 
-            // 1) 优先确认这一堆动态链接库是否已经尝试加载过了
-            if (!mLoadDllsSuccess.Contains(args.Name) && !mLoadDllsFail.Contains(args.Name))
+            // 1) 优先确认这一堆动态链接库是否已经加载失败过了
+            if (!mLoadDllsFail.Contains(args.Name))
             {
                 var assemblyName = new System.Reflection.AssemblyName(args.Name);
                 string dllFileName = string.Format("{0}.dll", assemblyName.Name);
@@ -188,6 +188,7 @@ namespace ExtLib.Src
                 List<string> log = new List<string>() { string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId) };
                 if (assemblyRes != null)
                 {
+                    if (mLoadDllsSuccess.Contains(args.Name)) { return assemblyRes; }
                     mLoadDllsSuccess.Add(args.Name);
                     log.Add(string.Format("    mLoadSuccessDlls:"));
                     log.AddRange(mLoadDllsSuccess);
