@@ -92,6 +92,34 @@ namespace Tests
             Assert.Equal(new[] { FileLockState.LocalFile, FileLockState.LocalFile }, states.Skip(3).Select(s => s.State).ToArray());
         }
 
+        /// <summary>Runs the host example with Desktop Connector file locking on (DCDOCSSUPPORT 129) and the modules loaded, on the typed lines.</summary>
+        static void Host(params string[] lines)
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "build.sh"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(root, "out/bin/AcadHost/AcadHost.exe") + "\"")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (var host = System.Diagnostics.Process.Start(start))
+            {
+                host.StandardInput.Write("SETVAR DCDOCSSUPPORT 129\nNETLOAD " + Path.Combine(root, "out/bin/AppHomeInterop/AppHomeInterop.dll") + "\n" + string.Join("\n", lines) + "\n");
+                host.StandardInput.Close();
+                host.StandardOutput.ReadToEnd();
+                Assert.True(host.WaitForExit(60000));
+            }
+        }
+
+        [Fact]
+        public void FileOperations_LockedByMeInASessionThatEnded_UnlockedOnClose()
+        {
+            string dwg = Path.Combine(Tmp, "DC", "ACCDocs", "ProjA", "left.dwg");
+            new Database(true, false).SaveAs(dwg, DwgVersion.Current);
+            var drive = new DocsDrive();
+            Host("OPEN " + dwg);
+            Assert.Equal(LockState.Mine, drive.GetFileLockStatus(dwg).LockStatus.State);
+            Host("OPEN " + dwg, "CLOSE");
+            Assert.Equal(LockState.Unlocked, drive.GetFileLockStatus(dwg).LockStatus.State);
+        }
+
         [Fact]
         public void BindHomePageEvents_PageHearsLastDrawingClose_UntilUnbound()
         {

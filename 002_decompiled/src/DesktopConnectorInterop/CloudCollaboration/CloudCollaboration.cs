@@ -656,6 +656,11 @@ namespace CollaborationInterop
                         EventNotifier.Instance.RaiseFileLockStateChanged(filePath, FileLockState.CloudLockByMeOnOtherLocation, strLocker, lockTime);
                         e.Veto(FileOperationsEventArgs.VetoStatusType.VetoReadWrite);
                     }
+                    else
+                    {
+                        drawingMap[filePath.ToLower(CultureInfo.InvariantCulture)] = FileLockState.CloudLockByMe;
+                        EventNotifier.Instance.RaiseFileLockStateChanged(filePath, FileLockState.CloudLockByMe);
+                    }
                     break;
                 case DesktopConnectorInterop.DesktopConnectorDrive.LockFileResult.LockByOthers:
                     e.Veto(FileOperationsEventArgs.VetoStatusType.VetoReadWrite);
