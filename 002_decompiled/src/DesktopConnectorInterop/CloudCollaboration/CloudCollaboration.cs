@@ -28,6 +28,7 @@ namespace CollaborationInterop
         internal static SyncLockOption syncLockOption = SyncLockOption.Enable; 
         private static ModifiedDwgData modifiedCloudDwgData = new ModifiedDwgData();
         private static List<string> pathsBeingSaved = new List<string>();
+        private static Dictionary<Database, string> dbPathsBeingSaved = new Dictionary<Database, string>();
 
         static CloudCollaboration()
         {
@@ -320,6 +321,7 @@ namespace CollaborationInterop
                     TryToLockAfterDrawingOpened(AcadApp.DocumentManager.MdiActiveDocument);
                 }
                 pathsBeingSaved.Remove(savedDrawingPath);
+                dbPathsBeingSaved.Remove(sender as Database);
             }
             else
             {
@@ -330,7 +332,7 @@ namespace CollaborationInterop
 
         private static void Db_AbortSave(object sender, EventArgs e)
         {
-            string savedDrawingPath = (sender as Database).Filename;
+            string savedDrawingPath = dbPathsBeingSaved.TryGetValue(sender as Database, out string beginSavePath) ? beginSavePath : (sender as Database).Filename;
 
             if (isAutoSavePath(savedDrawingPath))
             {
@@ -340,6 +342,7 @@ namespace CollaborationInterop
             if (DesktopConnectorInterop.DesktopConnectorDrive.IsFileInDrives(savedDrawingPath))
             {
                 pathsBeingSaved.Remove(savedDrawingPath);
+                dbPathsBeingSaved.Remove(sender as Database);
             }
 
         }
@@ -394,6 +397,7 @@ namespace CollaborationInterop
                 {
                     pathsBeingSaved.Add(savedDrawingPath);
                 }
+                dbPathsBeingSaved[sender as Database] = savedDrawingPath;
             }
         }
 
