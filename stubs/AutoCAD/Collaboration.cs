@@ -39,6 +39,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public Document AppContextOpenDocument(string fileName) => Open(fileName);
 
+        /// <summary>The document of the database, or null when no open document holds it.</summary>
+        public Document GetDocument(Database db) => mDocs.Find(d => d.Database == db);
+
         /// <summary>Opens a drawing as AutoCAD does: FileWillOpen first (a veto of read-write opens it read-only),
         /// FileOpenAborted when it cannot be read.</summary>
         private Document OpenWithEvents(string fileName, bool forReadOnly)

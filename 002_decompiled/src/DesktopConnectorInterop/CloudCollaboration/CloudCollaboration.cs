@@ -318,7 +318,7 @@ namespace CollaborationInterop
             {
                 if (!isDCDocSupportEnabled && !drawingMap.ContainsKey(savedDrawingPath.ToLower(CultureInfo.InvariantCulture)))
                 {
-                    TryToLockAfterDrawingOpened(AcadApp.DocumentManager.MdiActiveDocument);
+                    TryToLockAfterDrawingOpened(AcadApp.DocumentManager.GetDocument(sender as Database));
                 }
                 pathsBeingSaved.Remove(savedDrawingPath);
                 dbPathsBeingSaved.Remove(sender as Database);
