@@ -181,9 +181,9 @@ namespace CollaborationJavaScript
                 logContents.Add(JObject.FromObject(jsonInput.testResult));
                 File.WriteAllText(fileToWrite, logContents.ToString());
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            catch (Exception ex)
             {
-                ConverterUtils.ToJSONResult(ReturnCode.InternalError, ex.Message);
+                return ConverterUtils.ToJSONResult(ReturnCode.InternalError, ex.Message);
             }
             return ConverterUtils.ToJSONResult(ReturnCode.Success);
         }
