@@ -122,7 +122,7 @@ namespace Autodesk.AutoCAD.AcDxPublishUi
          }
          catch (System.Exception)
          {
-            return null;
+            throw;
          }
       }
 
