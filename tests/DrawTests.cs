@@ -306,3 +306,188 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using Autodesk.AutoCAD.ApplicationServices;
+    using Autodesk.AutoCAD.DatabaseServices;
+    using Autodesk.AutoCAD.EditorInput;
+    using Autodesk.AutoCAD.Geometry;
+    using Core.Src;
+    using Core.Src.Auto;
+    using Core.Src.BrickPaving;
+    using Core.Src.Comm;
+    using Core.Src.Input;
+    using Core.Src.Support;
+    using Xunit;
+    using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+    using Point = Core.Src.BrickPaving.Point;
+
+    /// <summary>The drawing helpers the jobs share (projection, blocks, dimensions, extents, transforms, matrices, downsampling) and the brick paving geometry.</summary>
+    [Collection("Host")]
+    public class DrawSupportTests : IClassFixture<CloudServerFixture>
+    {
+        private readonly HostFixture host;
+        private readonly CloudServerFixture cloud;
+
+        public DrawSupportTests(HostFixture host, CloudServerFixture cloud)
+        {
+            this.host = host;
+            this.cloud = cloud;
+        }
+
+        private Document NewDrawing() =>
+            Application.DocumentManager.AppContextNewDocument(Path.Combine(host.Root, "stubs", "AcadHost", "LocalRoot", "Template", "acadiso.dwt"));
+
+        private static void Append(Document doc, params Entity[] entities)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var modelSpace = (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                foreach (Entity e in entities) modelSpace.AppendEntity(e);
+                tr.Commit();
+            }
+        }
+
+        private static List<Entity> Entities(Document doc, string block)
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var blocks = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
+                var record = (BlockTableRecord)tr.GetObject(blocks[block], OpenMode.ForRead);
+                return record.Cast<ObjectId>().Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
+            }
+        }
+
+        private static List<Point> Poly(params double[] xy) => Enumerable.Range(0, xy.Length / 2).Select(i => new Point(xy[2 * i], xy[2 * i + 1], 0)).ToList();
+
+        private static void AssertCorners(IEnumerable<Point> poly, params double[] xy) =>
+            Assert.Equal(Poly(xy).Select(p => (p.mX, p.mY)).OrderBy(p => p), poly.Select(p => (Math.Round(p.mX, 6), Math.Round(p.mY, 6))).OrderBy(p => p));
+
+            Encap.ProjectRibBtnClick();
+
+            Assert.Equal(new[] { new Point3d(0, 0, 500), new Point3d(3000, 0, 500), new Point3d(6000, 0, 500) },
+                Enumerable.Range(0, poly.NumberOfVertices).Select(poly.GetPoint3dAt));
+            Assert.Equal(new Point3d(1500, 0, 1400), circle.Center);
+        }
+
+            Encap.AutoDrawCloudRibBtnClick();
+            Encap.AutoDrawCloudRibBtnClick();
+
+            Assert.Equal(StateEnum.Auto_CloudDrawed, group.mState.GetState());
+            List<Entity> door = Entities(group.mReader.mDoc, AutoDrawCloud.mDoor_BtrNamePrefix + "_0");
+            Assert.Single(door.OfType<Arc>());
+            Assert.Single(door.OfType<Line>());
+        }
+
+            Extents3d ext = SupportDraw.GetApproExt(doc, 1, "SecPs");
+
+            Assert.Equal(new Point3d(1, 2, 3), ext.MinPoint);
+            Assert.Equal(new Point3d(4, 6, 8), ext.MaxPoint);
+        }
+
+            PsInfo scaled = SupportGeoSpace.TransformPoint(ori, Matrix3d.Identity, 1000);
+
+            Assert.Equal(new List<double> { 1000, 2000 }, scaled.mXs);
+            Assert.Equal(new List<double> { 5000, 6000 }, scaled.mZs);
+        }
+
+            long number = MatPtrAsNumber(mat);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var garbage = Enumerable.Range(0, 100000).Select(i => Enumerable.Repeat(-1f, 16).ToArray()).ToList();
+
+            Assert.Equal(mat.ToArray(), SupportUniversal.ConvertPtr2Mat_4x4(new IntPtr(number ^ 0x5555555555555555)).ToArray());
+            GC.KeepAlive(garbage);
+        }
+
+            var run = Task.Run(() => SupportUniversal.RandomDownsample(ps, 50, new double[] { 0, 0, 0 }, new double[] { 6000, 4000, 0 }));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "downsampling did not end");
+            Assert.InRange(run.Result.Item1.mXs.Count, 1, n - 1);
+        }
+
+        [Fact]
+        public void IntersectWith_HorizontalAndVerticalSegment_TheCrossing()
+        {
+            Point p = new LineSeg(new Point(0, 5, 0), new Point(10, 5, 0)).IntersectWith(new LineSeg(new Point(4, 0, 0), new Point(4, 10, 0)));
+
+            Assert.NotNull(p);
+            Assert.Equal((4.0, 5.0), (p.mX, p.mY));
+        }
+
+        [Fact]
+        public void BricksStatistic_GridOfHorizontalAndVerticalLines_ABrickPerCell()
+        {
+            var s = new statistics();
+            foreach (double v in new double[] { 0, 1, 2 })
+            {
+                s.mHorizontal.Add(new LineSeg(new Point(-1, v, 0), new Point(3, v, 0)));
+                s.mVertical.Add(new LineSeg(new Point(v, -1, 0), new Point(v, 3, 0)));
+            }
+            s.mFinishSurfaceLinesOutside = Poly(-10, -10, 10, -10, 10, 10, -10, 10);
+
+            s.BricksStatistic();
+
+            Assert.Equal(4, s.mBricks.Count);
+            AssertCorners(s.mBricks[0].mOutside, 0, 0, 0, 1, 1, 1, 1, 0);
+        }
+
+        [Fact]
+        public void IsPointOnLineSeg_PointOnAHorizontalSegment_True()
+        {
+            Assert.True(GeometrySupporter.IsPointOnLineSeg(new Point(5, 2, 0), new LineSeg(new Point(0, 2, 0), new Point(10, 2, 0))));
+        }
+
+        [Fact]
+        public void IsLineSegIntersectWithPolyline_CrossingOnlyTheClosingEdge_TheCrossing()
+        {
+            // the square's closing edge runs from (0, 4) back to (0, 0)
+            Point p = GeometrySupporter.IsLineSegIntersectWithPolyline(new LineSeg(new Point(-1, 1, 0), new Point(1, 3, 0)), Poly(0, 0, 4, 0, 4, 4, 0, 4));
+
+            Assert.NotNull(p);
+            Assert.Equal((0.0, 2.0), (Math.Round(p.mX, 9), Math.Round(p.mY, 9)));
+        }
+
+        [Fact]
+        public void IsPolyline1In2_ClosingEdgeAcrossANotch_False()
+        {
+            // every corner of the cell is inside; its closing edge, from (4, 0) back to (0, 0), crosses the notch
+            List<Point> cell = Poly(0, 0, 0, 4, 4, 4, 4, 0), notched = Poly(-10, -10, 1, -10, 1, 2, 3, 2, 3, -10, 10, -10, 10, 10, -10, 10);
+
+            Assert.False(GeometrySupporter.IsPolyline1In2(cell, notched));
+        }
+
+        [Fact]
+        public void GetIntersectionPoly_BandAcrossASquare_BothCrossingsOfEachEdge()
+        {
+            List<Point> square = Poly(0, 0, 4, 0, 4, 4, 0, 4), band = Poly(1, -1, 3, -1, 3, 5, 1, 5);
+
+            AssertCorners(GeometrySupporter.GetIntersectionPoly(square, band), 1, 0, 3, 0, 3, 4, 1, 4);
+        }
+
+        [Fact]
+        public void GetIntersectionPoly_DisjointPolygons_Empty()
+        {
+            Assert.Empty(GeometrySupporter.GetIntersectionPoly(Poly(0, 0, 1, 0, 1, 1, 0, 1), Poly(5, 5, 6, 5, 6, 6, 5, 6)));
+        }
+
+        [Fact]
+        public void GetIntersectionPoly_TwoSeparatePieces_ReturnsOne()
+        {
+            // a U around the square from below, its two prongs reaching in through the left and the right side
+            List<Point> square = Poly(0, 0, 6, 0, 6, 6, 0, 6), u = Poly(-2, -2, 8, -2, 8, 2, 5, 2, 5, 1, 7, 1, 7, -1, -1, -1, -1, 1, 1, 1, 1, 2, -2, 2);
+
+            var run = Task.Run(() => GeometrySupporter.GetIntersectionPoly(square, u));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)), "GetIntersectionPoly did not end");
+            AssertCorners(run.Result, 5, 1, 6, 1, 6, 2, 5, 2);
+        }
+    }
+}

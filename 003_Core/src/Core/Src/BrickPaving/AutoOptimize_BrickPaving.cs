@@ -134,7 +134,7 @@ namespace Core.Src.BrickPaving
             double y = x2 * y4 - x2 * y3 - x1 * y4 + x1 * y3 - y2 * x4 + y2 * x3 + y1 * x4 - y1 * x3;
             double y0 = ((x2 * y1 - x1 * y2) * (y4 - y3)
                             - (x4 * y3 - x3 * y4) * (y2 - y1)) / y;
-            if ((x - x1) * (x - x2) < 0 && (x - x3) * (x - x4) < 0)
+            if ((x1 != x2 ? (x - x1) * (x - x2) : (y0 - y1) * (y0 - y2)) < 0 && (x3 != x4 ? (x - x3) * (x - x4) : (y0 - y3) * (y0 - y4)) < 0)
             {
                 return new Point(x, y0, 0);
             }
@@ -186,10 +186,13 @@ namespace Core.Src.BrickPaving
                 {
                     lineseg = new LineSeg(poly1[i], poly1[i + 1]);
                 }
-                Point point = IsLineSegIntersectWithPolyline(lineseg, poly2);
-                if (point != null)
+                for (int j = 0; j < poly2.Count; j++)
                 {
-                    dots.Add(point);
+                    Point point = lineseg.IntersectWith(new LineSeg(poly2[j], poly2[(j + 1) % poly2.Count]));
+                    if (point != null)
+                    {
+                        dots.Add(point);
+                    }
                 }
             }
             //初始化
@@ -200,6 +203,7 @@ namespace Core.Src.BrickPaving
             }
             //第一个点一定没被使用
             List<Point> rtpoly = new List<Point>();
+            if (dots.Count == 0) return rtpoly;
             usedFlag[0] = true;
             rtpoly.Add(dots[0]);
 
@@ -222,6 +226,7 @@ namespace Core.Src.BrickPaving
                         }
                     }
                 }
+                if (previous == rtpoly[rtpoly.Count - 1]) break;
             }
             //此时是逆时针还是顺时针不确定，需要转一下
             List<Point> rt = Convert2Clockwise(rtpoly);
@@ -366,7 +371,7 @@ namespace Core.Src.BrickPaving
                 && point.mY <= maxY && point.mY >= minY)
             {
                 double x = CalcX4PointOnLine(lineSeg.mStart, lineSeg.mEnd, point.mY);
-                if (Math.Abs(x - point.mX) < 0.0001)
+                if (double.IsNaN(x) || Math.Abs(x - point.mX) < 0.0001)
                 {
                     flag = true;
                 }
@@ -419,9 +424,9 @@ namespace Core.Src.BrickPaving
             if (flag)
             {
                 //考虑相交的情况,涉及到线段和线段相交，结果得到交点
-                for (int i = 0; i < poly1.Count - 1; i++)
+                for (int i = 0; i < poly1.Count; i++)
                 {
-                    LineSeg lineseg = new LineSeg(poly1[i], poly1[i + 1]);
+                    LineSeg lineseg = new LineSeg(poly1[i], poly1[(i + 1) % poly1.Count]);
                     if (IsLineSegIntersectWithPolyline(lineseg, poly2) != null)
                     {
                         flag = false;
@@ -443,9 +448,9 @@ namespace Core.Src.BrickPaving
         public static Point IsLineSegIntersectWithPolyline(LineSeg lineSeg, List<Point> poly1)
         {
             Point rt = null;
-            for (int i = 0; i < poly1.Count - 1; i++)
+            for (int i = 0; i < poly1.Count; i++)
             {
-                LineSeg lineseg = new LineSeg(poly1[i], poly1[i + 1]);
+                LineSeg lineseg = new LineSeg(poly1[i], poly1[(i + 1) % poly1.Count]);
                 Point intersect = lineSeg.IntersectWith(lineseg);
                 if (intersect != null)
                 {
