@@ -398,6 +398,16 @@ namespace Tests
             Assert.Equal(new List<double> { 5000, 6000 }, scaled.mZs);
         }
 
+        // Mono's collector takes any address on the stack as a reference: kept as a number, the pointer holds nothing
+        // alive, as under .NET Framework's collector
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static long MatPtrAsNumber(Matrix3d mat) => SupportUniversal.ConvertMat2Ptr_4x4(mat).ToInt64() ^ 0x5555555555555555;
+
+        [Fact]
+        public void ConvertMat2Ptr_ReadAfterACollection_TheMatrix()
+        {
+            var mat = new Matrix3d(new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 0, 0, 0, 1 });
+
             long number = MatPtrAsNumber(mat);
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -406,6 +416,16 @@ namespace Tests
             Assert.Equal(mat.ToArray(), SupportUniversal.ConvertPtr2Mat_4x4(new IntPtr(number ^ 0x5555555555555555)).ToArray());
             GC.KeepAlive(garbage);
         }
+
+        [Fact]
+        public void RandomDownsample_PlanarScan_Returns()
+        {
+            // a floor scanned flat: 200,000 points over 6 x 4 m (in mm), all at z = 0
+            var random = new Random(3);
+            int n = 200000;
+            var xs = Enumerable.Range(0, n).Select(i => random.NextDouble() * 6000).ToList();
+            var ys = Enumerable.Range(0, n).Select(i => random.NextDouble() * 4000).ToList();
+            var ps = new PsInfo(xs, ys, Enumerable.Repeat(0.0, n).ToList(), Enumerable.Repeat(0, n).ToList(), new List<double> { 0, 0, 0 }, new List<double> { 6000, 4000, 0 });
 
             var run = Task.Run(() => SupportUniversal.RandomDownsample(ps, 50, new double[] { 0, 0, 0 }, new double[] { 6000, 4000, 0 }));
 

@@ -131,11 +131,8 @@ public class SupportUniversal
                             (float)data_dbl[8], (float)data_dbl[9], (float)data_dbl[10], (float)data_dbl[11],
                             (float)data_dbl[12], (float)data_dbl[13], (float)data_dbl[14], (float)data_dbl[15],
                         };
-        IntPtr intPtr = IntPtr.Zero;
-        fixed (float* realPtr = data)
-        {
-            intPtr = new IntPtr(realPtr);
-        }
+        IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(data.Length * sizeof(float));
+        System.Runtime.InteropServices.Marshal.Copy(data, 0, intPtr, data.Length);
         return intPtr;
     }
     #endregion 
@@ -1006,7 +1003,7 @@ public class SupportUniversal
             multiplyAccumulate1 = 1;
             for (int i = 0; i < n1; i++)
             {
-                dim1[i] = (max[i] - min[i]) / dis1;
+                dim1[i] = Math.Max((max[i] - min[i]) / dis1, 1);
                 multiplyAccumulate1 *= dim1[i];
             }
             translate1 = (int)Math.Ceiling(multiplyAccumulate1);
