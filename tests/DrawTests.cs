@@ -370,6 +370,20 @@ namespace Tests
         private static void AssertCorners(IEnumerable<Point> poly, params double[] xy) =>
             Assert.Equal(Poly(xy).Select(p => (p.mX, p.mY)).OrderBy(p => p), poly.Select(p => (Math.Round(p.mX, 6), Math.Round(p.mY, 6))).OrderBy(p => p));
 
+        [Fact]
+        public void Project_PolylineOfTheSelection_FlattenedOntoThePlaneLikeLinesAndCircles()
+        {
+            Clouds.SignIn(cloud);
+            Document doc = NewDrawing();
+            var random = new Random(1);
+            for (int i = 0; i < 200; i++) // a front section: thin in y
+                Append(doc, new DBPoint(new Point3d(random.NextDouble() * 6000, 1000 + random.NextDouble() * 100, random.NextDouble() * 2800)));
+            var poly = new Polyline { Elevation = 500 };
+            foreach (var p in new[] { new Point2d(0, 1040), new Point2d(3000, 1090), new Point2d(6000, 1050) }) poly.AddVertexAt(poly.NumberOfVertices, p, 0, 0, 0);
+            var circle = new Circle(new Point3d(1500, 1080, 1400), Vector3d.ZAxis, 300);
+            Append(doc, poly, circle);
+            Editor.Input.Add("all");
+
             Encap.ProjectRibBtnClick();
 
             Assert.Equal(new[] { new Point3d(0, 0, 500), new Point3d(3000, 0, 500), new Point3d(6000, 0, 500) },

@@ -52,7 +52,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 case Circle c: P(10, c.Center); G(40, c.Radius); break;
                 case Arc a: P(10, a.Center); G(40, a.Radius); G(50, a.StartAngle * 180 / Math.PI); G(51, a.EndAngle * 180 / Math.PI); break;
                 case Polyline pl:
-                    G(90, pl.NumberOfVertices); G(70, pl.Closed ? 1 : 0); G(38, pl.Elevation);
+                    G(90, pl.NumberOfVertices); G(70, pl.Closed ? 1 : 0); G(38, pl.Elevation); P(210, Point3d.Origin + pl.Normal);
                     foreach (var v in pl.Vertices) { G(10, v.X); G(20, v.Y); }
                     break;
                 case Polyline3d p3:
@@ -151,7 +151,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 case "INSERT": return Blocks.Has(Str(g, 2)) ? new BlockReference(Pt(g, 10), Blocks[Str(g, 2)]) { Rotation = Num(g, 50, 0) * Math.PI / 180 } : null;
                 case "DIMENSION": return new AlignedDimension(Pt(g, 13), Pt(g, 14), Pt(g, 10), Str(g, 1) ?? "", ObjectId.Null);
                 case "LWPOLYLINE":
-                    var pl = new Polyline { Closed = ((int)Num(g, 70, 0) & 1) == 1, Elevation = Num(g, 38, 0) };
+                    var pl = new Polyline { Closed = ((int)Num(g, 70, 0) & 1) == 1, Elevation = Num(g, 38, 0), Normal = new Vector3d(Num(g, 210, 0), Num(g, 220, 0), Num(g, 230, 1)) };
                     var xs = g.Where(p => p.code == 10).Select(p => D(p.value)).ToList();
                     var ys = g.Where(p => p.code == 20).Select(p => D(p.value)).ToList();
                     for (int i = 0; i < xs.Count; i++) pl.AddVertexAt(i, new Point2d(xs[i], ys[i]), 0, 0, 0);

@@ -79,12 +79,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly List<Point2d> Vertices = new List<Point2d>();
         public double Elevation { get; set; }
+        public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public int NumberOfVertices => Vertices.Count;
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth) => Vertices.Insert(index, pt);
         public Point2d GetPoint2dAt(int index) => Vertices[index];
-        public Point3d GetPoint3dAt(int index) => new Point3d(Vertices[index].X, Vertices[index].Y, Elevation);
+        public Point3d GetPoint3dAt(int index) => Wcs(Vertices[index]);
         public void SetPointAt(int index, Point2d pt) => Vertices[index] = pt;
-        internal override IEnumerable<Point3d> Points => Vertices.Select(v => new Point3d(v.X, v.Y, Elevation));
+        internal override IEnumerable<Point3d> Points => Vertices.Select(Wcs);
+        // vertices and elevation are in the plane of Normal (DXF's arbitrary axis rule; x, y, Elevation for the z normal)
+        private Point3d Wcs(Point2d v)
+        {
+            Vector3d ax = (Math.Abs(Normal.X) < 1.0 / 64 && Math.Abs(Normal.Y) < 1.0 / 64 ? Vector3d.YAxis : Vector3d.ZAxis).CrossProduct(Normal).GetNormal();
+            return Point3d.Origin + ax * v.X + Normal.CrossProduct(ax).GetNormal() * v.Y + Normal * Elevation;
+        }
         public override void TransformBy(Matrix3d m)
         {
             for (int i = 0; i < Vertices.Count; i++) { var p = m * GetPoint3dAt(i); Vertices[i] = new Point2d(p.X, p.Y); Elevation = p.Z; }

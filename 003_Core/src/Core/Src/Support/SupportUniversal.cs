@@ -783,11 +783,14 @@ public class SupportUniversal
                     Point3d pointi = polyline.GetPoint3dAt(i);
                     polyline.SetPointAt(i, GetProjectedPoint2d(pointi, majorIndex));
                 }
+                //GetProjectedPoint2d的坐标所在的投影平面
+                polyline.Normal = majorIndex == 0 ? Vector3d.XAxis : majorIndex == 1 ? -Vector3d.YAxis : Vector3d.ZAxis;
+                polyline.Elevation = 0;
             }
             else if (circle != null)
             {
                 circle.Center = GetProjectedPoint(circle.Center, majorIndex);
-                circle.Normal = new Vector3d(0, 0, 1);
+                circle.Normal = majorIndex == 0 ? Vector3d.XAxis : majorIndex == 1 ? Vector3d.YAxis : Vector3d.ZAxis;
             }
             else if (arc != null)
             {
