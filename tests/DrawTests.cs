@@ -391,6 +391,17 @@ namespace Tests
             Assert.Equal(new Point3d(1500, 0, 1400), circle.Center);
         }
 
+        [Fact]
+        public void AutoDrawCloud_RunTwice_TheDoorBlockHoldsOneDoor()
+        {
+            Clouds.SignIn(cloud);
+            GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum = AlgoTypeEnum.Local;
+            // a 6 x 4 x 2.8 m room with a door (x 1-1.9 m, 2.1 m high) in its south wall
+            List<double[]> room = Clouds.Room(6, 4, 2.8, 0, new[] { 1000.0, 2000, 12 }, 0.05)
+                .Where(p => !(Math.Abs(p[1] - 2000) < 1e-6 && p[0] > 1001 && p[0] < 1001.9 && p[2] < 14.1)).ToList();
+            Group group = Clouds.Import(FileTypeEnum.Las, Clouds.Las(Path.Combine(Clouds.Folder(), "door.las"), room, 0));
+            Encap.RotateRibBtnClick();
+
             Encap.AutoDrawCloudRibBtnClick();
             Encap.AutoDrawCloudRibBtnClick();
 
@@ -399,6 +410,12 @@ namespace Tests
             Assert.Single(door.OfType<Arc>());
             Assert.Single(door.OfType<Line>());
         }
+
+        [Fact]
+        public void GetApproExt_EveryPoint_ExtentsOfThePoints()
+        {
+            Document doc = NewDrawing();
+            Append(doc, new DBPoint(new Point3d(1, 2, 3)), new DBPoint(new Point3d(4, 6, 8)));
 
             Extents3d ext = SupportDraw.GetApproExt(doc, 1, "SecPs");
 

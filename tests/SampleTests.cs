@@ -163,6 +163,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TestAutoDim_ClockwiseFromTheRightmostCorner_DimensionsOutside()
+        {
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                var ms = (BlockTableRecord)tr.GetObject(((BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead))[BlockTableRecord.ModelSpace], OpenMode.ForWrite);
+                var outline = new Polyline { Closed = true };
+                foreach (var pt in new[] { new Point2d(4000, 3000), new Point2d(4000, 0), new Point2d(0, 0), new Point2d(0, 3000) }) outline.AddVertexAt(outline.NumberOfVertices, pt, 0, 0, 0);
+                ms.AppendEntity(outline);
+                tr.Commit();
+            }
+            Run("TestAutoDim");
+            var dims = Drawn().OfType<AlignedDimension>().ToList();
+            Assert.Equal(4, dims.Count);
+            Assert.All(dims, d => Assert.True(d.DimLinePoint.X < 0 || d.DimLinePoint.X > 4000 || d.DimLinePoint.Y < 0 || d.DimLinePoint.Y > 3000, "outside: " + d.DimLinePoint.X + ", " + d.DimLinePoint.Y));
+        }
+
+        [Fact]
         public void TestM_SplitsTheViewIntoThreeViewports()
         {
             Run("TestM", "");

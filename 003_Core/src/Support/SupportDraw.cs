@@ -189,6 +189,7 @@ namespace Core.Src.Support
                                 else
                                 {
                                     btr = transaction.GetObject(blockTable[btrName_CurSeg], OpenMode.ForWrite) as BlockTableRecord;
+                                    foreach (ObjectId entId in btr) transaction.GetObject(entId, OpenMode.ForWrite).Erase();
                                 }
                                 //
                                 Point3d startPoint = vertices_LineSegs[i][0];
@@ -688,7 +689,7 @@ namespace Core.Src.Support
                         Point3d pointPrev = Point3d.Origin, pointCur = Point3d.Origin, pointNext = Point3d.Origin;
                         if (x_Max_Idx == 0)
                         {
-                            pointPrev = vertices_Poly[vertices_Poly.Count - 1];
+                            pointPrev = vertices_Poly[vertices_Poly.Count - 2];
                             pointCur = vertices_Poly[0];
                             pointNext = vertices_Poly[1];
                         }
@@ -696,7 +697,7 @@ namespace Core.Src.Support
                         {
                             pointPrev = vertices_Poly[vertices_Poly.Count - 2];
                             pointCur = vertices_Poly[vertices_Poly.Count - 1];
-                            pointNext = vertices_Poly[0];
+                            pointNext = vertices_Poly[1];
                         }
                         else
                         {
@@ -844,7 +845,7 @@ namespace Core.Src.Support
                                     {
                                         idx++;
                                         //按间隔采样点
-                                        if (idx % gap == 1)
+                                        if ((idx - 1) % gap == 0)
                                         {
                                             ext.AddPoint(line.Position);
                                         }
