@@ -423,6 +423,11 @@ namespace Tests
             Assert.Equal(new Point3d(4, 6, 8), ext.MaxPoint);
         }
 
+        [Fact]
+        public void TransformPoint_IdentityAndAScale_PointsScaled()
+        {
+            var ori = new PsInfo(new List<double> { 1, 2 }, new List<double> { 3, 4 }, new List<double> { 5, 6 }, new List<int> { 7, 7 }, new List<double> { 1, 3, 5 }, new List<double> { 2, 4, 6 });
+
             PsInfo scaled = SupportGeoSpace.TransformPoint(ori, Matrix3d.Identity, 1000);
 
             Assert.Equal(new List<double> { 1000, 2000 }, scaled.mXs);

@@ -40,7 +40,7 @@ namespace Core.Src.Support {
             return ext;
         }
         public static PsInfo TransformPoint(PsInfo ori, Matrix3d transform, double scale) {
-            if (ori.mXs.Count > 0 && transform != Matrix3d.Identity) {
+            if (ori.mXs.Count > 0 && (transform != Matrix3d.Identity || scale != 1)) {
                 List<double> newXs = new List<double>();
                 List<double> newYs = new List<double>();
                 List<double> newZs = new List<double>();
