@@ -39,9 +39,9 @@ namespace Core.Src
 
                 UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, lines);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, new List<string> { $"ThreadId: {Thread.CurrentThread.ManagedThreadId}", $"    LoadVortexCuix:{ex.Message}" });
             }
         }
 

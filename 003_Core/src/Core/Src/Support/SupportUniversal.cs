@@ -1101,6 +1101,7 @@ public class SupportUniversal
             P.StartInfo.Arguments = "-check";
             P.StartInfo.Arguments += $" \"{dll_FilePath ?? ""}\"";
             P.Start();
+            P.BeginErrorReadLine();
             P.StandardInput.AutoFlush = true;
             string output = P.StandardOutput.ReadToEnd();
             P.WaitForExit();

@@ -66,8 +66,9 @@ namespace Core.Src.Comm
                 process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                AcApplication.DocumentManager.MdiActiveDocument?.Editor.WriteMessage("Error: " + ex.Message);
             }
         }
 
