@@ -131,11 +131,8 @@ public class SupportUniversal
                             (float)data_dbl[8], (float)data_dbl[9], (float)data_dbl[10], (float)data_dbl[11],
                             (float)data_dbl[12], (float)data_dbl[13], (float)data_dbl[14], (float)data_dbl[15],
                         };
-        IntPtr intPtr = IntPtr.Zero;
-        fixed (float* realPtr = data)
-        {
-            intPtr = new IntPtr(realPtr);
-        }
+        IntPtr intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(data.Length * sizeof(float));
+        System.Runtime.InteropServices.Marshal.Copy(data, 0, intPtr, data.Length);
         return intPtr;
     }
     #endregion 
@@ -786,11 +783,14 @@ public class SupportUniversal
                     Point3d pointi = polyline.GetPoint3dAt(i);
                     polyline.SetPointAt(i, GetProjectedPoint2d(pointi, majorIndex));
                 }
+                //GetProjectedPoint2d的坐标所在的投影平面
+                polyline.Normal = majorIndex == 0 ? Vector3d.XAxis : majorIndex == 1 ? -Vector3d.YAxis : Vector3d.ZAxis;
+                polyline.Elevation = 0;
             }
             else if (circle != null)
             {
                 circle.Center = GetProjectedPoint(circle.Center, majorIndex);
-                circle.Normal = new Vector3d(0, 0, 1);
+                circle.Normal = majorIndex == 0 ? Vector3d.XAxis : majorIndex == 1 ? Vector3d.YAxis : Vector3d.ZAxis;
             }
             else if (arc != null)
             {
@@ -1006,7 +1006,7 @@ public class SupportUniversal
             multiplyAccumulate1 = 1;
             for (int i = 0; i < n1; i++)
             {
-                dim1[i] = (max[i] - min[i]) / dis1;
+                dim1[i] = Math.Max((max[i] - min[i]) / dis1, 1);
                 multiplyAccumulate1 *= dim1[i];
             }
             translate1 = (int)Math.Ceiling(multiplyAccumulate1);
@@ -1101,6 +1101,7 @@ public class SupportUniversal
             P.StartInfo.Arguments = "-check";
             P.StartInfo.Arguments += $" \"{dll_FilePath ?? ""}\"";
             P.Start();
+            P.BeginErrorReadLine();
             P.StandardInput.AutoFlush = true;
             string output = P.StandardOutput.ReadToEnd();
             P.WaitForExit();
