@@ -157,5 +157,44 @@ namespace Tests
                 Encap.mUserInfo = before;
             }
         }
+
+        [Fact]
+        public void LoginForm_SignInFails_SaysSoWithoutPasswordAndStaysOpen()
+        {
+            UserInfo before = Encap.mUserInfo;
+            Encap.mUserInfo = null;
+            string url = GlobalConfig.mDev_EnvCloudApiUrl;
+            // the user file cannot be written (a product folder without write rights): a folder stands in its place
+            string userFile = Path.Combine(GlobalFixedConfig.mRootDll_IsCoreDll_FolderPath, "LastUserInfo.json");
+            int step = 0;
+            DateTime answerBy = DateTime.MaxValue;
+            try
+            {
+                List<string> boxes = Dialogs.Run<LoginForm>(Encap.LoginRibBtnClick, form =>
+                {
+                    if (!form.Enabled && DateTime.Now < answerBy) return false; // the answer of the last sign-in not shown yet
+                    if (!form.Enabled) { form.Enabled = true; form.Close(); return true; } // no answer came: closed (a disabled form does not close)
+                    answerBy = DateTime.Now.AddSeconds(20);
+                    if (step == 0) Login(form, "1001", "not-the-password", false);
+                    else if (step == 1) { GlobalConfig.mDev_EnvCloudApiUrl = null; Login(form, "1001", "Vortex2024", false); } // no service address set
+                    else if (step == 2) { GlobalConfig.mDev_EnvCloudApiUrl = url; Directory.CreateDirectory(userFile); Login(form, "1001", "Vortex2024", false); }
+                    else form.Close();
+                    return ++step == 4;
+                });
+
+                var lang = Encap.mEncap4Lang.mLangInfo;
+                Assert.Equal(4, step);
+                Assert.DoesNotContain(boxes, box => box.Contains("not-the-password"));
+                Assert.Equal(3, boxes.Count(box => box.StartsWith($"{lang.mMsgBox_Failure}|{lang.mMsgBox_LoginState_Text} {lang.mMsgBox_Failure}\n    ")));
+                Assert.Contains("LastUserInfo.json", boxes.Last());
+                Assert.Null(Encap.mUserInfo);
+            }
+            finally
+            {
+                GlobalConfig.mDev_EnvCloudApiUrl = url;
+                if (Directory.Exists(userFile)) Directory.Delete(userFile);
+                Encap.mUserInfo = before;
+            }
+        }
     }
 }

@@ -184,7 +184,7 @@ namespace Core.Src.Verify
             }
 
             Task<String> checkTask = new Task<String>(() => CheckComm_Func(companyNo, account, password, cloudApiUrl, nextAuto));
-            Task fTask = checkTask.ContinueWith(CheckTask_Callback, TaskContinuationOptions.OnlyOnRanToCompletion);
+            Task fTask = checkTask.ContinueWith(CheckTask_Callback);
             checkTask.Start();
         }
 
@@ -195,6 +195,7 @@ namespace Core.Src.Verify
                 Saas.ApiRequest.setCloudApiUrl(cloudApiUrl);
                 resCloud = Saas.ApiRequest.login(companyNo, pwdEncrypt, account);
             } catch (Exception e) {
+                resCloud = new Saas.CloudResult<UserInfo> { result = false, errorMsg = e.Message };
             }
             if (resCloud.result) {
                 UserInfo userInfo = resCloud.data;
@@ -206,7 +207,7 @@ namespace Core.Src.Verify
                 Encap.mUserInfo = userInfo;
                 return "success";
             } else {
-                MessageBox.Show(string.Format("companyNo:{0}\naccount:{1}\npassword:{2}\ncloudApiUrl:{3}\nnextAuto:{4}\nres.result:{5}\nres.data:{6}\n", companyNo, account, password, cloudApiUrl, nextAuto, resCloud.result, resCloud.data));
+                MessageBox.Show(string.Format("companyNo:{0}\naccount:{1}\ncloudApiUrl:{2}\nnextAuto:{3}\nres.result:{4}\nres.data:{5}\n", companyNo, account, cloudApiUrl, nextAuto, resCloud.result, resCloud.data));
                 return resCloud.errorMsg;
             }
         }
@@ -224,7 +225,7 @@ namespace Core.Src.Verify
         }
 
         private void CheckTask_Callback(Task<String> checkTask) {
-            string resMsg = checkTask.Result;
+            string resMsg = checkTask.IsFaulted ? checkTask.Exception.InnerException.Message : checkTask.Result;
 
             CheckComm_Callback(resMsg);
         }
