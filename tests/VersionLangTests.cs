@@ -70,24 +70,40 @@ namespace Tests
         }
 
         [Fact]
-        public void UpgradeForm_ServiceUnreachable_SaysNothingNewer()
+        public void UpgradeForm_ServiceUnreachableOrNothingNewer_SaysWhich()
         {
-            GlobalConfig.mDev_EnvCloudApiUrl = $"http://{cloud.Host}:{CloudServerFixture.FreePort(cloud.Host)}";
-            RuntimeContext.GetInstance().mOtaInfo_CloudLatest = null;
-            string latest = null;
-            bool updateEnabled = true;
-
-            Dialogs.Run<UpgradeForm>(() => new UpgradeForm().ShowDialog(), form =>
+            string version = GlobalConfig.mVersion;
+            try
             {
-                latest = Find(form, "LatestVersionLabel").Text;
-                updateEnabled = Find(form, "UpgradeBtn").Enabled;
-                if (latest == "---") return false;
-                form.Close();
-                return true;
-            });
+                foreach (var (url, productVersion, expected) in new[] {
+                    ($"http://{cloud.Host}:{CloudServerFixture.FreePort(cloud.Host)}", version, "版本检测失败"),
+                    (cloud.Url, "V1.1.0", "当前已是最新版本") })
+                {
+                    GlobalConfig.mDev_EnvCloudApiUrl = url;
+                    GlobalConfig.mVersion = productVersion;
+                    RuntimeContext.GetInstance().mOtaInfo_CloudLatest = null;
+                    string latest = null, detail = null;
+                    bool updateEnabled = true;
 
-            Assert.Equal("当前已是最新版本", latest);
-            Assert.False(updateEnabled);
+                    Dialogs.Run<UpgradeForm>(() => new UpgradeForm().ShowDialog(), form =>
+                    {
+                        latest = Find(form, "LatestVersionLabel").Text;
+                        detail = Find(form, "DetailTextBox").Text;
+                        updateEnabled = Find(form, "UpgradeBtn").Enabled;
+                        if (latest == "---") return false;
+                        form.Close();
+                        return true;
+                    });
+
+                    Assert.Equal(expected, latest);
+                    Assert.Equal(expected == "当前已是最新版本", detail == "---");
+                    Assert.False(updateEnabled);
+                }
+            }
+            finally
+            {
+                GlobalConfig.mVersion = version;
+            }
         }
 
         [Fact]

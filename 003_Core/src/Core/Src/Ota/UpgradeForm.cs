@@ -58,6 +58,8 @@ namespace Core.Src.Ota{
             });
         }
 
+        private String mCheckErrorMsg = null;
+
         // 获取 OtaInfo
         private OtaInfo GetOtaInfo_CloudLatest(){
             try{
@@ -83,6 +85,7 @@ namespace Core.Src.Ota{
             } catch (FromServerException fse){
                 return null;
             } catch (Exception e){
+                mCheckErrorMsg = e.Message;
                 return null;
             }
         }
@@ -99,8 +102,8 @@ namespace Core.Src.Ota{
                     DetailTextBox.Text = RuntimeContext.GetInstance().mOtaInfo_CloudLatest.release_notes.Replace("\\n", "\r\n");
                 } else{
                     UpgradeBtn.Enabled = false;
-                    LatestVersionLabel.Text = "当前已是最新版本";
-                    DetailTextBox.Text = "---";
+                    LatestVersionLabel.Text = mCheckErrorMsg == null ? "当前已是最新版本" : "版本检测失败";
+                    DetailTextBox.Text = mCheckErrorMsg ?? "---";
                 }
             }
         }
