@@ -171,7 +171,7 @@ namespace Core.Src.Ota{
 
                         Thread.Sleep(2000);
                     } catch (Exception e){
-                        using (System.IO.FileStream fs = new System.IO.FileStream(@"C:\Users\Administrator\Desktop\exe.log", System.IO.FileMode.Append)){
+                        using (System.IO.FileStream fs = new System.IO.FileStream(System.IO.Path.Combine(GlobalFixedConfig.mLog_FolderPath, "exe.log"), System.IO.FileMode.Append)){
                             using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs)){
                                 sw.Write($"安装失败\n" + e.StackTrace + "\n" + e.Source + "\n" + e.Message + "\n" + toDownloadExe_FilePath);
                             }
