@@ -507,7 +507,15 @@ namespace Core.Src
             #endregion
 
             var ribCtrl = ComponentManager.Ribbon;
-            ribCtrl.Tabs.Add(ribTab);
+            if (ribCtrl == null)
+            {
+                return;
+            }
+            if (!System.Linq.Enumerable.Any(ribCtrl.Tabs, tab => tab.Id == mTabId))
+            {
+                ribCtrl.Tabs.Add(ribTab);
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.Idle += SwitchRibbon_Lang;
+            }
 
             //切换CAD用户带区的当前活动选项卡
             for (int iLoop = 0; iLoop < ribCtrl.Tabs.Count; ++iLoop)
