@@ -310,7 +310,7 @@ namespace Core.Src.Comm
             Assembly callingAssembly = Assembly.GetCallingAssembly();
 
             Assembly assemblyRes = null;
-            if (!mLoadDllsSuccess.Contains(args.Name) && !mLoadDllsFail.Contains(args.Name))
+            if (!mLoadDllsFail.Contains(args.Name))
             {
                 AssemblyName assemblyName = new AssemblyName(args.Name);
 
@@ -336,7 +336,7 @@ namespace Core.Src.Comm
                 List<string> logContents = new List<string> { string.Format("ThreadId: {0}", Thread.CurrentThread.ManagedThreadId) };
                 if (assemblyRes != null)
                 {
-                    mLoadDllsSuccess.Add(args.Name);
+                    if (!mLoadDllsSuccess.Contains(args.Name)) mLoadDllsSuccess.Add(args.Name);
                     logContents.Add(string.Format($"mLoadSuccessDlls:"));
                     logContents.AddRange(mLoadDllsSuccess);
                     logContents.Add(string.Format($"========"));
