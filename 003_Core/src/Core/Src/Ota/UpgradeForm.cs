@@ -58,6 +58,8 @@ namespace Core.Src.Ota{
             });
         }
 
+        private String mCheckErrorMsg = null;
+
         // 获取 OtaInfo
         private OtaInfo GetOtaInfo_CloudLatest(){
             try{
@@ -83,6 +85,7 @@ namespace Core.Src.Ota{
             } catch (FromServerException fse){
                 return null;
             } catch (Exception e){
+                mCheckErrorMsg = e.Message;
                 return null;
             }
         }
@@ -99,8 +102,8 @@ namespace Core.Src.Ota{
                     DetailTextBox.Text = RuntimeContext.GetInstance().mOtaInfo_CloudLatest.release_notes.Replace("\\n", "\r\n");
                 } else{
                     UpgradeBtn.Enabled = false;
-                    LatestVersionLabel.Text = "当前已是最新版本";
-                    DetailTextBox.Text = "---";
+                    LatestVersionLabel.Text = mCheckErrorMsg == null ? "当前已是最新版本" : "版本检测失败";
+                    DetailTextBox.Text = mCheckErrorMsg ?? "---";
                 }
             }
         }
@@ -168,7 +171,7 @@ namespace Core.Src.Ota{
 
                         Thread.Sleep(2000);
                     } catch (Exception e){
-                        using (System.IO.FileStream fs = new System.IO.FileStream(@"C:\Users\Administrator\Desktop\exe.log", System.IO.FileMode.Append)){
+                        using (System.IO.FileStream fs = new System.IO.FileStream(System.IO.Path.Combine(GlobalFixedConfig.mLog_FolderPath, "exe.log"), System.IO.FileMode.Append)){
                             using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs)){
                                 sw.Write($"安装失败\n" + e.StackTrace + "\n" + e.Source + "\n" + e.Message + "\n" + toDownloadExe_FilePath);
                             }
