@@ -213,7 +213,7 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open))
+            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader l_inputStream = new StreamReader(l_streamReader))
                 {
@@ -276,7 +276,7 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open))
+            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader l_inputStream = new StreamReader(l_streamReader))
                 {

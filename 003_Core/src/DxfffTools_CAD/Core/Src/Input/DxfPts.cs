@@ -156,7 +156,7 @@ namespace Core.Src.Input
             double[] min = new double[3] { Double.NaN, Double.NaN, Double.NaN };
             double[] max = new double[3] { Double.NaN, Double.NaN, Double.NaN };
 
-            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader reader = new StreamReader(fs))
                 {
@@ -201,7 +201,7 @@ namespace Core.Src.Input
 
             Extents3d ext = new Extents3d();
 
-            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader reader = new StreamReader(fs))
                 {
