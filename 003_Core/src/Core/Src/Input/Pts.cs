@@ -5,6 +5,7 @@ using Core.Src.Log;
 using Core.Src.Support;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -220,7 +221,7 @@ namespace Core.Src.Input
                     string l_readLine = l_inputStream.ReadLine();
                     if (l_readLine != null)
                     {
-                        string[] l_split = l_readLine.Split(' ');
+                        string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (l_split.Length == 1)
                         {
                             if (!int.TryParse(l_split[0], out l_size))
@@ -290,16 +291,16 @@ namespace Core.Src.Input
                             {
                                 if (l_hindex != 0)
                                 {
-                                    string[] l_split = l_readLine.Split(' ');
+                                    string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
                                     {
                                         l_split = l_readLine.Split('\t');
                                     }
                                     if (l_split.Length >= 3)
                                     {
-                                        var l_x = double.Parse(l_split[0]);
-                                        var l_y = double.Parse(l_split[1]);
-                                        var l_z = double.Parse(l_split[2]);
+                                        var l_x = double.Parse(l_split[0], CultureInfo.InvariantCulture);
+                                        var l_y = double.Parse(l_split[1], CultureInfo.InvariantCulture);
+                                        var l_z = double.Parse(l_split[2], CultureInfo.InvariantCulture);
 
                                         l_xs.Add(l_x);
                                         l_ys.Add(l_y);
@@ -309,11 +310,11 @@ namespace Core.Src.Input
                                     }
                                     if (l_split.Length >= 4)
                                     {
-                                        var l_i = (int)(double.Parse(l_split[3]));
+                                        var l_i = (int)(double.Parse(l_split[3], CultureInfo.InvariantCulture));
 
                                         l_is.Add(l_i);
                                     }
-                                    else
+                                    else if (l_split.Length >= 3)
                                     {
                                         l_is.Add(1);
                                     }
@@ -332,16 +333,16 @@ namespace Core.Src.Input
                             {
                                 if (l_hindex % gap == 1)
                                 {
-                                    string[] l_split = l_readLine.Split(' ');
+                                    string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
                                     {
                                         l_split = l_readLine.Split('\t');
                                     }
                                     if (l_split.Length >= 3)
                                     {
-                                        var l_x = double.Parse(l_split[0]);
-                                        var l_y = double.Parse(l_split[1]);
-                                        var l_z = double.Parse(l_split[2]);
+                                        var l_x = double.Parse(l_split[0], CultureInfo.InvariantCulture);
+                                        var l_y = double.Parse(l_split[1], CultureInfo.InvariantCulture);
+                                        var l_z = double.Parse(l_split[2], CultureInfo.InvariantCulture);
 
                                         l_xs.Add(l_x);
                                         l_ys.Add(l_y);
@@ -351,11 +352,11 @@ namespace Core.Src.Input
                                     }
                                     if (l_split.Length >= 4)
                                     {
-                                        var l_i = (int)(double.Parse(l_split[3]));
+                                        var l_i = (int)(double.Parse(l_split[3], CultureInfo.InvariantCulture));
 
                                         l_is.Add(l_i);
                                     }
-                                    else
+                                    else if (l_split.Length >= 3)
                                     {
                                         l_is.Add(1);
                                     }

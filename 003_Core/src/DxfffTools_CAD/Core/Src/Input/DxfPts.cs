@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.IO;
 
@@ -163,7 +164,7 @@ namespace Core.Src.Input
                     string str = reader.ReadLine();
                     if (str != null)
                     {
-                        string[] dataSplits = str.Split(' ');
+                        string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (dataSplits.Length == 1)
                         {
                             if (!Int32.TryParse(dataSplits[0], out psSize))
@@ -214,15 +215,15 @@ namespace Core.Src.Input
                             string str = reader.ReadLine();
                             if (str != null && line != 0)
                             {
-                                string[] dataSplits = str.Split(' ');
+                                string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (dataSplits.Length < 3)
                                     dataSplits = str.Split('\t');
 
                                 if (dataSplits.Length >= 3)
                                 {
-                                    double x_ = Double.Parse(dataSplits[0]);
-                                    double y_ = Double.Parse(dataSplits[1]);
-                                    double z_ = Double.Parse(dataSplits[2]);
+                                    double x_ = Double.Parse(dataSplits[0], CultureInfo.InvariantCulture);
+                                    double y_ = Double.Parse(dataSplits[1], CultureInfo.InvariantCulture);
+                                    double z_ = Double.Parse(dataSplits[2], CultureInfo.InvariantCulture);
                                     x.Add(x_);
                                     y.Add(y_);
                                     z.Add(z_);
@@ -232,10 +233,10 @@ namespace Core.Src.Input
 
                                 if (dataSplits.Length >= 4)
                                 {
-                                    int s = (int)Double.Parse(dataSplits[3]);
+                                    int s = (int)Double.Parse(dataSplits[3], CultureInfo.InvariantCulture);
                                     ss.Add(s);
                                 }
-                                else
+                                else if (dataSplits.Length >= 3)
                                 {
                                     ss.Add(1);
                                 }
@@ -250,14 +251,14 @@ namespace Core.Src.Input
                             string str = reader.ReadLine();
                             if (str != null && line % gap == 1)
                             {
-                                string[] dataSplits = str.Split(' ');
+                                string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (dataSplits.Length < 3)
                                     dataSplits = str.Split('\t');
                                 if (dataSplits.Length >= 3)
                                 {
-                                    double x_ = Double.Parse(dataSplits[0]);
-                                    double y_ = Double.Parse(dataSplits[1]);
-                                    double z_ = Double.Parse(dataSplits[2]);
+                                    double x_ = Double.Parse(dataSplits[0], CultureInfo.InvariantCulture);
+                                    double y_ = Double.Parse(dataSplits[1], CultureInfo.InvariantCulture);
+                                    double z_ = Double.Parse(dataSplits[2], CultureInfo.InvariantCulture);
                                     x.Add(x_);
                                     y.Add(y_);
                                     z.Add(z_);
@@ -266,10 +267,10 @@ namespace Core.Src.Input
                                 }
                                 if (dataSplits.Length >= 4)
                                 {
-                                    int s = (int)Double.Parse(dataSplits[3]);
+                                    int s = (int)Double.Parse(dataSplits[3], CultureInfo.InvariantCulture);
                                     ss.Add(s);
                                 }
-                                else
+                                else if (dataSplits.Length >= 3)
                                 {
                                     ss.Add(1);
                                 }
