@@ -143,7 +143,20 @@ namespace Core.Src.Input
             }
 
             // 完成异步操作
-            ((Task)asyncResult).GetAwaiter().GetResult();
+            try
+            {
+                ((Task)asyncResult).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                // 读取失败：回到读取前的状态，并记录异常
+                if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, new List<string>() { string.Format("ex.Message:{0}\nex.StackTrace{1}", ex.Message, ex.StackTrace) });
+                return;
+            }
 
             // mState
             if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))

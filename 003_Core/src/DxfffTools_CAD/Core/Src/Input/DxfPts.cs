@@ -103,7 +103,20 @@ namespace Core.Src.Input
             }
 
             Action<SceneTypeEnum> asyncTask = (Action<SceneTypeEnum>)asyncResult.AsyncState;
-            asyncTask.EndInvoke(asyncResult);
+            try
+            {
+                asyncTask.EndInvoke(asyncResult);
+            }
+            catch (Exception ex)
+            {
+                if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                List<string> contents4Format_thd = new List<string> { String.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), System.Threading.Thread.CurrentThread.ManagedThreadId), String.Format("ex.Message:{0}\nex.StackTrace{1}", ex.Message, ex.StackTrace) };
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, contents4Format_thd);
+                return;
+            }
 
             if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
             {

@@ -189,7 +189,20 @@ namespace Core.Src.Input
             // 检索执行的异步任务并等待其结束
             Task task = (Task)asyncResult;
 
-            task.GetAwaiter().GetResult();
+            try
+            {
+                task.GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                // 读取失败：回到读取前的状态，并记录异常
+                if (this.mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    this.mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, new List<string> { $"ex.Message:{ex.Message}\nex.StackTrace{ex.StackTrace}" });
+                return;
+            }
 
             // 如果Las状态为：PsWhole_Reading；说明程序正常；因此设置“读取完成”
             if (this.mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
