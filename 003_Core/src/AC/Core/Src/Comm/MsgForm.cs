@@ -68,8 +68,8 @@ public class MsgForm : Form
         mMain_Task = _main_Task;
         mCheck_CancelTokenSource = new CancellationTokenSource();
         mCheck_Task = new Task(Loop4Check, mCheck_CancelTokenSource.Token);
-        mCheck_Task.Start();
         mLast_Time2Log = DateTime.Now;
+        mCheck_Task.Start();
     }
 
     public void Loop4Check()
@@ -182,12 +182,12 @@ public class MsgForm : Form
 
     private void MsgForm_FormClosed(object sender, FormClosedEventArgs e)
     {
+        if (mCheck_Task != null && mCheck_Task.Status == TaskStatus.Running)
+        {
+            mCheck_CancelTokenSource.Cancel();
+        }
         if (e.CloseReason == CloseReason.ApplicationExitCall)
         {
-            if (mCheck_Task != null && mCheck_Task.Status == TaskStatus.Running)
-            {
-                mCheck_CancelTokenSource.Cancel();
-            }
             if (mMain_Task != null && mMain_Task.Status == TaskStatus.Running)
             {
                 mMain_CancelTokenSource.Cancel();
