@@ -73,6 +73,10 @@ namespace Core.Src.Input
 
         ~Metadata_Pdal()
         {
+            if (this.mReader != IntPtr.Zero)
+            {
+                NativeMethods_Pdal.LAS_Destroy(this.mReader, this.mHeader);
+            }
             // 清除的时候不需要执行下面几行代码
             this.mLas_FilePath = null;
             this.mReader = IntPtr.Zero;
@@ -116,6 +120,12 @@ namespace Core.Src.Input
             if (disposing)
             {
                 GC.WaitForPendingFinalizers();
+                if (mMetadata != null && mMetadata.mReader != IntPtr.Zero)
+                {
+                    NativeMethods_Pdal.LAS_Destroy(mMetadata.mReader, mMetadata.mHeader);
+                    mMetadata.mReader = IntPtr.Zero;
+                    mMetadata.mHeader = IntPtr.Zero;
+                }
             }
         }
 
