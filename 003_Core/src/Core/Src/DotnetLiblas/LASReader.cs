@@ -60,9 +60,9 @@ namespace Core.Src.DotnetLiblas
     /// <summary>
     /// Las 文件头
     /// </summary>
-    public class LASHeader
+    public class LASHeader : IDisposable
     {
-        private readonly IntPtr hHeader;
+        private IntPtr hHeader;
 
         internal LASHeader(IntPtr hHeader)
         {
@@ -76,6 +76,20 @@ namespace Core.Src.DotnetLiblas
         public double GetMaxX() => NativeMethods_Liblas.LASHeader_GetMaxX(hHeader);
         public double GetMaxY() => NativeMethods_Liblas.LASHeader_GetMaxY(hHeader);
         public double GetMaxZ() => NativeMethods_Liblas.LASHeader_GetMaxZ(hHeader);
+
+        public void Dispose()
+        {
+            if (hHeader != IntPtr.Zero)
+            {
+                NativeMethods_Liblas.LASHeader_Destroy(hHeader);
+                hHeader = IntPtr.Zero;
+            }
+        }
+
+        ~LASHeader()
+        {
+            Dispose();
+        }
     }
 
     /// <summary>

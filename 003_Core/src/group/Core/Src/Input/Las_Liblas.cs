@@ -66,6 +66,11 @@ namespace Core.Src.Input
             if (disposing)
             {
                 GC.WaitForPendingFinalizers();
+                if (mMetadata != null)
+                {
+                    mMetadata.mReader.Dispose();
+                    mMetadata.mHeader.Dispose();
+                }
             }
         }
 
@@ -172,8 +177,11 @@ namespace Core.Src.Input
             {
                 logContents.Add($"this.ReadPsInfo()");
                 int gap = SupportUniversal.GetGap(sceneTypeEnum, (int)metadata.mPsSize, GlobalConfig.mDownsampleFlag_4ReadPsWhole);
-                PsInfo psInfo = this.ReadPsInfo(new LASReader(metadata.mLas_FilePath), metadata.mPsSize, gap);
-                mPsWhole = psInfo;
+                using (LASReader reader = new LASReader(metadata.mLas_FilePath))
+                {
+                    PsInfo psInfo = this.ReadPsInfo(reader, metadata.mPsSize, gap);
+                    mPsWhole = psInfo;
+                }
             }
             UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents);
         }
