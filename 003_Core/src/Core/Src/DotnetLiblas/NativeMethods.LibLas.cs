@@ -99,7 +99,7 @@ namespace Core.Src.DotnetLiblas
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ToString().GetHashCode();
         }
 
         // Compare LASGuid instances
