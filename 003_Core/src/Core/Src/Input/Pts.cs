@@ -5,6 +5,7 @@ using Core.Src.Log;
 using Core.Src.Support;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -142,7 +143,20 @@ namespace Core.Src.Input
             }
 
             // 完成异步操作
-            ((Task)asyncResult).GetAwaiter().GetResult();
+            try
+            {
+                ((Task)asyncResult).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                // 读取失败：回到读取前的状态，并记录异常
+                if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, new List<string>() { string.Format("ex.Message:{0}\nex.StackTrace{1}", ex.Message, ex.StackTrace) });
+                return;
+            }
 
             // mState
             if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
@@ -213,14 +227,14 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open))
+            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader l_inputStream = new StreamReader(l_streamReader))
                 {
                     string l_readLine = l_inputStream.ReadLine();
                     if (l_readLine != null)
                     {
-                        string[] l_split = l_readLine.Split(' ');
+                        string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (l_split.Length == 1)
                         {
                             if (!int.TryParse(l_split[0], out l_size))
@@ -276,7 +290,7 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open))
+            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader l_inputStream = new StreamReader(l_streamReader))
                 {
@@ -290,16 +304,16 @@ namespace Core.Src.Input
                             {
                                 if (l_hindex != 0)
                                 {
-                                    string[] l_split = l_readLine.Split(' ');
+                                    string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
                                     {
                                         l_split = l_readLine.Split('\t');
                                     }
                                     if (l_split.Length >= 3)
                                     {
-                                        var l_x = double.Parse(l_split[0]);
-                                        var l_y = double.Parse(l_split[1]);
-                                        var l_z = double.Parse(l_split[2]);
+                                        var l_x = double.Parse(l_split[0], CultureInfo.InvariantCulture);
+                                        var l_y = double.Parse(l_split[1], CultureInfo.InvariantCulture);
+                                        var l_z = double.Parse(l_split[2], CultureInfo.InvariantCulture);
 
                                         l_xs.Add(l_x);
                                         l_ys.Add(l_y);
@@ -309,11 +323,11 @@ namespace Core.Src.Input
                                     }
                                     if (l_split.Length >= 4)
                                     {
-                                        var l_i = (int)(double.Parse(l_split[3]));
+                                        var l_i = (int)(double.Parse(l_split[3], CultureInfo.InvariantCulture));
 
                                         l_is.Add(l_i);
                                     }
-                                    else
+                                    else if (l_split.Length >= 3)
                                     {
                                         l_is.Add(1);
                                     }
@@ -332,16 +346,16 @@ namespace Core.Src.Input
                             {
                                 if (l_hindex % gap == 1)
                                 {
-                                    string[] l_split = l_readLine.Split(' ');
+                                    string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
                                     {
                                         l_split = l_readLine.Split('\t');
                                     }
                                     if (l_split.Length >= 3)
                                     {
-                                        var l_x = double.Parse(l_split[0]);
-                                        var l_y = double.Parse(l_split[1]);
-                                        var l_z = double.Parse(l_split[2]);
+                                        var l_x = double.Parse(l_split[0], CultureInfo.InvariantCulture);
+                                        var l_y = double.Parse(l_split[1], CultureInfo.InvariantCulture);
+                                        var l_z = double.Parse(l_split[2], CultureInfo.InvariantCulture);
 
                                         l_xs.Add(l_x);
                                         l_ys.Add(l_y);
@@ -351,11 +365,11 @@ namespace Core.Src.Input
                                     }
                                     if (l_split.Length >= 4)
                                     {
-                                        var l_i = (int)(double.Parse(l_split[3]));
+                                        var l_i = (int)(double.Parse(l_split[3], CultureInfo.InvariantCulture));
 
                                         l_is.Add(l_i);
                                     }
-                                    else
+                                    else if (l_split.Length >= 3)
                                     {
                                         l_is.Add(1);
                                     }

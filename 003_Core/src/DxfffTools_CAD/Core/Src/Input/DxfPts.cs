@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.IO;
 
@@ -102,7 +103,20 @@ namespace Core.Src.Input
             }
 
             Action<SceneTypeEnum> asyncTask = (Action<SceneTypeEnum>)asyncResult.AsyncState;
-            asyncTask.EndInvoke(asyncResult);
+            try
+            {
+                asyncTask.EndInvoke(asyncResult);
+            }
+            catch (Exception ex)
+            {
+                if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                List<string> contents4Format_thd = new List<string> { String.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), System.Threading.Thread.CurrentThread.ManagedThreadId), String.Format("ex.Message:{0}\nex.StackTrace{1}", ex.Message, ex.StackTrace) };
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, contents4Format_thd);
+                return;
+            }
 
             if (mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
             {
@@ -156,14 +170,14 @@ namespace Core.Src.Input
             double[] min = new double[3] { Double.NaN, Double.NaN, Double.NaN };
             double[] max = new double[3] { Double.NaN, Double.NaN, Double.NaN };
 
-            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader reader = new StreamReader(fs))
                 {
                     string str = reader.ReadLine();
                     if (str != null)
                     {
-                        string[] dataSplits = str.Split(' ');
+                        string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         if (dataSplits.Length == 1)
                         {
                             if (!Int32.TryParse(dataSplits[0], out psSize))
@@ -201,7 +215,7 @@ namespace Core.Src.Input
 
             Extents3d ext = new Extents3d();
 
-            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (StreamReader reader = new StreamReader(fs))
                 {
@@ -214,15 +228,15 @@ namespace Core.Src.Input
                             string str = reader.ReadLine();
                             if (str != null && line != 0)
                             {
-                                string[] dataSplits = str.Split(' ');
+                                string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (dataSplits.Length < 3)
                                     dataSplits = str.Split('\t');
 
                                 if (dataSplits.Length >= 3)
                                 {
-                                    double x_ = Double.Parse(dataSplits[0]);
-                                    double y_ = Double.Parse(dataSplits[1]);
-                                    double z_ = Double.Parse(dataSplits[2]);
+                                    double x_ = Double.Parse(dataSplits[0], CultureInfo.InvariantCulture);
+                                    double y_ = Double.Parse(dataSplits[1], CultureInfo.InvariantCulture);
+                                    double z_ = Double.Parse(dataSplits[2], CultureInfo.InvariantCulture);
                                     x.Add(x_);
                                     y.Add(y_);
                                     z.Add(z_);
@@ -232,10 +246,10 @@ namespace Core.Src.Input
 
                                 if (dataSplits.Length >= 4)
                                 {
-                                    int s = (int)Double.Parse(dataSplits[3]);
+                                    int s = (int)Double.Parse(dataSplits[3], CultureInfo.InvariantCulture);
                                     ss.Add(s);
                                 }
-                                else
+                                else if (dataSplits.Length >= 3)
                                 {
                                     ss.Add(1);
                                 }
@@ -250,14 +264,14 @@ namespace Core.Src.Input
                             string str = reader.ReadLine();
                             if (str != null && line % gap == 1)
                             {
-                                string[] dataSplits = str.Split(' ');
+                                string[] dataSplits = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (dataSplits.Length < 3)
                                     dataSplits = str.Split('\t');
                                 if (dataSplits.Length >= 3)
                                 {
-                                    double x_ = Double.Parse(dataSplits[0]);
-                                    double y_ = Double.Parse(dataSplits[1]);
-                                    double z_ = Double.Parse(dataSplits[2]);
+                                    double x_ = Double.Parse(dataSplits[0], CultureInfo.InvariantCulture);
+                                    double y_ = Double.Parse(dataSplits[1], CultureInfo.InvariantCulture);
+                                    double z_ = Double.Parse(dataSplits[2], CultureInfo.InvariantCulture);
                                     x.Add(x_);
                                     y.Add(y_);
                                     z.Add(z_);
@@ -266,10 +280,10 @@ namespace Core.Src.Input
                                 }
                                 if (dataSplits.Length >= 4)
                                 {
-                                    int s = (int)Double.Parse(dataSplits[3]);
+                                    int s = (int)Double.Parse(dataSplits[3], CultureInfo.InvariantCulture);
                                     ss.Add(s);
                                 }
-                                else
+                                else if (dataSplits.Length >= 3)
                                 {
                                     ss.Add(1);
                                 }

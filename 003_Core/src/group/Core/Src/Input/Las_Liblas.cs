@@ -66,6 +66,11 @@ namespace Core.Src.Input
             if (disposing)
             {
                 GC.WaitForPendingFinalizers();
+                if (mMetadata != null)
+                {
+                    mMetadata.mReader.Dispose();
+                    mMetadata.mHeader.Dispose();
+                }
             }
         }
 
@@ -172,8 +177,11 @@ namespace Core.Src.Input
             {
                 logContents.Add($"this.ReadPsInfo()");
                 int gap = SupportUniversal.GetGap(sceneTypeEnum, (int)metadata.mPsSize, GlobalConfig.mDownsampleFlag_4ReadPsWhole);
-                PsInfo psInfo = this.ReadPsInfo(new LASReader(metadata.mLas_FilePath), metadata.mPsSize, gap);
-                mPsWhole = psInfo;
+                using (LASReader reader = new LASReader(metadata.mLas_FilePath))
+                {
+                    PsInfo psInfo = this.ReadPsInfo(reader, metadata.mPsSize, gap);
+                    mPsWhole = psInfo;
+                }
             }
             UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents);
         }
@@ -189,7 +197,20 @@ namespace Core.Src.Input
             // 检索执行的异步任务并等待其结束
             Task task = (Task)asyncResult;
 
-            task.GetAwaiter().GetResult();
+            try
+            {
+                task.GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                // 读取失败：回到读取前的状态，并记录异常
+                if (this.mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
+                {
+                    this.mGroup.mState.SetState(StateEnum.PsPart_Displayed);
+                }
+                UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, new List<string> { $"ex.Message:{ex.Message}\nex.StackTrace{ex.StackTrace}" });
+                return;
+            }
 
             // 如果Las状态为：PsWhole_Reading；说明程序正常；因此设置“读取完成”
             if (this.mGroup.mState.IsEuqalTo(StateEnum.PsWhole_Reading))
