@@ -304,7 +304,7 @@ namespace Core.Src
             if (mGroups[groupIndex].mState.Begin_UpSet())
             {
                 float floorHeight = mGroups[groupIndex].mPsOperator_Calc.mFloorZ;
-                if (!float.IsNaN(floorHeight) && mGroups[groupIndex].mSlicePicker.mInfoSec.mMajorIndex == 2)
+                if (!float.IsNaN(floorHeight) && mGroups[groupIndex].mSlicePicker?.mInfoSec.mMajorIndex == 2)
                 {
                     mGroups[groupIndex].mSlicePicker.mInfoSec.UpdateSec_UpSetHeight(floorHeight);
                 }
@@ -375,7 +375,7 @@ namespace Core.Src
         public static void ManualUpdateRefreshEventRibBtnClick()
         {
             int groupIndex = After_Login_Init(mEncap4Lang.mLangInfo.mCAD_ManualUpdateRefreshEventRibBtn_Text, AdApplication.DocumentManager.MdiActiveDocument, null);
-            if (groupIndex < 0)
+            if (groupIndex < 0 || mGroups[groupIndex].mSlicePicker == null)
                 return;
 
             EventHandler eventHandler = new EventHandler(mGroups[groupIndex].mSlicePicker.Refresh);
@@ -392,7 +392,7 @@ namespace Core.Src
             if (groupIndex < 0)
                 return;
 
-            if (mGroups[groupIndex].mState.Begin_ConfirmOne())
+            if (mGroups[groupIndex].mSlicePicker != null && mGroups[groupIndex].mState.Begin_ConfirmOne())
             {
                 int sliceNo = SliceRecord.CalcSliceNo(mGroups[groupIndex].mSliceRecords) + 1;
                 SecData secData = mGroups[groupIndex].mSlicePicker.mInfoSec.GetSecData_ByDoc(mGroups[groupIndex].mReader.mDoc);
@@ -417,7 +417,7 @@ namespace Core.Src
             if (groupIndex < 0)
                 return;
 
-            if (mGroups[groupIndex].mState.Begin_ConfirmAll())
+            if (mGroups[groupIndex].mSlicePicker != null && mGroups[groupIndex].mState.Begin_ConfirmAll())
             {
                 Extents3d displayedSecsExt_4Loc = mGroups[groupIndex].mPsOperator_Display.mPsExt_4Loc;
                 SecData secData = mGroups[groupIndex].mSlicePicker.mInfoSec.GetSecData_SketchMap(displayedSecsExt_4Loc);
