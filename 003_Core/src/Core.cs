@@ -362,8 +362,9 @@ namespace Core.Src
                     mGroups[groupIndex].mSlicePicker.Init();
                     mGroups[groupIndex].mSlicePicker.AddOrResetSecAndVptr(majorIndex);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    _ = formMsg.Show(ex.Message, mEncap4Lang.mLangInfo.mMsgBox_Error);
                 }
             }
         }
