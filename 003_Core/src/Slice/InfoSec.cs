@@ -145,7 +145,12 @@ namespace Core.Src.Slice
                 catch(System.Exception)
                 {
                     MessageBox.Show(Encap.mEncap4Lang.mLangInfo.mMsgBox_InvalidUpSetHeight_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Warning);
+                    return;
                 }
+            }
+            else
+            {
+                return;
             }
             if((doc != null) && (IsSecNull(doc) == false))
             {
