@@ -472,21 +472,26 @@ namespace Core.Src.Slice
 
             try
             {
+                bool run_RetFlag;
                 if (mMajorIndex == 0 || mMajorIndex == 1)
                 {
-                    bool run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax, (float)mMinorMin, (float)mMinorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax, (float)mMinorMin, (float)mMinorMax);
                 }
                 else if (mMajorIndex == 2)
                 {
-                    bool run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax);
                 }
                 else
                 {
                     return false;
                 }
-                write2DXF(mHandle, mSliceTransformDxf_FilePath, true);
-                write2DXF(mHandle, mSliceOriginalDxf_FilePath, false);
+                bool write_RetFlag = run_RetFlag && write2DXF(mHandle, mSliceTransformDxf_FilePath, true)
+                    && write2DXF(mHandle, mSliceOriginalDxf_FilePath, false);
                 clear(mHandle);
+                if (!write_RetFlag)
+                {
+                    return false;
+                }
             }
             catch (Exception)
             {
