@@ -142,7 +142,7 @@ namespace Core.Src.Slice
             return dxfCombiners;
         }
 
-        public static void CombineDxfs2Dwg(List<DxfCombiner> dxfCombiners, string combineDwg_FilePath)
+        public static bool CombineDxfs2Dwg(List<DxfCombiner> dxfCombiners, string combineDwg_FilePath)
         {
             using (Database db = new Database(true, false))
             {
@@ -271,8 +271,10 @@ namespace Core.Src.Slice
                 }
                 catch (System.Exception)
                 {
+                    return false;
                 }
             }
+            return true;
         }
     }
 }

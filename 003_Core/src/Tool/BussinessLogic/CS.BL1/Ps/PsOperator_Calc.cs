@@ -403,9 +403,17 @@ namespace Core.Src.Slice
 
                 double scale4WriteDxftoDwg = 1;
                 List<DxfCombiner> dxfCombiners = DxfCombiner.GetDxfCombiners(mSliceRecords, genSliceDxf_InvokeFlags, ext, scale4WriteDxftoDwg);
-                DxfCombiner.CombineDxfs2Dwg(dxfCombiners, combineDwg_FilePath);
-
-                group.mState.SetState(StateEnum.SliceDxfs_Combined);
+                if (DxfCombiner.CombineDxfs2Dwg(dxfCombiners, combineDwg_FilePath))
+                {
+                    group.mState.SetState(StateEnum.SliceDxfs_Combined);
+                }
+                else
+                {
+                    //Undo
+                    group.mState.SetState(StateEnum.Slices_Selecting);
+                    MessageBox.Show(string.Format("{0} {1}\n{2}", Encap.mEncap4Lang.mLangInfo.mCAD_ConfirmAllRibBtn_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure, combineDwg_FilePath),
+                        Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure);
+                }
                 #endregion
             }
             if (group.mState.IsEuqalTo(StateEnum.SliceDxfs_Combined))
