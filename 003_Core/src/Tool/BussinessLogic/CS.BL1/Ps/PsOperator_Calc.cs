@@ -511,10 +511,16 @@ namespace Core.Src.Slice
 
         public void Destroy()
         {
-            if (mLoadPsWhole_Task != null && mLoadPsWhole_Task.Status == TaskStatus.Running
-                && mLoadPsWhole_CancelTokenSource != null)
+            if (mLoadPsWhole_Task != null && mLoadPsWhole_CancelTokenSource != null)
             {
                 mLoadPsWhole_CancelTokenSource.Cancel();
+                try
+                {
+                    mLoadPsWhole_Task.Wait();
+                }
+                catch (AggregateException)
+                {
+                }
             }
 
             if (mHandle != IntPtr.Zero)
