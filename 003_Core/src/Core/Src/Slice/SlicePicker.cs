@@ -113,7 +113,7 @@ namespace Core.Src.Slice
         public void Refresh(object sender, EventArgs e)
         {
             Document doc = mGroup.mReader.mDoc;
-            Database db = doc.Database;
+            Database db = doc?.Database;
             Section section = sender as Section;
             if(doc != null 
                 && (Path.GetFileName(doc.Name) == GlobalConfig.mDxf_FileName || Path.GetFileName(doc.Name).Contains(GlobalConfig.mDisplayDwg_FileNamePrefix))
