@@ -94,6 +94,7 @@ namespace Core.Src.Slice
         {
             if (doc != null)
             {
+                bool isChanged = false;
                 using (doc.LockDocument())
                 {
                     Database db_act = doc.Database;
@@ -108,12 +109,16 @@ namespace Core.Src.Slice
                                 if (SupportUniversal.IsVptrDirChanged(vptrDirEnum_Old, vptrDirEnum_New))
                                 {
                                     SetVptrAttr(null, null, vptrs[2], vptrs[2].Name, psExt_4Loc, majorIndex, vptrDirEnum_New);
-                                    doc.Editor.UpdateTiledViewportsFromDatabase();
+                                    isChanged = true;
                                 }
                             }
                         }
                         transaction.Commit();
                     }
+                }
+                if (isChanged)
+                {
+                    doc.Editor.UpdateTiledViewportsFromDatabase();
                 }
             }
         }
