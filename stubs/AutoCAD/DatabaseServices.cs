@@ -43,6 +43,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected void OnModified() => Modified?.Invoke(this, EventArgs.Empty);
         public void Erase() => Erase(true);
         public void Erase(bool erasing) { IsErased = erasing; }
+        public void UpgradeOpen() { }
         public void Dispose() { }
         public virtual DBObject Clone()
         {

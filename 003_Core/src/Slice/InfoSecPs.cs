@@ -44,7 +44,7 @@ namespace Core.Src.Slice
                                 DBPoint ps = null;
                                 try
                                 {
-                                    ps = trans.GetObject(psId, OpenMode.ForWrite) as DBPoint;
+                                    ps = trans.GetObject(psId, OpenMode.ForRead) as DBPoint;
                                 }
                                 catch(System.Exception) { }
                                 if(ps != null)
@@ -69,6 +69,7 @@ namespace Core.Src.Slice
                                     // 清除psLayerName点 
                                     else if(ps.Layer == InfoLtr.mSecPs_LtrName)
                                     {
+                                        ps.UpgradeOpen();
                                         ps.Erase();
                                     }
                                 }

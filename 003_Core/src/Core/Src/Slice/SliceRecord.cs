@@ -206,7 +206,7 @@ namespace Core.Src.Slice
                         {
                             if (acObjId != ObjectId.Null)
                             {
-                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForWrite) as Entity;
+                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForRead) as Entity;
                                 if (ent != null && ent.Layer == InfoLtr.mSliceRecord_LtrName)
                                 {
                                     Polyline3d poly = ent as Polyline3d;
@@ -214,6 +214,7 @@ namespace Core.Src.Slice
                                     DBText text = ent as DBText;
                                     if (poly != null || circle != null || text != null)
                                     {
+                                        ent.UpgradeOpen();
                                         ent.Erase();
                                     }
                                 }
