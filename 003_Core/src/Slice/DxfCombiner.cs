@@ -127,6 +127,7 @@ namespace Core.Src.Slice
                         {
                             Point3d pt = (firstMat * zai_1_pts[i1] + firstVec) * scale;
                             secPromptBd.Add(pt);
+                            if (i1 == 0) ext = new Extents3d(pt, pt);
                             ext.AddPoint(pt);
                         }
 

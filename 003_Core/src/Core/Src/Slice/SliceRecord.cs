@@ -146,6 +146,7 @@ namespace Core.Src.Slice
                         Extents3d extents = new Extents3d();
                         for (int i = 0; i < vertices_Minified.Count; i++)
                         {
+                            if (i == 0) extents = new Extents3d(vertices_Minified[i], vertices_Minified[i]);
                             extents.AddPoint(vertices_Minified[i]);
                         }
 
