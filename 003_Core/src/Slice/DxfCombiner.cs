@@ -127,6 +127,7 @@ namespace Core.Src.Slice
                         {
                             Point3d pt = (firstMat * zai_1_pts[i1] + firstVec) * scale;
                             secPromptBd.Add(pt);
+                            if (i1 == 0) ext = new Extents3d(pt, pt);
                             ext.AddPoint(pt);
                         }
 
@@ -142,7 +143,7 @@ namespace Core.Src.Slice
             return dxfCombiners;
         }
 
-        public static void CombineDxfs2Dwg(List<DxfCombiner> dxfCombiners, string combineDwg_FilePath)
+        public static bool CombineDxfs2Dwg(List<DxfCombiner> dxfCombiners, string combineDwg_FilePath)
         {
             using (Database db = new Database(true, false))
             {
@@ -271,8 +272,10 @@ namespace Core.Src.Slice
                 }
                 catch (System.Exception)
                 {
+                    return false;
                 }
             }
+            return true;
         }
     }
 }

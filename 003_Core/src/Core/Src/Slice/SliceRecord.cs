@@ -146,6 +146,7 @@ namespace Core.Src.Slice
                         Extents3d extents = new Extents3d();
                         for (int i = 0; i < vertices_Minified.Count; i++)
                         {
+                            if (i == 0) extents = new Extents3d(vertices_Minified[i], vertices_Minified[i]);
                             extents.AddPoint(vertices_Minified[i]);
                         }
 
@@ -206,7 +207,7 @@ namespace Core.Src.Slice
                         {
                             if (acObjId != ObjectId.Null)
                             {
-                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForWrite) as Entity;
+                                Entity ent = acTrans.GetObject(acObjId, OpenMode.ForRead) as Entity;
                                 if (ent != null && ent.Layer == InfoLtr.mSliceRecord_LtrName)
                                 {
                                     Polyline3d poly = ent as Polyline3d;
@@ -214,6 +215,7 @@ namespace Core.Src.Slice
                                     DBText text = ent as DBText;
                                     if (poly != null || circle != null || text != null)
                                     {
+                                        ent.UpgradeOpen();
                                         ent.Erase();
                                     }
                                 }

@@ -403,9 +403,17 @@ namespace Core.Src.Slice
 
                 double scale4WriteDxftoDwg = 1;
                 List<DxfCombiner> dxfCombiners = DxfCombiner.GetDxfCombiners(mSliceRecords, genSliceDxf_InvokeFlags, ext, scale4WriteDxftoDwg);
-                DxfCombiner.CombineDxfs2Dwg(dxfCombiners, combineDwg_FilePath);
-
-                group.mState.SetState(StateEnum.SliceDxfs_Combined);
+                if (DxfCombiner.CombineDxfs2Dwg(dxfCombiners, combineDwg_FilePath))
+                {
+                    group.mState.SetState(StateEnum.SliceDxfs_Combined);
+                }
+                else
+                {
+                    //Undo
+                    group.mState.SetState(StateEnum.Slices_Selecting);
+                    MessageBox.Show(string.Format("{0} {1}\n{2}", Encap.mEncap4Lang.mLangInfo.mCAD_ConfirmAllRibBtn_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure, combineDwg_FilePath),
+                        Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure);
+                }
                 #endregion
             }
             if (group.mState.IsEuqalTo(StateEnum.SliceDxfs_Combined))
@@ -472,21 +480,26 @@ namespace Core.Src.Slice
 
             try
             {
+                bool run_RetFlag;
                 if (mMajorIndex == 0 || mMajorIndex == 1)
                 {
-                    bool run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax, (float)mMinorMin, (float)mMinorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax, (float)mMinorMin, (float)mMinorMax);
                 }
                 else if (mMajorIndex == 2)
                 {
-                    bool run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax);
                 }
                 else
                 {
                     return false;
                 }
-                write2DXF(mHandle, mSliceTransformDxf_FilePath, true);
-                write2DXF(mHandle, mSliceOriginalDxf_FilePath, false);
+                bool write_RetFlag = run_RetFlag && write2DXF(mHandle, mSliceTransformDxf_FilePath, true)
+                    && write2DXF(mHandle, mSliceOriginalDxf_FilePath, false);
                 clear(mHandle);
+                if (!write_RetFlag)
+                {
+                    return false;
+                }
             }
             catch (Exception)
             {
@@ -498,10 +511,16 @@ namespace Core.Src.Slice
 
         public void Destroy()
         {
-            if (mLoadPsWhole_Task != null && mLoadPsWhole_Task.Status == TaskStatus.Running
-                && mLoadPsWhole_CancelTokenSource != null)
+            if (mLoadPsWhole_Task != null && mLoadPsWhole_CancelTokenSource != null)
             {
                 mLoadPsWhole_CancelTokenSource.Cancel();
+                try
+                {
+                    mLoadPsWhole_Task.Wait();
+                }
+                catch (AggregateException)
+                {
+                }
             }
 
             if (mHandle != IntPtr.Zero)
