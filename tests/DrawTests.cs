@@ -167,6 +167,59 @@ namespace Tests
             Assert.Equal(900, swing.Radius, 6);
         }
 
+        private static string XmlFile(string text)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public void Xml_PickedFileWithDeclaration_WallsDoorsWindowsOnTheirLayers()
+        {
+            Document doc = NewDrawing();
+            string xml = XmlFile("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + File.ReadAllText(Path.Combine(host.Root, "tests", "data", "room.xml")));
+
+            Answering(f => PickFile(f, xml), Encap.XmlRibBtnClick);
+
+            Assert.Equal(4, Entities(doc, "Xml_Wall").OfType<Line>().Count());
+            Assert.Equal(2, Entities(doc, "Xml_Window").OfType<Line>().Count());
+            Assert.Single(Entities(doc, "Xml_Door").OfType<Arc>());
+        }
+
+        [Fact]
+        public void Xml_AntiDiagonalWallAndWindow_DrawnEndToEndAndTheWallCutAtTheWindow()
+        {
+            Document doc = NewDrawing();
+            string xml = XmlFile("<Room><WallInfo>"
+                + "<Wall WallId=\"1\" storey=\"1\" StartX=\"0\" StartY=\"0\" EndX=\"4000\" EndY=\"0\" />"
+                + "<Wall WallId=\"2\" storey=\"1\" StartX=\"4000\" StartY=\"0\" EndX=\"0\" EndY=\"4000\" />"
+                + "<Wall WallId=\"3\" storey=\"1\" StartX=\"0\" StartY=\"4000\" EndX=\"0\" EndY=\"0\" />"
+                + "</WallInfo><WinInfo><Window HoleId=\"21\" WallId=\"2\" StartX=\"3000\" StartY=\"1000\" EndX=\"1000\" EndY=\"3000\" /></WinInfo></Room>");
+
+            Answering(f => PickFile(f, xml), Encap.XmlRibBtnClick);
+
+            Line diagonal = Entities(doc, "Xml_Wall").OfType<Line>().Single(l => l.StartPoint.X != l.EndPoint.X && l.StartPoint.Y != l.EndPoint.Y);
+            Assert.Equal(new[] { new Point3d(0, 4000, 0), new Point3d(4000, 0, 0) }, new[] { diagonal.StartPoint, diagonal.EndPoint });
+            Line window = Entities(doc, "Xml_Window").OfType<Line>().Single();
+            Assert.Equal(new[] { new Point3d(1000, 3000, 0), new Point3d(3000, 1000, 0) }, new[] { window.StartPoint, window.EndPoint });
+            var separated = new scan_match.Data.Xml(xml).separatedWalls;
+            Assert.Equal(new[] { "256", "513", "514", "768" }, separated.Select(w => w.id));
+            Assert.Equal(new[] { 4000, 1414, 1414, 4000 }, separated.Select(w => (int)w.length));
+        }
+
+        [Fact]
+        public void Xml_Read_DoorsAndWindowsCutTheirWallsWhichBoundTheRoom()
+        {
+            var xml = new scan_match.Data.Xml(Path.Combine(host.Root, "tests", "data", "room.xml"));
+
+            Assert.Equal(new[] { 0.0, 0.0, 6000, 4000 }, xml.boundingBox.min.Concat(xml.boundingBox.max));
+            Assert.Equal(new[] { "11", "22", "21", "" }, xml.walls.Select(w => string.Join(",", w.openings.Select(o => o.id))));
+            // the walls beside each opening (the wall's id times 256, plus 1, 2, ...), the fourth wall whole
+            Assert.Equal(new[] { "257", "258", "513", "514", "769", "770", "1024" }, xml.separatedWalls.Select(w => w.id));
+            Assert.Equal(new[] { 1000.0, 4100, 1200, 1600, 2000, 2500, 4000 }, xml.separatedWalls.Select(w => w.length));
+        }
+
         [Fact]
         public void Project_SelectedAll_OntoThePlaneOfThePointsThinnestExtent()
         {

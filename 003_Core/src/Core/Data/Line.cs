@@ -18,8 +18,8 @@ namespace scan_match.Data
             }
             else
             {
-                this.start = start[0] + start[1] < end[0] + end[1] ? start : end;
-                this.end = start[0] + start[1] > end[0] + end[1] ? start : end;
+                this.start = start[0] + start[1] < end[0] + end[1] || start[0] + start[1] == end[0] + end[1] && start[0] < end[0] ? start : end;
+                this.end = this.start == start ? end : start;
             }
             center = new double[] { (start[0] + end[0]) / 2.0, (start[1] + end[1]) / 2.0 };
             length = GetLength(this.start, this.end);
