@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using scan_match.Data;
@@ -123,7 +124,7 @@ namespace scan_match.Data
             {
                 if (attribute.Name != "Rx")
                     continue;
-                zRotate = (double.Parse( attribute.Value ) / 180.0) * Math.PI;
+                zRotate = (double.Parse( attribute.Value, CultureInfo.InvariantCulture ) / 180.0) * Math.PI;
                 break;
             }
         }
@@ -137,8 +138,8 @@ namespace scan_match.Data
         }
         private Line GetLineByAttrValuePairs(Dictionary<string, string> attrPairs)
         {
-            double[] wallStart = new double[] { double.Parse(attrPairs["StartX"]), double.Parse(attrPairs["StartY"]) };
-            double[] end = new double[] { double.Parse(attrPairs["EndX"]), double.Parse(attrPairs["EndY"]) };
+            double[] wallStart = new double[] { double.Parse(attrPairs["StartX"], CultureInfo.InvariantCulture), double.Parse(attrPairs["StartY"], CultureInfo.InvariantCulture) };
+            double[] end = new double[] { double.Parse(attrPairs["EndX"], CultureInfo.InvariantCulture), double.Parse(attrPairs["EndY"], CultureInfo.InvariantCulture) };
             Line line = new Line(wallStart, end);
             return line;
         }
