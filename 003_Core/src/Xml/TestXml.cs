@@ -91,12 +91,27 @@ namespace Core.Src.Xml
                     layerRecordThree.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)4); // 图层颜色设置为青色;
                     try
                     {
-                        layerTable.Add(layerRecordOne);
-                        trans.AddNewlyCreatedDBObject(layerRecordOne, true);
-                        layerTable.Add(layerRecordTwo);
-                        trans.AddNewlyCreatedDBObject(layerRecordTwo, true);
-                        layerTable.Add(layerRecordThree);
-                        trans.AddNewlyCreatedDBObject(layerRecordThree, true);
+                        if (!layerTable.Has(layerRecordOne.Name))
+                        {
+                            layerTable.Add(layerRecordOne);
+                            trans.AddNewlyCreatedDBObject(layerRecordOne, true);
+                        }
+                        else
+                            layerRecordOne.Dispose();
+                        if (!layerTable.Has(layerRecordTwo.Name))
+                        {
+                            layerTable.Add(layerRecordTwo);
+                            trans.AddNewlyCreatedDBObject(layerRecordTwo, true);
+                        }
+                        else
+                            layerRecordTwo.Dispose();
+                        if (!layerTable.Has(layerRecordThree.Name))
+                        {
+                            layerTable.Add(layerRecordThree);
+                            trans.AddNewlyCreatedDBObject(layerRecordThree, true);
+                        }
+                        else
+                            layerRecordThree.Dispose();
                     }
                     catch (System.Exception)
                     {
