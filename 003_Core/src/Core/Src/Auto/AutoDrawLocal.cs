@@ -8,6 +8,7 @@ using Core.Src.Slice;
 using Core.Src.Support;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -175,7 +176,7 @@ namespace Core.Src.Auto
                 };
                 UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, _CoreLogMsg);
 
-                AutoDrawLocal.sketch(mPlaneSegCache_FolderPath.Replace("\\", "/"), majorMin.ToString(), majorMax.ToString(), _majorChar, sliceCache_FolderPath.Replace("\\", "/"), minorMin.ToString(), minorMax.ToString());
+                AutoDrawLocal.sketch(mPlaneSegCache_FolderPath.Replace("\\", "/"), majorMin.ToString(CultureInfo.InvariantCulture), majorMax.ToString(CultureInfo.InvariantCulture), _majorChar, sliceCache_FolderPath.Replace("\\", "/"), minorMin.ToString(CultureInfo.InvariantCulture), minorMax.ToString(CultureInfo.InvariantCulture));
             }
             catch (SEHException)
             {
@@ -332,7 +333,7 @@ namespace Core.Src.Auto
                             string[] _tmpStrs_Pt = _seg[i].Split(',');
                             if (_tmpStrs_Pt.Length == 3)
                             {
-                                Point3d _pt = new Point3d(double.Parse(_tmpStrs_Pt[0]), double.Parse(_tmpStrs_Pt[1]), double.Parse(_tmpStrs_Pt[2]));
+                                Point3d _pt = new Point3d(double.Parse(_tmpStrs_Pt[0], CultureInfo.InvariantCulture), double.Parse(_tmpStrs_Pt[1], CultureInfo.InvariantCulture), double.Parse(_tmpStrs_Pt[2], CultureInfo.InvariantCulture));
                                 _vertices.Add(_pt);
                             }
                         }
