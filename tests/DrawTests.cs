@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -68,13 +69,13 @@ namespace Tests
         /// <summary>
         /// A scan of a 6 x 4 x 2.8 m room as a LAS 1.2 file (point format 0): floor and ceiling around a 0.4 m pillar, the
         /// walls with a door in the first and a window in the third, turned by 20 degrees about z and moved away from the
-        /// origin; only the first two walls (a corner, no floor) when room is false.
+        /// origin; only the first two walls (a corner, no floor) when room is false; scale times as wide and deep, as dense.
         /// </summary>
-        private static string Las(bool room)
+        private static string Las(bool room, int scale = 1)
         {
             var random = new Random(5);
             var pts = new List<double[]>();
-            for (int i = 0; room && i < 12000; i++)
+            for (int i = 0; room && i < 12000 * scale * scale; i++)
             {
                 double x = random.NextDouble() * 6, y = random.NextDouble() * 4;
                 if (Math.Abs(x - 4.5) > 0.2 || Math.Abs(y - 2.5) > 0.2) { pts.Add(new[] { x, y, 0.0 }); pts.Add(new[] { x, y, 2.8 }); }
@@ -85,7 +86,7 @@ namespace Tests
             foreach (double[] w in walls.Take(room ? 8 : 2))
             {
                 int k = Array.IndexOf(walls, w);
-                for (int i = 0; i < w[4] * 1200; i++)
+                for (int i = 0; i < w[4] * 1200 * scale; i++)
                 {
                     double t = random.NextDouble() * w[4], z = random.NextDouble() * 2.8, off = k == 0 ? 0.03 * (t / 6 - 0.5) : 0;
                     if ((k == 0 && t > 1 && t < 1.9 && z < 2.1) || (k == 2 && t > 2 && t < 3.5 && z > 0.9 && z < 2.1)) continue;
@@ -93,8 +94,8 @@ namespace Tests
                 }
             }
             double c = Math.Cos(Math.PI / 9), s = Math.Sin(Math.PI / 9);
-            return Clouds.Las(Path.Combine(Clouds.Folder(), room ? "room.las" : "corner.las"),
-                pts.Select(p => new[] { c * p[0] - s * p[1] + 1000, s * p[0] + c * p[1] + 2000, p[2] + 12 }).ToList(), 0);
+            return Clouds.Las(Path.Combine(Clouds.Folder(), (room ? "room" : "corner") + (scale > 1 ? "x" + scale : "") + ".las"),
+                pts.Select(p => new[] { (c * p[0] - s * p[1]) * scale + 1000, (s * p[0] + c * p[1]) * scale + 2000, p[2] + 12 }).ToList(), 0);
         }
 
         /// <summary>Imports a LAS cloud as a picked file is imported and squares it (RotateRibBtnClick).</summary>
@@ -269,6 +270,18 @@ namespace Tests
             Assert.Equal(2, deviations.Length);
             Assert.Equal(15, deviations.Sum(), 0);
             Assert.True(group.mState.IsEuqalTo(StateEnum.Auto_CloudDrawed));
+        }
+
+        [Fact]
+        public void AutoDrawCloud_LocalProgram_LargeRoom_ItsPreviewReadAndWallsDrawn()
+        {
+            GlobalConfig.mRootDll_IsCoreDll_AlgoTypeEnum = AlgoTypeEnum.Local;
+            Group group = ImportRotated(Las(true, 2));   // the program's preview of a 12 x 8 m plan outgrows the pipe
+
+            var run = Task.Run(() => Encap.AutoDrawCloudRibBtnClick());   // on a thread of its own, so that a run that never ends fails
+
+            Assert.True(run.Wait(TimeSpan.FromMinutes(3)), "the floor plan program ended");
+            AssertSquaredRectangle(Vertices(Entities(group.mReader.mDoc, "Wall_Ltr").Cast<Polyline3d>().Single()), 12000, 8000);
         }
 
         [Fact]

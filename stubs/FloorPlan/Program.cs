@@ -2,7 +2,8 @@
 //   floor_plan.exe "<cloud .las or .pts>" "<mat.txt: the 3x3 rotation, one row a line>"
 // It turns the cloud by the matrix, squares what is left of its main wall direction (as LineDetector does),
 // rasterizes the plan (cells of 5 cm), closes it (one dilation, one erosion) and traces the outline of the
-// largest region: the walls (each side moved to the median of the wall points beside it). Holes in the region
+// largest region: the walls (each side moved to the median of the wall points beside it); the closed plan is
+// printed on the standard output, two characters a cell, as a preview. Holes in the region
 // (pillars) become the hatched polygons. Along each wall, stretches empty at 1.2-1.8 m above the floor are
 // openings: a door when also empty at 0.3-0.8 m, else a window. Each wall of 1 m or more gets two deviations:
 // the mean offset of its points from the wall line at a quarter and three quarters of its length.
@@ -113,6 +114,8 @@ public static class Program
         var g = new bool[nx, ny];
         foreach (var p in all) g[(int)((p[0] - x0) / c), (int)((p[1] - y0) / c)] = true;
         g = Morph(Morph(g, true), false);
+        for (int j = ny - 1; j >= 0; j--)
+            Console.WriteLine(string.Concat(Enumerable.Range(0, nx).Select(i => g[i, j] ? "##" : "..")));
         var region = Largest(g);
         if (region == null) return "no outline found";
         var loops = Trace(region).Select(l => Simplify(l, 4)).ToList();

@@ -140,6 +140,7 @@ namespace Core.Src.Auto
                 floorPlanProcess.StartInfo.WorkingDirectory = directory_FilePath;
                 floorPlanProcess.StartInfo.Verb = "runas";
                 bool bRes = floorPlanProcess.Start();
+                floorPlanProcess.StandardOutput.ReadToEnd();
                 floorPlanProcess.WaitForExit();
             }
             catch (Exception e)
