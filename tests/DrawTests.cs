@@ -329,6 +329,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoDrawCloud_CloudRoute_TaskFailed_AgainUploadsTheCloudForANewTask()
+        {
+            Group group = CloudRoute(false);
+            Encap.AutoDrawCloudRibBtnClick();
+            Waiting(c => c.Count > 0);
+            string stored = Path.Combine(cloud.OssFolder, "vortex", group.mAutoDrawCloud.mUploadZip_ObjName);
+            DateTime uploaded = File.GetLastWriteTimeUtc(stored);
+
+            Encap.AutoDrawCloudRibBtnClick();
+            List<string> captions = Waiting(c => c.Count > 0);
+
+            Assert.Equal(new[] { Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure }, captions);
+            Assert.True(File.GetLastWriteTimeUtc(stored) > uploaded, "the cloud uploaded again");
+        }
+
+        [Fact]
         public void AutoDrawCloud_CloudRoute_SessionUnknown_SignInAgainShown()
         {
             Group group = CloudRoute(true);

@@ -284,6 +284,7 @@ namespace Core.Src.Auto
                     // Failure
                     else if (http_SubmitSingleTask.Item1 == TaskStateEnum.Fail)
                     {
+                        mDrawParams.mTaskId = "";
                         MessageBox.Show(string.Format("{0} {1}", Encap.mEncap4Lang.mLangInfo.mMsgBox_AutoDrawCloudState_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure), Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure);
 
                         break;
