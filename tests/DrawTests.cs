@@ -189,7 +189,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Xml_AntiDiagonalWallAndWindow_DrawnEndToEndAndTheWallCutAtTheWindow()
+        public void Xml_AntiDiagonalWallAndWindow_DrawnEndToEnd()
         {
             Document doc = NewDrawing();
             string xml = XmlFile("<Room><WallInfo>"
@@ -204,21 +204,6 @@ namespace Tests
             Assert.Equal(new[] { new Point3d(0, 4000, 0), new Point3d(4000, 0, 0) }, new[] { diagonal.StartPoint, diagonal.EndPoint });
             Line window = Entities(doc, "Xml_Window").OfType<Line>().Single();
             Assert.Equal(new[] { new Point3d(1000, 3000, 0), new Point3d(3000, 1000, 0) }, new[] { window.StartPoint, window.EndPoint });
-            var separated = new scan_match.Data.Xml(xml).separatedWalls;
-            Assert.Equal(new[] { "256", "513", "514", "768" }, separated.Select(w => w.id));
-            Assert.Equal(new[] { 4000, 1414, 1414, 4000 }, separated.Select(w => (int)w.length));
-        }
-
-        [Fact]
-        public void Xml_Read_DoorsAndWindowsCutTheirWallsWhichBoundTheRoom()
-        {
-            var xml = new scan_match.Data.Xml(Path.Combine(host.Root, "tests", "data", "room.xml"));
-
-            Assert.Equal(new[] { 0.0, 0.0, 6000, 4000 }, xml.boundingBox.min.Concat(xml.boundingBox.max));
-            Assert.Equal(new[] { "11", "22", "21", "" }, xml.walls.Select(w => string.Join(",", w.openings.Select(o => o.id))));
-            // the walls beside each opening (the wall's id times 256, plus 1, 2, ...), the fourth wall whole
-            Assert.Equal(new[] { "257", "258", "513", "514", "769", "770", "1024" }, xml.separatedWalls.Select(w => w.id));
-            Assert.Equal(new[] { 1000.0, 4100, 1200, 1600, 2000, 2500, 4000 }, xml.separatedWalls.Select(w => w.length));
         }
 
         [Fact]

@@ -48,20 +48,15 @@ namespace scan_match.Data
                         break;
                     case "DoorInfo":
                         GetDoors(node);
-                        GetOpenings(node);
                         break;
                     case "WinInfo":
                         GetWindows(node);
-                        GetOpenings(node);
                         break;
                     case "Rotate":
                         GetZRotate(node);
                         break;
                 }
             }
-            AddOpening2Wall();
-            SeparateWallByOpening();
-            GetBoundingBox();
 
         }
 
@@ -90,8 +85,6 @@ namespace scan_match.Data
             foreach (XmlNode node in openingInfo.ChildNodes)
             {
                 Dictionary<string, string> attrPairs = GetAttrPairs(node);
-                if (attrPairs.Count == 0)
-                    continue;
                 Opening opening = new Opening(attrPairs["HoleId"], GetLineByAttrValuePairs(attrPairs), wallId:attrPairs["WallId"] );
                 openings.Add(opening);
             }
@@ -241,7 +234,7 @@ namespace scan_match.Data
                 pointsSorted.Add(new MixPoint("OpeningStart", opening.start, null, opening.start[0] + opening.start[1]));
                 pointsSorted.Add(new MixPoint("OpeningEnd", opening.end, null, opening.end[0] + opening.end[1]));
             }
-            pointsSorted.Sort((x, y) => x.sum != y.sum ? x.sum.CompareTo(y.sum) : x.coordinate[0].CompareTo(y.coordinate[0]));
+            pointsSorted.Sort((x, y) => x.sum.CompareTo(y.sum));
             for (int i = 0; i < pointsSorted.Count; i++)
             {
                 if (i != pointsSorted.Count - 1)
