@@ -319,6 +319,7 @@ namespace Core.Src.Input
                                         l_ys.Add(l_y);
                                         l_zs.Add(l_z);
 
+                                        if (l_xs.Count == 1) l_extents3d = new Extents3d(new Point3d(l_x, l_y, l_z), new Point3d(l_x, l_y, l_z));
                                         l_extents3d.AddPoint(new Point3d(l_x, l_y, l_z));
                                     }
                                     if (l_split.Length >= 4)
@@ -361,6 +362,7 @@ namespace Core.Src.Input
                                         l_ys.Add(l_y);
                                         l_zs.Add(l_z);
 
+                                        if (l_xs.Count == 1) l_extents3d = new Extents3d(new Point3d(l_x, l_y, l_z), new Point3d(l_x, l_y, l_z));
                                         l_extents3d.AddPoint(new Point3d(l_x, l_y, l_z));
                                     }
                                     if (l_split.Length >= 4)

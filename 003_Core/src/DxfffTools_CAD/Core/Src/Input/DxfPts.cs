@@ -241,6 +241,7 @@ namespace Core.Src.Input
                                     y.Add(y_);
                                     z.Add(z_);
 
+                                    if (x.Count == 1) ext = new Extents3d(new Point3d(x_, y_, z_), new Point3d(x_, y_, z_));
                                     ext.AddPoint(new Point3d(x_, y_, z_));
                                 }
 
@@ -276,6 +277,7 @@ namespace Core.Src.Input
                                     y.Add(y_);
                                     z.Add(z_);
 
+                                    if (x.Count == 1) ext = new Extents3d(new Point3d(x_, y_, z_), new Point3d(x_, y_, z_));
                                     ext.AddPoint(new Point3d(x_, y_, z_));
                                 }
                                 if (dataSplits.Length >= 4)
@@ -341,6 +343,7 @@ namespace Core.Src.Input
                                         y.Add(point.Y);
                                         z.Add(point.Z);
                                         ss.Add(0);
+                                        if (x.Count == 1) { ext = new Extents3d(point, point); ext1 = new Extents3d(point1, point1); }
                                         ext.AddPoint(point);
                                         ext1.AddPoint(point1);
                                         dbPoint.Position = point1;

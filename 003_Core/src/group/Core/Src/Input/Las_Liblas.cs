@@ -331,6 +331,7 @@ namespace Core.Src.Input
                         y.Add((double)(point.Y));
                         z.Add((double)(point.Z));
                         rgb.Add(0);
+                        if (x.Count == 1) extents = new Extents3d(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)), new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
                         extents.AddPoint(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
                     }
                 }
@@ -347,6 +348,7 @@ namespace Core.Src.Input
                         y.Add((double)(point.Y));
                         z.Add((double)(point.Z));
                         rgb.Add(0);
+                        if (x.Count == 1) extents = new Extents3d(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)), new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
                         extents.AddPoint(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
                     }
                 }

@@ -368,6 +368,7 @@ namespace Core.Src.Input
                         y.Add(py);
                         z.Add(pz);
                         rgb.Add(red);
+                        if (x.Count == 1) extents = new Extents3d(new Point3d(px, py, pz), new Point3d(px, py, pz));
                         extents.AddPoint(new Point3d(px, py, pz));
                     }
                 }
@@ -386,6 +387,7 @@ namespace Core.Src.Input
                         y.Add(py);
                         z.Add(pz);
                         rgb.Add(red);
+                        if (x.Count == 1) extents = new Extents3d(new Point3d(px, py, pz), new Point3d(px, py, pz));
                         extents.AddPoint(new Point3d(px, py, pz));
                     }
                 }
