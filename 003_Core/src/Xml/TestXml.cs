@@ -91,27 +91,16 @@ namespace Core.Src.Xml
                     layerRecordThree.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)4); // 图层颜色设置为青色;
                     try
                     {
-                        if (!layerTable.Has(layerRecordOne.Name))
+                        foreach (LayerTableRecord layerRecord in new[] { layerRecordOne, layerRecordTwo, layerRecordThree })
                         {
-                            layerTable.Add(layerRecordOne);
-                            trans.AddNewlyCreatedDBObject(layerRecordOne, true);
+                            if (!layerTable.Has(layerRecord.Name))
+                            {
+                                layerTable.Add(layerRecord);
+                                trans.AddNewlyCreatedDBObject(layerRecord, true);
+                            }
+                            else
+                                layerRecord.Dispose();
                         }
-                        else
-                            layerRecordOne.Dispose();
-                        if (!layerTable.Has(layerRecordTwo.Name))
-                        {
-                            layerTable.Add(layerRecordTwo);
-                            trans.AddNewlyCreatedDBObject(layerRecordTwo, true);
-                        }
-                        else
-                            layerRecordTwo.Dispose();
-                        if (!layerTable.Has(layerRecordThree.Name))
-                        {
-                            layerTable.Add(layerRecordThree);
-                            trans.AddNewlyCreatedDBObject(layerRecordThree, true);
-                        }
-                        else
-                            layerRecordThree.Dispose();
                     }
                     catch (System.Exception)
                     {
