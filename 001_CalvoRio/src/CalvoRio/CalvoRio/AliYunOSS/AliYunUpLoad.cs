@@ -31,12 +31,6 @@ namespace DRAREVO.OSS
                                                   yunKeys.accessKeySecret,
                                                   yunKeys.securityToken
                                                   );
-                    string[] t = fileinfo.Name.Split('.');
-                    string fileSuffix = "file";
-                    if (t.Length > 1)
-                    {
-                        fileSuffix = t[t.Length - 1];
-                    }
                     string bucketName = ConfigurationManager.AppSettings["BucketName"];
                     string objectName = string.Format("lanterio/{0}/{1}_{2}.zip", companyId, taskid, CalvoRio.Saas.ApiRequest.getTimestamp());
                     ossClient.PutObject(bucketName, objectName, file);
@@ -106,12 +100,6 @@ namespace DRAREVO.OSS
                                                   yunKeys.accessKeySecret,
                                                   yunKeys.securityToken
                                                   );
-                    string[] t = fileinfo.Name.Split('.');
-                    string fileSuffix = "file";
-                    if (t.Length > 1)
-                    {
-                        fileSuffix = t[t.Length - 1];
-                    }
                     string bucketName = ConfigurationManager.AppSettings["BucketName"];
                     if (remoteFileName.Equals(string.Empty))
                     {
@@ -159,16 +147,15 @@ namespace DRAREVO.OSS
             if (!File.Exists(localFilePath))
             {
                 code = 1003;
-                OutLog.info("[SocketActions][uploadFile] file not exist:" + localFilePath);
+                OutLog.info("[AliYunUpLoad][uploadFileToOSS] file not exist:" + localFilePath);
                 return null;
             }
 
-            string key = string.Empty;
-            key = uploadModelingFileRepeat(localFilePath, remoteFileName, taskId, companyId, type, taskType, 3, isPublicRead);
+            string key = uploadModelingFileRepeat(localFilePath, remoteFileName, taskId, companyId, type, taskType, 3, isPublicRead);
             if (key == string.Empty)
             {
                 code = 1002;
-                OutLog.info("[SocketActions][uploadFile] uploadModelingFile fail:" + localFilePath);
+                OutLog.info("[AliYunUpLoad][uploadFileToOSS] uploadModelingFile fail:" + localFilePath);
                 return null;
             }
 

@@ -106,7 +106,7 @@ namespace CalvoRio
             }
             catch (Exception ex)
             {
-                OutLog.warn(ex.Message.ToString());
+                OutLog.warn(ex.Message);
             }
         }
 
@@ -247,8 +247,8 @@ namespace CalvoRio
             }
             catch (Exception ex)
             {
-                OutLog.warn("[IOHelper][readFile] path:" + path);
-                OutLog.warn("[IOHelper][readFile] error:" + ex.Message);
+                OutLog.warn("[IOHelper][ReadFileViaBase64Str] path:" + path);
+                OutLog.warn("[IOHelper][ReadFileViaBase64Str] error:" + ex.Message);
             }
             return null;
         }
