@@ -146,12 +146,12 @@ namespace ExtLib.Src
         {
             // 3) 写参数到日志
             List<string> paramsLog = new List<string>() { string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId) };
-            System.Reflection.MemberInfo[] members2 = typeof(InstallConfig).GetMembers();
-            for (int i_mem = 0; i_mem < members2.Length; i_mem++)
+            System.Reflection.MemberInfo[] members = typeof(InstallConfig).GetMembers();
+            for (int i_mem = 0; i_mem < members.Length; i_mem++)
             {
-                if (members2[i_mem] != null)
+                if (members[i_mem] != null)
                 {
-                    if (members2[i_mem] is System.Reflection.FieldInfo fieldInfo)
+                    if (members[i_mem] is System.Reflection.FieldInfo fieldInfo)
                     {
                         string fieldName = fieldInfo.Name;
                         string fieldValue = fieldInfo.GetValue(null)?.ToString();

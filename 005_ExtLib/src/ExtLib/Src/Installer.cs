@@ -75,7 +75,7 @@ namespace ExtLib.Src
 
                 List<string> output2LogStr = new List<string>()
                 {
-                    string.Format(">>>>========>>>> Installer.OnAfterInstall() Start <<<<========<<<<", Array.Empty<object>()),
+                    string.Format(">>>>========>>>> Installer.OnAfterInstall() Start <<<<========<<<<"),
                     string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId),
                     string.Format("    targetDir: {0}", targetDir),
                     string.Format("    targetDirSub: {0}", targetParentDir),
@@ -113,7 +113,7 @@ namespace ExtLib.Src
                 string.Format("********>> Installer.AddSecurityControl2Folder() Start <<********"),
                 string.Format("{0}____ThreadId: {1}", DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff"), Thread.CurrentThread.ManagedThreadId),
 
-                string.Format(string.Format("folderPath:{0}", folderPath)),
+                string.Format("folderPath:{0}", folderPath),
             };
 
             // 设置文件夹路径
@@ -132,17 +132,17 @@ namespace ExtLib.Src
             try
             {
                 // 获取现有权限
-                bool isaAccessRuleModified = false;
+                bool isAccessRuleModified = false;
                 DirectorySecurity directorySecurity = dirInfo.GetAccessControl(AccessControlSections.All); // 包括所有权限信息
 
                 // 添加或修改访问规则
                 directorySecurity.ModifyAccessRule(
                     AccessControlModification.Add,      // 添加规则
                     fileSystemAccessRule,               // 访问规则
-                    out isaAccessRuleModified           // 输出是否修改成功
+                    out isAccessRuleModified           // 输出是否修改成功
                 );
 
-                if (isaAccessRuleModified)
+                if (isAccessRuleModified)
                 {
                     // 应用修改过的权限设置
                     dirInfo.SetAccessControl(directorySecurity);
@@ -155,19 +155,19 @@ namespace ExtLib.Src
             }
             catch (PrivilegeNotHeldException ex)
             {
-                output2LogStr.Add(string.Format(string.Format("当前进程缺少 SeSecurityPrivilege 权限，请在本地安全策略中手动赋权！\n{0}", ex.Message)));
+                output2LogStr.Add(string.Format("当前进程缺少 SeSecurityPrivilege 权限，请在本地安全策略中手动赋权！\n{0}", ex.Message));
             }
             catch (UnauthorizedAccessException ex)
             {
-                output2LogStr.Add(string.Format(string.Format("权限不足，请以管理员身份运行！\n{0}", ex.Message)));
+                output2LogStr.Add(string.Format("权限不足，请以管理员身份运行！\n{0}", ex.Message));
             }
             catch (IOException ex)
             {
-                output2LogStr.Add(string.Format(string.Format("目录不存在，请检查路径是否正确：\n{0}", ex.Message)));
+                output2LogStr.Add(string.Format("目录不存在，请检查路径是否正确：\n{0}", ex.Message));
             }
             catch (Exception ex)
             {
-                output2LogStr.Add(string.Format(string.Format("发生未知错误：\n{0}", ex.Message)));
+                output2LogStr.Add(string.Format("发生未知错误：\n{0}", ex.Message));
             }
 
             Logger.LogOut(output2LogStr);
@@ -258,7 +258,7 @@ namespace ExtLib.Src
                                             RegistryKey acadKey = subKey_R.OpenSubKey(subKeyName_ACAD, true);
                                             if (acadKey != null)
                                             {
-                                                RegistryKey applicationsKey = acadKey.OpenSubKey("Applications", true);
+                                                RegistryKey applicationsKey = acadKey.OpenSubKey(InstallFixedConfig.mApplications_KeyName, true);
                                                 if (applicationsKey != null)
                                                 {
                                                     result.Add(applicationsKey);
@@ -298,7 +298,7 @@ namespace ExtLib.Src
                 RegistryKey app = allApplicationsKey[i];
                 if (app != null)
                 {
-                    (string verStr, string coreDll_FilePath, string tatVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
+                    (string verStr, string coreDll_FilePath, string tarVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
 
                     AddRegKey_Autodesk(app, coreDll_FilePath, ref output2LogStr);
                 }
@@ -486,18 +486,18 @@ namespace ExtLib.Src
                                 subKey_S.Close();
                                 if (tempKey_gstarKeyPath != null)
                                 {
-                                    bool isExistRenChent = false;
+                                    bool isExistVersionKey = false;
                                     string[] subKeyNames_R = tempKey_gstarKeyPath.GetSubKeyNames();
                                     foreach (string subKeyName_R in subKeyNames_R)
                                     {
                                         if (subKeyName_R != null && subKeyName_R.StartsWith("R", StringComparison.OrdinalIgnoreCase))
                                         {
-                                            isExistRenChent = true;
+                                            isExistVersionKey = true;
                                             break;
                                         }
                                     }
 
-                                    if (isExistRenChent)
+                                    if (isExistVersionKey)
                                     {
                                         targetKey_gstarKeyPath = tempKey_gstarKeyPath;
                                         break;
@@ -531,10 +531,10 @@ namespace ExtLib.Src
                             RegistryKey curKey_zhCN = subKey_R.OpenSubKey(zhCN_KeyName, true);
                             if (curKey_zhCN != null)
                             {
-                                RegistryKey optKey_Applications = curKey_zhCN.OpenSubKey("Applications", true);
+                                RegistryKey optKey_Applications = curKey_zhCN.OpenSubKey(InstallFixedConfig.mApplications_KeyName, true);
                                 if (optKey_Applications == null)
                                 {
-                                    optKey_Applications = curKey_zhCN.CreateSubKey("Applications", true);
+                                    optKey_Applications = curKey_zhCN.CreateSubKey(InstallFixedConfig.mApplications_KeyName, true);
                                 }
 
                                 if (optKey_Applications != null)
@@ -570,25 +570,25 @@ namespace ExtLib.Src
                 RegistryKey app = allApplicationsKey[i];
                 if (app != null)
                 {
-                    (string verStr, string coreDll_FilePath, string tatVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
+                    (string verStr, string coreDll_FilePath, string tarVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
 
                     AddRegKey_Gstar(app, coreDll_FilePath, ref output2LogStr);
 
 
                     //复制cuix
-                    if (tatVortexCuix_FolderPath != "")
+                    if (tarVortexCuix_FolderPath != "")
                     {
-                        string tarVortexZhchsCuix_FilePath = Path.Combine(tatVortexCuix_FolderPath, InstallConfig.mVortexZhchsCuix_FileName);
-                        string tarVortexEnusCuix_FilePath = Path.Combine(tatVortexCuix_FolderPath, InstallConfig.mVortexEnusCuix_FileName);
+                        string tarVortexZhchsCuix_FilePath = Path.Combine(tarVortexCuix_FolderPath, InstallConfig.mVortexZhchsCuix_FileName);
+                        string tarVortexEnusCuix_FilePath = Path.Combine(tarVortexCuix_FolderPath, InstallConfig.mVortexEnusCuix_FileName);
 
                         output2LogStr.Add(string.Format("    tarVortexZhchsCuix_FilePath: {0}", tarVortexZhchsCuix_FilePath));
                         output2LogStr.Add(string.Format("    tarVortexEnusCuix_FilePath: {0}", tarVortexEnusCuix_FilePath));
 
-                        if (File.Exists(InstallConfig.mOriVortexZhchsCuix_FilePath) && Directory.Exists(tatVortexCuix_FolderPath) && !File.Exists(tarVortexZhchsCuix_FilePath))
+                        if (File.Exists(InstallConfig.mOriVortexZhchsCuix_FilePath) && Directory.Exists(tarVortexCuix_FolderPath) && !File.Exists(tarVortexZhchsCuix_FilePath))
                         {
                             File.Copy(InstallConfig.mOriVortexZhchsCuix_FilePath, tarVortexZhchsCuix_FilePath);
                         }
-                        if (File.Exists(InstallConfig.mOriVortexEnusCuix_FilePath) && Directory.Exists(tatVortexCuix_FolderPath) && !File.Exists(tarVortexEnusCuix_FilePath))
+                        if (File.Exists(InstallConfig.mOriVortexEnusCuix_FilePath) && Directory.Exists(tarVortexCuix_FolderPath) && !File.Exists(tarVortexEnusCuix_FilePath))
                         {
                             File.Copy(InstallConfig.mOriVortexEnusCuix_FilePath, tarVortexEnusCuix_FilePath);
                         }
@@ -613,16 +613,16 @@ namespace ExtLib.Src
                 RegistryKey app = allApplicationsKey[i];
                 if (app != null)
                 {
-                    (string verStr, string coreDll_FilePath, string tatVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
+                    (string verStr, string coreDll_FilePath, string tarVortexCuix_FolderPath) = GetInfoFromApplicationsKeyPath(app.Name);
 
                     DeleteRegKey_Gstar(app, ref output2LogStr);
 
 
                     //删除cuix
-                    if (tatVortexCuix_FolderPath != "")
+                    if (tarVortexCuix_FolderPath != "")
                     {
-                        string tarVortexZhchsCuix_FilePath = Path.Combine(tatVortexCuix_FolderPath, InstallConfig.mVortexZhchsCuix_FileName);
-                        string tarVortexEnusCuix_FilePath = Path.Combine(tatVortexCuix_FolderPath, InstallConfig.mVortexEnusCuix_FileName);
+                        string tarVortexZhchsCuix_FilePath = Path.Combine(tarVortexCuix_FolderPath, InstallConfig.mVortexZhchsCuix_FileName);
+                        string tarVortexEnusCuix_FilePath = Path.Combine(tarVortexCuix_FolderPath, InstallConfig.mVortexEnusCuix_FileName);
 
                         output2LogStr.Add(string.Format("    tarVortexZhchsCuix_FilePath: {0}", tarVortexZhchsCuix_FilePath));
                         output2LogStr.Add(string.Format("    tarVortexEnusCuix_FilePath: {0}", tarVortexEnusCuix_FilePath));
