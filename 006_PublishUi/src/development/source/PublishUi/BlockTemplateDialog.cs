@@ -156,10 +156,10 @@ namespace Autodesk.AutoCAD.AcDxPublishUi
    {
       public void Initialize()
       {
-         System.Resources.ResourceManager cachedResourceManger = 
+         System.Resources.ResourceManager cachedResourceManager = 
                   new System.Resources.ResourceManager(typeof(PublishBlockTemplateDialog) );
 
-         string str = cachedResourceManger.GetString(
+         string str = cachedResourceManager.GetString(
                                                     "label1.AccessibleDescription",
                                                     new System.Globalization.CultureInfo(SystemObjects.DynamicLinker.ProductLcid, true));
 
