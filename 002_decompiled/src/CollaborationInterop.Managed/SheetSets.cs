@@ -68,11 +68,9 @@ namespace CollaborationInterop
       if (!ShouldEnableDSTLock)
            return;
 
-        int cookie = m_ssMgrCookie;
-      var ssMgr = m_ssMgr;
-      if (cookie != -1)
+      if (m_ssMgrCookie != -1)
       {
-        ssMgr.Unregister(cookie);
+        m_ssMgr.Unregister(m_ssMgrCookie);
         m_ssMgrCookie = -1;
       }
     }

@@ -225,7 +225,7 @@ namespace CollaborationInterop
                 return;
             }
 
-            Document doc = e.Document as Document;
+            Document doc = e.Document;
             if (null == doc || null == doc.Database ||
                 !DesktopConnectorInterop.DesktopConnectorDrive.IsFileInDrives(doc.Database.Filename))
             {
@@ -241,7 +241,7 @@ namespace CollaborationInterop
                 return;
             }
 
-            Document doc = e.Document as Document;
+            Document doc = e.Document;
             if (null == doc || null == doc.Database)
             {
                 return;
@@ -283,7 +283,7 @@ namespace CollaborationInterop
         /// <param name="e"></param>
         private static void DocumentManager_DocumentCreated_Database(object sender, Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
         {
-            Document doc = e.Document as Document;
+            Document doc = e.Document;
             if (doc != null)
             {
                 addDatabaseEventHandler(doc.Database);
@@ -776,7 +776,7 @@ namespace CollaborationInterop
             }
 
             // If there's still a tab referring to this DB, don't unlock.
-            var dwgs = AcadApp.DocumentManager as DocumentCollection;
+            var dwgs = AcadApp.DocumentManager;
             if (dwgs != null &&
                 dwgs
                     .Cast<Document>()
