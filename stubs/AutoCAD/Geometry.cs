@@ -1,6 +1,6 @@
 // Stand-in for AutoCAD's Autodesk.AutoCAD.Geometry: only the types and members the plug-in calls, with real math
 // (4x4 homogeneous row-major matrices, points transformed as column vectors: p' = M * [x y z 1]).
-// Extents3d is at the bottom, in Autodesk.AutoCAD.DatabaseServices, where the code names it (214_Core.cs).
+// Extents3d is at the bottom, in Autodesk.AutoCAD.DatabaseServices, where the code names it (Group.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
