@@ -63,8 +63,6 @@ namespace Core.Src
         [CommandMethod("LoginRibBtnClick")]
         public static void LoginRibBtnClick()
         {
-            bool isAdmin = SupportUniversal.IsAdministrator();
-
             // 点击登录按钮进行软件登录校验
             LoginForm loginForm = new LoginForm();
             mEncap4Lang.ApplyResources(loginForm);

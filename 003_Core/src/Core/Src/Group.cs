@@ -69,14 +69,14 @@ namespace Core.Src {
         /// <param name="_filePath"></param>
         public Group(FileTypeEnum _fileTypeEnum, string _filePath) {
             this.mState    = new State();
-            string __rootCache_FolderName = string.Format(
+            string rootCache_FolderName = string.Format(
                 "{0}_{1}",
                 GlobalConfig.mRootCache_FolderNamePrefix, 
                 System.IO.Path.GetFileName(_filePath).Replace('.', '_')
             );
             this.mRootCache_FolderPath = Path.Combine(
                 System.IO.Path.GetDirectoryName(_filePath), 
-                __rootCache_FolderName
+                rootCache_FolderName
             );
             if (!System.IO.Directory.Exists(mRootCache_FolderPath)) {
                 System.IO.Directory.CreateDirectory(mRootCache_FolderPath);

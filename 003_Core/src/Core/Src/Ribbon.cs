@@ -526,8 +526,8 @@ namespace Core.Src
             }
 
             // 运行日志日志记录
-            List<string> logContents1 = new() { "ThreadId: " + System.Threading.Thread.CurrentThread.ManagedThreadId, "    Create Ribbon complete." };
-            UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents1);
+            List<string> logContents = new() { "ThreadId: " + System.Threading.Thread.CurrentThread.ManagedThreadId, "    Create Ribbon complete." };
+            UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents);
         }
 
         /// <summary>
@@ -543,33 +543,33 @@ namespace Core.Src
 
         private static void SwitchRibbon_Lang(RsrcUtil rsrcUtil)
         {
-            var testCtrl = ComponentManager.Ribbon;
-            if (testCtrl != null)
+            var ribCtrl = ComponentManager.Ribbon;
+            if (ribCtrl != null)
             {
-                if (testCtrl.Tabs != null)
+                if (ribCtrl.Tabs != null)
                 {
-                    for (int iLoop = 0; iLoop < testCtrl.Tabs.Count; ++iLoop)
+                    for (int iLoop = 0; iLoop < ribCtrl.Tabs.Count; ++iLoop)
                     {
-                        RibbonTab testTab = testCtrl.Tabs[iLoop];//选项卡
+                        RibbonTab ribTab = ribCtrl.Tabs[iLoop];//选项卡
 
-                        if (testTab != null)
+                        if (ribTab != null)
                         {
-                            if ((testTab.Id != null) && (testTab.Id == mTabId))
+                            if ((ribTab.Id != null) && (ribTab.Id == mTabId))
                             {
                                 //关键在下面这句，英文版本输出英文，其它版本输出中文
                                 string newContent = "";
-                                if (testTab.Tag != null)
+                                if (ribTab.Tag != null)
                                 {
-                                    newContent = rsrcUtil.GetString(testTab.Tag.ToString());
+                                    newContent = rsrcUtil.GetString(ribTab.Tag.ToString());
                                 }
-                                else if (testTab.Id != null)
+                                else if (ribTab.Id != null)
                                 {
-                                    newContent = rsrcUtil.GetString(testTab.Id.ToString());
+                                    newContent = rsrcUtil.GetString(ribTab.Id.ToString());
                                 }
 
-                                testTab.Title = newContent.Replace("$0", Encap.mEncap4Lang.mLangInfo.mSoftwareName);
+                                ribTab.Title = newContent.Replace("$0", Encap.mEncap4Lang.mLangInfo.mSoftwareName);
 
-                                RibbonPanelCollection ribPanelCollection = testTab.Panels;
+                                RibbonPanelCollection ribPanelCollection = ribTab.Panels;
 
                                 if (ribPanelCollection != null)
                                 {
@@ -578,19 +578,19 @@ namespace Core.Src
                                         RibbonPanel curPanel = ribPanelCollection[jLoop];
                                         if (curPanel != null)
                                         {
-                                            RibbonPanelSource testPanelSrc = curPanel.Source;
-                                            if (testPanelSrc != null)
+                                            RibbonPanelSource ribPanelSrc = curPanel.Source;
+                                            if (ribPanelSrc != null)
                                             {
-                                                if (testPanelSrc.Tag != null)
+                                                if (ribPanelSrc.Tag != null)
                                                 {
-                                                    testPanelSrc.Title = rsrcUtil.GetString(testPanelSrc.Tag.ToString());
+                                                    ribPanelSrc.Title = rsrcUtil.GetString(ribPanelSrc.Tag.ToString());
                                                 }
-                                                else if (testPanelSrc.Id != null)
+                                                else if (ribPanelSrc.Id != null)
                                                 {
-                                                    testPanelSrc.Title = rsrcUtil.GetString(testPanelSrc.Id.ToString());
+                                                    ribPanelSrc.Title = rsrcUtil.GetString(ribPanelSrc.Id.ToString());
                                                 }
 
-                                                RibbonItemCollection ribItemCollection = testPanelSrc.Items;
+                                                RibbonItemCollection ribItemCollection = ribPanelSrc.Items;
 
                                                 if (ribItemCollection != null)
                                                 {

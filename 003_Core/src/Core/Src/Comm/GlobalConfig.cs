@@ -109,13 +109,13 @@ namespace Core.Src.Comm
                                 if (fieldInfo.FieldType != typeof(JObject))
                                 {
                                     // 获取配置文件中，对应属性值
-                                    string mJObj_Value = fieldInfo.Name.Substring(1);
+                                    string jObj_Key = fieldInfo.Name.Substring(1);
 
                                     // 配置文件中存在对应的属性值
-                                    if (mGlobalConfig_JObj.ContainsKey(mJObj_Value))
+                                    if (mGlobalConfig_JObj.ContainsKey(jObj_Key))
                                     {
                                         // 获取配置文件中，保存的属性值
-                                        string jObj_Value = mGlobalConfig_JObj[mJObj_Value].ToString();
+                                        string jObj_Value = mGlobalConfig_JObj[jObj_Key].ToString();
                                         if (fieldInfo.FieldType == typeof(bool))
                                         {
                                             fieldInfo.SetValue(null, bool.Parse(jObj_Value));

@@ -193,17 +193,17 @@ namespace Core.Src.Comm
 
                 mRsrc_FolderPath = Path.Combine(mTool_FolerPath, "Rsrc");
 
-                string vortexCuixFolderName = "VORTEX_zhchs.cuix";
+                string vortexCuixZhchsName = "VORTEX_zhchs.cuix";
                 string vortexCuixEnusName = "VORTEX_enus.cuix";
 
                 mOri_VortexCuix_FolderPath = Path.Combine(mRsrc_FolderPath, "Cuix");
-                mOri_VortexZhchsCuix_FilePath = Path.Combine(mOri_VortexCuix_FolderPath, vortexCuixFolderName);
+                mOri_VortexZhchsCuix_FilePath = Path.Combine(mOri_VortexCuix_FolderPath, vortexCuixZhchsName);
                 mOri_VortexEnusCuix_FilePath = Path.Combine(mOri_VortexCuix_FolderPath, vortexCuixEnusName);
 
                 // 需重设
                 mMainCuix_FilePath = (string)Application.GetSystemVariable("MENUNAME");
                 mTar_VortexCuix_FolderPath = Path.GetDirectoryName(mMainCuix_FilePath);
-                mTar_VortexZhchsCuix_FilePath = Path.Combine(mTar_VortexCuix_FolderPath, vortexCuixFolderName);
+                mTar_VortexZhchsCuix_FilePath = Path.Combine(mTar_VortexCuix_FolderPath, vortexCuixZhchsName);
                 mTar_VortexEnusCuix_FilePath = Path.Combine(mTar_VortexCuix_FolderPath, vortexCuixEnusName);
 
                 mIcon_FolderPath = Path.Combine(mRsrc_FolderPath, "Icon");
@@ -251,8 +251,8 @@ namespace Core.Src.Comm
                 mDll3rd_FolderPath = Path.Combine(mTool_FolerPath, "Dll3rd");
 
                 mManaged_FolderPath = Path.Combine(mDll3rd_FolderPath, "Managed");
-                var tempCadStr = Path.GetFileName(mRootDll_IsCoreDll_FolderPath).Substring(Path.GetFileName(mRootDll_IsCoreDll_FolderPath).IndexOf("_") + 1);
-                mCad_FolderPath = Path.Combine(mManaged_FolderPath, tempCadStr);
+                var cadFolderName = Path.GetFileName(mRootDll_IsCoreDll_FolderPath).Substring(Path.GetFileName(mRootDll_IsCoreDll_FolderPath).IndexOf("_") + 1);
+                mCad_FolderPath = Path.Combine(mManaged_FolderPath, cadFolderName);
                 mCalvoRio_FolderPath = Path.Combine(mManaged_FolderPath, "CalvoRio");
 
                 mNotManaged_FolderPath = Path.Combine(mDll3rd_FolderPath, "NotManaged");
@@ -272,11 +272,11 @@ namespace Core.Src.Comm
                 mNuGet_FolderPath = Path.Combine(mDll3rd_FolderPath, "NuGet");
 
                 // 这里就地重新开辟这个新的赋值
-                if (tempCadStr == "Autodesk2018_24" || tempCadStr == "Gstar2022_23" || tempCadStr == "Gstar2024")
+                if (cadFolderName == "Autodesk2018_24" || cadFolderName == "Gstar2022_23" || cadFolderName == "Gstar2024")
                 {
                     mDotNet_FolderPath = Path.Combine(mNuGet_FolderPath, "DotNetFramework48");
                 }
-                else if (tempCadStr == "Autodesk2025")
+                else if (cadFolderName == "Autodesk2025")
                 {
                     mDotNet_FolderPath = Path.Combine(mNuGet_FolderPath, "DotNet8");
                 }
@@ -303,12 +303,6 @@ namespace Core.Src.Comm
         #region === 固定方法内容 ===
         public static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            string baseDirectory = currentDomain.BaseDirectory;
-            Assembly[] currentDomainAssemblies = currentDomain.GetAssemblies();
-            Assembly currentExecutingAssembly = Assembly.GetExecutingAssembly();
-            Assembly callingAssembly = Assembly.GetCallingAssembly();
-
             Assembly assemblyRes = null;
             if (!mLoadDllsFail.Contains(args.Name))
             {
@@ -331,24 +325,22 @@ namespace Core.Src.Comm
                     assemblyRes = Assembly.LoadFrom(dotNet_FilePath);
                 }
 
-                Assembly[] allAssemblies = currentDomain.GetAssemblies();
-
                 List<string> logContents = new List<string> { string.Format("ThreadId: {0}", Thread.CurrentThread.ManagedThreadId) };
                 if (assemblyRes != null)
                 {
                     if (!mLoadDllsSuccess.Contains(args.Name)) mLoadDllsSuccess.Add(args.Name);
-                    logContents.Add(string.Format($"mLoadSuccessDlls:"));
+                    logContents.Add("mLoadSuccessDlls:");
                     logContents.AddRange(mLoadDllsSuccess);
-                    logContents.Add(string.Format($"========"));
+                    logContents.Add("========");
                     logContents.Add(string.Format("Load assembly success:{0}", args.Name));
                     logContents.Add(string.Format("assemblyRes.FullName:{0}", assemblyRes.FullName));
                 }
                 else
                 {
                     mLoadDllsFail.Add(args.Name);
-                    logContents.Add(string.Format($"mLoadFailDlls:"));
+                    logContents.Add("mLoadFailDlls:");
                     logContents.AddRange(mLoadDllsFail);
-                    logContents.Add(string.Format($"========"));
+                    logContents.Add("========");
                     logContents.Add(string.Format("Load assembly fail:{0}", args.Name));
                     logContents.Add(string.Format("cad_FilePath:{0}", cad_FilePath));
                     logContents.Add(string.Format("calvoRio_FilePath:{0}", calvoRio_FilePath));

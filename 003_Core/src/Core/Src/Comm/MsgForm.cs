@@ -36,32 +36,32 @@ public class MsgForm : Form
         InitializeComponent();
         base.StartPosition = FormStartPosition.CenterScreen;
         base.Tag = string.Format("rsid:{0}", SupportUniversal.GetTagFromPropertyName("mMsgForm_Wait_Text"));
-        string text = "";
+        string propertyName = "";
         if (_type == MsgFormTypeEnum.Ps_Display)
         {
-            text = "mMsgForm_PromptLabel_PsDisplay_Text";
+            propertyName = "mMsgForm_PromptLabel_PsDisplay_Text";
         }
         else if (_type == MsgFormTypeEnum.Ps_Read)
         {
-            text = "mMsgForm_PromptLabel_PsRead_Text";
+            propertyName = "mMsgForm_PromptLabel_PsRead_Text";
         }
         else if (_type == MsgFormTypeEnum.Ps_Load)
         {
-            text = "mMsgForm_PromptLabel_PsLoad_Text";
+            propertyName = "mMsgForm_PromptLabel_PsLoad_Text";
         }
         else if (_type == MsgFormTypeEnum.Ps_Rotate)
         {
-            text = "mMsgForm_PromptLabel_PsRotate_Text";
+            propertyName = "mMsgForm_PromptLabel_PsRotate_Text";
         }
         else if (_type == MsgFormTypeEnum.SliceDxfs_GenCombine)
         {
-            text = "mMsgForm_PromptLabel_SliceDxfsGenCombine_Text";
+            propertyName = "mMsgForm_PromptLabel_SliceDxfsGenCombine_Text";
         }
         else if (_type == MsgFormTypeEnum.Auto_Draw)
         {
-            text = "mMsgForm_PromptLabel_AutoDraw_Text";
+            propertyName = "mMsgForm_PromptLabel_AutoDraw_Text";
         }
-        PromptLabel.Tag = string.Format("rsid:{0}", SupportUniversal.GetTagFromPropertyName(text));
+        PromptLabel.Tag = string.Format("rsid:{0}", SupportUniversal.GetTagFromPropertyName(propertyName));
         mMsgFormTypeEnum = _type;
         mGroup = _group;
         mMain_CancelTokenSource = _main_CancelTokenSource;

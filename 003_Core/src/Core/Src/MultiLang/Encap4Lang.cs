@@ -19,11 +19,11 @@ namespace Core.Src.MultiLang
             ExeConfigurationFileMap map = new ExeConfigurationFileMap();
             map.ExeConfigFilename = GlobalFixedConfig.mAppConfig_FilePath;
             Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            string lang_str1 = config.AppSettings.Settings["Language"].Value;
+            string lang_Str = config.AppSettings.Settings["Language"].Value;
 
             if (_langEnumOld == LangEnum.None)
             {
-                mLangEnum = SupportUniversal.ConvertStr2Enum_Lang(lang_str1);
+                mLangEnum = SupportUniversal.ConvertStr2Enum_Lang(lang_Str);
             }
             else
             {

@@ -20,7 +20,7 @@ namespace Core.Src.Ota
             mOnLoad = onLoad;
         }
 
-        public Boolean StartDownload(OtaInfo otaInfo, ref String errCode)
+        public Boolean StartDownload(OtaInfo otaInfo, ref String errMsg)
         {
             string taskId = Guid.NewGuid().ToString();
             string filePath = Path.Combine(GlobalFixedConfig.mUpgrade_FolderPath, Path.GetFileName(new Uri(otaInfo.download_url).LocalPath));
@@ -52,7 +52,7 @@ namespace Core.Src.Ota
             }
             catch (Exception e)
             {
-                errCode = e.Message;
+                errMsg = e.Message;
                 mToDownloadExe_FilePath = null;
                 return false;
             }

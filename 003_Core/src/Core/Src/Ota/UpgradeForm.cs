@@ -111,9 +111,9 @@ namespace Core.Src.Ota{
         private void UpgradeBtn_Click(object sender, EventArgs e){
             UpgradeBtn.Enabled = false;
             Func<String, String> func = t => {
-                String errCode = null;
+                String errMsg = null;
                 Downloader_UpgradFile downloader_UpgradFile = new Downloader_UpgradFile(OnLoad);
-                Boolean rtnValue = downloader_UpgradFile.StartDownload(RuntimeContext.GetInstance().mOtaInfo_CloudLatest, ref errCode);
+                Boolean rtnValue = downloader_UpgradFile.StartDownload(RuntimeContext.GetInstance().mOtaInfo_CloudLatest, ref errMsg);
                 EnableProgressForm(false);
                 return downloader_UpgradFile.mToDownloadExe_FilePath;
             };

@@ -51,58 +51,54 @@ namespace Core.Src.Verify
             int loginFormHeight = loginFormWidth / 7 * 5;
             this.ClientSize = new System.Drawing.Size(loginFormWidth, loginFormHeight);
             
-            var textWidth = loginFormHeight / 16;
-            var titleLabelWidth = textWidth * 5;
+            var textHeight = loginFormHeight / 16;
+            var titleLabelWidth = textHeight * 5;
             var titleLabelX = loginFormWidth / 2 - titleLabelWidth / 2;
             var titleLabelY = loginFormHeight / 21;
-            TitleLabel.Size = new System.Drawing.Size(titleLabelWidth, textWidth);
+            TitleLabel.Size = new System.Drawing.Size(titleLabelWidth, textHeight);
             TitleLabel.Location = new System.Drawing.Point(titleLabelX, titleLabelY);
 
-            var labelWidth = loginFormHeight / 8;
+            var labelHeight = loginFormHeight / 8;
             var labelX = loginFormWidth / 2;
             var labelY = loginFormHeight / 21;
             var textBoxHeight = loginFormHeight / 13;
-            var textBoxX = loginFormWidth / 3;
-            var textBoxWidth = loginFormWidth / 4 * 3;
+            var textBoxWidth = loginFormWidth / 3;
+            var textBoxX = loginFormWidth / 4 * 3;
             var textBoxY = loginFormHeight / 21;
-            CompanyNoLabel.Size = new System.Drawing.Size(labelWidth * 10, labelWidth);
+            CompanyNoLabel.Size = new System.Drawing.Size(labelHeight * 10, labelHeight);
             CompanyNoLabel.Location = new System.Drawing.Point(labelX, labelY * 7 / 2);
-            CompanyNoTextBox.Size = new System.Drawing.Size(textBoxX, textBoxHeight);
-            CompanyNoTextBox.Location = new System.Drawing.Point(textBoxWidth, textBoxY * 7 / 2);
-            AccountLabel.Size = new System.Drawing.Size(labelWidth * 10, labelWidth);
+            CompanyNoTextBox.Size = new System.Drawing.Size(textBoxWidth, textBoxHeight);
+            CompanyNoTextBox.Location = new System.Drawing.Point(textBoxX, textBoxY * 7 / 2);
+            AccountLabel.Size = new System.Drawing.Size(labelHeight * 10, labelHeight);
             AccountLabel.Location = new System.Drawing.Point(labelX, labelY * 13 / 2);
-            AccountTextBox.Size = new System.Drawing.Size(textBoxX, textBoxHeight);
-            AccountTextBox.Location = new System.Drawing.Point(textBoxWidth, textBoxY * 13 / 2);
-            PasswordLabel.Size = new System.Drawing.Size(labelWidth * 10, labelWidth);
+            AccountTextBox.Size = new System.Drawing.Size(textBoxWidth, textBoxHeight);
+            AccountTextBox.Location = new System.Drawing.Point(textBoxX, textBoxY * 13 / 2);
+            PasswordLabel.Size = new System.Drawing.Size(labelHeight * 10, labelHeight);
             PasswordLabel.Location = new System.Drawing.Point(labelX, labelY * 19 / 2);
-            PasswordTextBox.Size = new System.Drawing.Size(textBoxX, textBoxHeight);
-            PasswordTextBox.Location = new System.Drawing.Point(textBoxWidth, textBoxY * 19 / 2);
-            CloudEnvLabel.Size = new System.Drawing.Size(labelWidth * 10, labelWidth);
+            PasswordTextBox.Size = new System.Drawing.Size(textBoxWidth, textBoxHeight);
+            PasswordTextBox.Location = new System.Drawing.Point(textBoxX, textBoxY * 19 / 2);
+            CloudEnvLabel.Size = new System.Drawing.Size(labelHeight * 10, labelHeight);
             CloudEnvLabel.Location = new System.Drawing.Point(labelX, labelY * 25 / 2);
-            CloudEnvComboBox.Size = new System.Drawing.Size(textBoxX, textBoxHeight);
-            CloudEnvComboBox.Location = new System.Drawing.Point(textBoxWidth, textBoxY * 25 / 2);
+            CloudEnvComboBox.Size = new System.Drawing.Size(textBoxWidth, textBoxHeight);
+            CloudEnvComboBox.Location = new System.Drawing.Point(textBoxX, textBoxY * 25 / 2);
 
-            var itemWidth = loginFormHeight / 13;
-            var itemHeight = itemWidth * 6;
-            var itemX = loginFormWidth / 2 - itemHeight / 3;
+            var itemHeight = loginFormHeight / 13;
+            var itemWidth = itemHeight * 6;
+            var itemX = loginFormWidth / 2 - itemWidth / 3;
             var itemY = loginFormHeight / 21 * 16;
-            AutoLoginCheckBox.Size = new System.Drawing.Size(itemHeight, itemWidth);
+            AutoLoginCheckBox.Size = new System.Drawing.Size(itemWidth, itemHeight);
             AutoLoginCheckBox.Location = new System.Drawing.Point(itemX, itemY);
             
-            var btnWidth = loginFormHeight / 13;
-            var btnHeight = btnWidth * 3;
+            var btnHeight = loginFormHeight / 13;
+            var btnWidth = btnHeight * 3;
             var btnX = itemX;
             var btnY = loginFormHeight / 21 * 18;
-            LoginBtn.Size = new System.Drawing.Size(btnHeight, btnWidth);
+            LoginBtn.Size = new System.Drawing.Size(btnWidth, btnHeight);
             LoginBtn.Location = new System.Drawing.Point(btnX, btnY);
         }
 
         public void InitUserInfo()
         {
-            AppDomain domain = AppDomain.CurrentDomain;
-            string CurrentPath = domain.BaseDirectory;
-            System.Reflection.Assembly[] asmbly = domain.GetAssemblies();
-            
             UserInfo info = Encap.mUserInfo;
             UserInfo infoFile = UserInfoHelper.getLastUserInfo(Core.Src.Comm.GlobalFixedConfig.mRootDll_IsCoreDll_FolderPath);
 
