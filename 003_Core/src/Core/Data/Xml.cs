@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
-using scan_match.Data;
 
 namespace scan_match.Data
 {
@@ -144,8 +143,8 @@ namespace scan_match.Data
                 var result = walls.Where(w => opening.wallId == w.id);
                 try
                 {
-                    var walls = result.ToList()[0];
-                walls.openings.Add(opening);
+                    var wall = result.ToList()[0];
+                wall.openings.Add(opening);
                 }
                 catch(Exception e)
                 {

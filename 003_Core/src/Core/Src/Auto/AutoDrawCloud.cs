@@ -231,8 +231,8 @@ namespace Core.Src.Auto
                         List<double> xs = Encap.mGroups[groupIndex].mReader.mPsWhole.mXs;
                         List<double> ys = Encap.mGroups[groupIndex].mReader.mPsWhole.mYs;
                         List<double> zs = Encap.mGroups[groupIndex].mReader.mPsWhole.mZs;
-                        List<int> isInt = Encap.mGroups[groupIndex].mReader.mPsWhole.mIs;
-                        SupportFile.Write2Pts_XYZs(xs, ys, zs, isInt, mUpload_FilePath);
+                        List<int> intensities = Encap.mGroups[groupIndex].mReader.mPsWhole.mIs;
+                        SupportFile.Write2Pts_XYZs(xs, ys, zs, intensities, mUpload_FilePath);
                     }
                     else if (Encap.mGroups[groupIndex].mReader.mFileTypeEnum == FileTypeEnum.DxfPts)
                     {
@@ -267,29 +267,29 @@ namespace Core.Src.Auto
                 while (true)
                 {
                     Task<(TaskStateEnum, string)> task = mHttpApi.HttpQuery_Async(mDrawParams.mTaskId, Encap.mUserInfo.sessionId);
-                    (TaskStateEnum, string) http_SubmitSingleTask = task.Result;
+                    (TaskStateEnum, string) http_QueryResult = task.Result;
 
                     // Processing
-                    if (http_SubmitSingleTask.Item1 == TaskStateEnum.Processing)
+                    if (http_QueryResult.Item1 == TaskStateEnum.Processing)
                     {
                         Task.Delay(10000).Wait();
                         continue;
                     }
-                    else if (http_SubmitSingleTask.Item1 == TaskStateEnum.Finished)
+                    else if (http_QueryResult.Item1 == TaskStateEnum.Finished)
                     {
-                        algoCloudDownload_ObjName = http_SubmitSingleTask.Item2;
+                        algoCloudDownload_ObjName = http_QueryResult.Item2;
                         MessageBox.Show(string.Format("{0} {1}", Encap.mEncap4Lang.mLangInfo.mMsgBox_AutoDrawCloudState_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Success), Encap.mEncap4Lang.mLangInfo.mMsgBox_Success);
                         break;
                     }
                     // Failure
-                    else if (http_SubmitSingleTask.Item1 == TaskStateEnum.Fail)
+                    else if (http_QueryResult.Item1 == TaskStateEnum.Fail)
                     {
                         mDrawParams.mTaskId = "";
                         MessageBox.Show(string.Format("{0} {1}", Encap.mEncap4Lang.mLangInfo.mMsgBox_AutoDrawCloudState_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure), Encap.mEncap4Lang.mLangInfo.mMsgBox_Failure);
 
                         break;
                     }
-                    else if (http_SubmitSingleTask.Item1 == TaskStateEnum.ReLogin)
+                    else if (http_QueryResult.Item1 == TaskStateEnum.ReLogin)
                     {
                         MessageBox.Show(Encap.mEncap4Lang.mLangInfo.mMsgBox_ReLogin_Text, Encap.mEncap4Lang.mLangInfo.mMsgBox_Warning);
                         break;
@@ -352,7 +352,7 @@ namespace Core.Src.Auto
 
             // Draw
             List<Point3dCollection> polys = GetVertices_Polys_ByJson(mDownloadJson_FilePath, mat);
-            SupportDraw.DrawPolys(doc, polys, mAutoDrawCloud_LtrName, 2);
+            SupportDraw.DrawPolys(doc, polys, mAutoDrawCloud_LtrName, mColor_Yellow);
             if (group.mState.IsEuqalTo(StateEnum.Auto_CloudDrawing))
                 group.mState.SetState(StateEnum.Auto_CloudDrawed);
         }

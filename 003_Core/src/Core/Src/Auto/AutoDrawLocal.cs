@@ -62,19 +62,18 @@ namespace Core.Src.Auto
             string _slicesJson_FilePath = _group.mSlicePicker.mSlicesJson_FilePath;
 
             // 获取截面信息记录
-            var blockWidth_SliceRecords = (psDiagLen: 0.0, sliceRecords: new List<SliceRecord>());
-            blockWidth_SliceRecords = SliceRecord.ReadFromJson_Slice(_slicesJson_FilePath);
+            (double psDiagLen, List<SliceRecord> sliceRecords) psDiagLen_SliceRecords = SliceRecord.ReadFromJson_Slice(_slicesJson_FilePath);
 
-            double _psDiagLen = blockWidth_SliceRecords.psDiagLen;
-            List<SliceRecord> _sliceRecords = blockWidth_SliceRecords.sliceRecords;
+            double _psDiagLen = psDiagLen_SliceRecords.psDiagLen;
+            List<SliceRecord> _sliceRecords = psDiagLen_SliceRecords.sliceRecords;
 
             if (_sliceRecords.Count > 0)
             {
                 CancellationTokenSource _main_CancelTokenSource = new CancellationTokenSource();
                 Task _main_Task = new Task(() =>
                 {
-                    string _sliceCache_FolderPath_tmp = Path.GetDirectoryName(_sliceRecords[0].mSliceCache_FolderPath);
-                    string _matTxt_FilePath = Path.Combine(_sliceCache_FolderPath_tmp, GlobalConfig.mMatTxt_FileName);
+                    string _batchCache_FolderPath = Path.GetDirectoryName(_sliceRecords[0].mSliceCache_FolderPath);
+                    string _matTxt_FilePath = Path.Combine(_batchCache_FolderPath, GlobalConfig.mMatTxt_FileName);
                     Matrix3d _targetMat = Matrix3d.Identity;
                     bool _flag = SupportFile.ReadFromTxt_Mat(_matTxt_FilePath, ref _targetMat);
                     

@@ -60,10 +60,9 @@ namespace Core.Src.Slice
                     SecData secData = temp.mSecData;
                     string sliceTransformDxf_FilePath = temp.mSliceTransformDxf_FilePath;
                     string sliceTransformLog_FilePath = temp.mSliceTransformLog_FilePath;
-                    int mMajorIndex = secData.mMajorIndex;
-                    Point3dCollection mFirstSeg_SecBd = secData.mFirstSeg_SecBd;
-                    DirEnum mEyeDirEnum_SecBd = secData.mEyeDirEnum_SecBd;
-                    double mThickness_SecBd = secData.mThickness_SecBd;
+                    Point3dCollection firstSeg_SecBd = secData.mFirstSeg_SecBd;
+                    DirEnum eyeDirEnum_SecBd = secData.mEyeDirEnum_SecBd;
+                    double thickness_SecBd = secData.mThickness_SecBd;
                     Matrix3d mat = SupportUniversal.Get_MapMat(secData.mMajorIndex, secData.mEyeDirEnum_SecBd);
                     Vector3d vec = SupportUniversal.Get_TranslationVec(sliceNo, dist);
                     List<Vector3d> offsetVecs = SupportUniversal.Get_OffsetVecs_Minify(0);
@@ -121,11 +120,11 @@ namespace Core.Src.Slice
                     CircleData? secPromptCircle = null;
                     if (sliceNo > 0)
                     {
-                        Point3dCollection zai_1_pts = SupportUniversal.Calc_Vertices(mFirstSeg_SecBd, mEyeDirEnum_SecBd, mThickness_SecBd);
+                        Point3dCollection vertices_SecBd = SupportUniversal.Calc_Vertices(firstSeg_SecBd, eyeDirEnum_SecBd, thickness_SecBd);
                         Extents3d ext = new Extents3d();
-                        for (int i1 = 0; i1 < zai_1_pts.Count; i1++)
+                        for (int i1 = 0; i1 < vertices_SecBd.Count; i1++)
                         {
-                            Point3d pt = (firstMat * zai_1_pts[i1] + firstVec) * scale;
+                            Point3d pt = (firstMat * vertices_SecBd[i1] + firstVec) * scale;
                             secPromptBd.Add(pt);
                             if (i1 == 0) ext = new Extents3d(pt, pt);
                             ext.AddPoint(pt);
@@ -204,39 +203,39 @@ namespace Core.Src.Slice
                             trans.AddNewlyCreatedDBObject(dBPoint4Guide, true);
                         }
 
-                        Polyline3d pl4 = new Polyline3d(Poly3dType.SimplePoly, dxfCombiner.mSliceBd, true);
+                        Polyline3d sliceBdPoly = new Polyline3d(Poly3dType.SimplePoly, dxfCombiner.mSliceBd, true);
                         if (lt.Has(ltrName))
                         {
-                            pl4.LayerId = lt[ltrName];
+                            sliceBdPoly.LayerId = lt[ltrName];
                         }
 
-                        pl4.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
-                        btr.AppendEntity(pl4);
-                        trans.AddNewlyCreatedDBObject(pl4, true);
-                        DBText text3 = new DBText();
-                        text3.Position = dxfCombiner.mSliceText.mLoc;
-                        text3.TextString = dxfCombiner.mSliceText.mContent;
-                        text3.Height = dxfCombiner.mSliceText.mHeight;
-                        text3.Normal = dxfCombiner.mSliceText.mNormal;
+                        sliceBdPoly.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
+                        btr.AppendEntity(sliceBdPoly);
+                        trans.AddNewlyCreatedDBObject(sliceBdPoly, true);
+                        DBText sliceText = new DBText();
+                        sliceText.Position = dxfCombiner.mSliceText.mLoc;
+                        sliceText.TextString = dxfCombiner.mSliceText.mContent;
+                        sliceText.Height = dxfCombiner.mSliceText.mHeight;
+                        sliceText.Normal = dxfCombiner.mSliceText.mNormal;
                         if (lt.Has(ltrName))
                         {
-                            text3.LayerId = lt[ltrName];
+                            sliceText.LayerId = lt[ltrName];
                         }
 
-                        text3.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
-                        btr.AppendEntity(text3);
-                        trans.AddNewlyCreatedDBObject(text3, true);
+                        sliceText.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
+                        btr.AppendEntity(sliceText);
+                        trans.AddNewlyCreatedDBObject(sliceText, true);
                         if (dxfCombiner.mSecPromptBd.Count != 0 && dxfCombiner.mSecPromptCircle != null && dxfCombiner.mSecPromptText != null)
                         {
-                            Polyline3d pl4_1 = new Polyline3d(Poly3dType.SimplePoly, dxfCombiner.mSecPromptBd, true);
+                            Polyline3d secPromptPoly = new Polyline3d(Poly3dType.SimplePoly, dxfCombiner.mSecPromptBd, true);
                             if (lt.Has(mSecPrompt_LtrName))
                             {
-                                pl4_1.LayerId = lt[mSecPrompt_LtrName];
+                                secPromptPoly.LayerId = lt[mSecPrompt_LtrName];
                             }
 
-                            pl4_1.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
-                            btr.AppendEntity(pl4_1);
-                            trans.AddNewlyCreatedDBObject(pl4_1, true);
+                            secPromptPoly.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
+                            btr.AppendEntity(secPromptPoly);
+                            trans.AddNewlyCreatedDBObject(secPromptPoly, true);
                             Circle circle = new Circle(dxfCombiner.mSecPromptCircle.mCenter,
                                 dxfCombiner.mSecPromptCircle.mNormal, dxfCombiner.mSecPromptCircle.mRadius);
                             if (lt.Has(mSecPrompt_LtrName))
@@ -247,19 +246,19 @@ namespace Core.Src.Slice
                             circle.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
                             btr.AppendEntity(circle);
                             trans.AddNewlyCreatedDBObject(circle, true);
-                            DBText text1 = new DBText();
-                            text1.Position = dxfCombiner.mSecPromptText.mLoc;
-                            text1.TextString = dxfCombiner.mSecPromptText.mContent;
-                            text1.Height = dxfCombiner.mSecPromptText.mHeight;
-                            text1.Normal = dxfCombiner.mSecPromptText.mNormal;
+                            DBText secPromptText = new DBText();
+                            secPromptText.Position = dxfCombiner.mSecPromptText.mLoc;
+                            secPromptText.TextString = dxfCombiner.mSecPromptText.mContent;
+                            secPromptText.Height = dxfCombiner.mSecPromptText.mHeight;
+                            secPromptText.Normal = dxfCombiner.mSecPromptText.mNormal;
                             if (lt.Has(mSecPrompt_LtrName))
                             {
-                                text1.LayerId = lt[mSecPrompt_LtrName];
+                                secPromptText.LayerId = lt[mSecPrompt_LtrName];
                             }
 
-                            text1.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
-                            btr.AppendEntity(text1);
-                            trans.AddNewlyCreatedDBObject(text1, true);
+                            secPromptText.Color = Color.FromColorIndex(ColorMethod.ByAci, 256);
+                            btr.AppendEntity(secPromptText);
+                            trans.AddNewlyCreatedDBObject(secPromptText, true);
                         }
                     }
 

@@ -132,10 +132,8 @@ namespace Core.Src.Slice
             Database db = doc.Database; // the current document's database
             Editor ed = doc.Editor;
             PromptStringOptions pso = new PromptStringOptions("Input height:");
-            PromptResult res = null;
-            
             double height = 0;
-            res = ed.GetString(pso);
+            PromptResult res = ed.GetString(pso);
             if(res != null && res.Status == PromptStatus.OK)
             {
                 try
@@ -231,7 +229,7 @@ namespace Core.Src.Slice
         public SecData GetSecData_ByDoc(Document doc)
         { 
             //获取红剖面数据.
-            SecData secData = new SecData(); ;
+            SecData secData = new SecData();
             if((doc != null) && (IsSecNull(doc) == false))
             {
                 using(doc.LockDocument())

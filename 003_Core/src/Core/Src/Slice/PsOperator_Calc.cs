@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Core.Src.Input;
-using Core.Src.Slice;
 using Core.Src.Comm;
 using Core.Src.Support;
 using Core.Src.Log;
@@ -284,11 +283,10 @@ namespace Core.Src.Slice
             process.StartInfo = psi;
 
             string directoryPath = System.IO.Path.GetDirectoryName(las_FilePath);
-            string filePath = System.IO.Path.GetFileName(las_FilePath);
-            string fileName = filePath.Substring(0, filePath.IndexOf('.'));
+            string lasFileName = System.IO.Path.GetFileName(las_FilePath);
+            string fileName = lasFileName.Substring(0, lasFileName.IndexOf('.'));
             string rotationMatrix_FilePath = System.IO.Path.Combine(directoryPath, string.Format("{0}_rotation_matrix.txt", fileName));
 
-            bool calcRotationMat_RetValue;
             try
             {
                 process.StartInfo.UseShellExecute = true;
@@ -303,8 +301,7 @@ namespace Core.Src.Slice
                 return false;
             }
 
-            calcRotationMat_RetValue = SupportFile.ReadFromTxt_Mat(rotationMatrix_FilePath, ref rotationMat_New);
-            return calcRotationMat_RetValue;
+            return SupportFile.ReadFromTxt_Mat(rotationMatrix_FilePath, ref rotationMat_New);
 
         }
 
@@ -327,15 +324,15 @@ namespace Core.Src.Slice
                        zs = psInfo.mZs.Select(z => (float)(z * scale)).ToArray(),
                        @out = elements.ToArray())
                 {
-                    var xss = new IntPtr((void*)xs);
-                    var yss = new IntPtr((void*)ys);
-                    var zss = new IntPtr((void*)zs);
-                    var outt = new IntPtr((void*)@out);
+                    var xsHandle = new IntPtr(xs);
+                    var ysHandle = new IntPtr(ys);
+                    var zsHandle = new IntPtr(zs);
+                    var outHandle = new IntPtr(@out);
 
-                    flag = turn_to_positive(psSize, xss, yss, zss, outt);
+                    flag = turn_to_positive(psSize, xsHandle, ysHandle, zsHandle, outHandle);
                     if (flag)
                     {
-                        rotationMat_New = SupportUniversal.ConvertPtr2Mat_3x3(outt);
+                        rotationMat_New = SupportUniversal.ConvertPtr2Mat_3x3(outHandle);
                     }
                 }
             }
@@ -354,8 +351,8 @@ namespace Core.Src.Slice
         public List<bool> Encap_GenSliceDxfs4Combine_Write(int groupIndex)
         {
             Group group = Encap.mGroups[groupIndex];
-            var mSliceRecords = group.mSliceRecords;
-            var mTransformMat = group.mPsOperator_Display.mRotationMat * group.mPsOperator_Display.mTranslationMat;
+            var sliceRecords = group.mSliceRecords;
+            var transformMat = group.mPsOperator_Display.mRotationMat * group.mPsOperator_Display.mTranslationMat;
             List<bool> genSliceDxf_InvokeFlags = new List<bool>();
 
             var main_CancelTokenSource = new CancellationTokenSource();
@@ -364,14 +361,14 @@ namespace Core.Src.Slice
                 #region Task4GenDxfSlice
                 group.mState.SetState(StateEnum.SliceDxfs_Gening);
 
-                group.mPsOperator_Calc.SetMat(mTransformMat);
-                for (int i = 0; i < mSliceRecords.Count; i++)
+                group.mPsOperator_Calc.SetMat(transformMat);
+                for (int i = 0; i < sliceRecords.Count; i++)
                 {
                     if (main_CancelTokenSource.IsCancellationRequested)
                     {
                         break;
                     }
-                    var res = Invoke_GenSliceDxf(mSliceRecords[i]);
+                    var res = Invoke_GenSliceDxf(sliceRecords[i]);
                     genSliceDxf_InvokeFlags.Add(res);
                 }
                 if (main_CancelTokenSource.IsCancellationRequested)
@@ -402,7 +399,7 @@ namespace Core.Src.Slice
                 group.mState.SetState(StateEnum.SliceDxfs_Combining);
 
                 double scale4WriteDxftoDwg = 1;
-                List<DxfCombiner> dxfCombiners = DxfCombiner.GetDxfCombiners(mSliceRecords, genSliceDxf_InvokeFlags, ext, scale4WriteDxftoDwg);
+                List<DxfCombiner> dxfCombiners = DxfCombiner.GetDxfCombiners(sliceRecords, genSliceDxf_InvokeFlags, ext, scale4WriteDxftoDwg);
                 if (DxfCombiner.CombineDxfs2Dwg(dxfCombiners, combineDwg_FilePath))
                 {
                     group.mState.SetState(StateEnum.SliceDxfs_Combined);
@@ -418,8 +415,8 @@ namespace Core.Src.Slice
             }
             if (group.mState.IsEuqalTo(StateEnum.SliceDxfs_Combined))
             {
-                SliceRecord.Write2Json_Slice(mSliceRecords, genSliceDxf_InvokeFlags, ext, slicesJson_FilePath);
-                SupportFile.Write2Txt_Mat(mTransformMat, 4, matTxt_FilePath);
+                SliceRecord.Write2Json_Slice(sliceRecords, genSliceDxf_InvokeFlags, ext, slicesJson_FilePath);
+                SupportFile.Write2Txt_Mat(transformMat, 4, matTxt_FilePath);
 
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.Idle += new EventHandler(group.mSlicePicker.OpenDxf);
             }
@@ -436,65 +433,64 @@ namespace Core.Src.Slice
 
         private unsafe Matrix3d GetMat()
         {
-            Matrix3d mat = Matrix3d.Identity;
             float* matPtr = getMat(mHandle);
-            mat = SupportUniversal.ConvertPtr2Mat_4x4(new IntPtr(matPtr));
+            Matrix3d mat = SupportUniversal.ConvertPtr2Mat_4x4(new IntPtr(matPtr));
             return mat;
         }
 
         private bool Invoke_GenSliceDxf(SliceRecord sliceRecord)
         {
-            int mSliceNo = sliceRecord.mSliceNo;
-            SecData mSecData = sliceRecord.mSecData;
-            int mMajorIndex = mSecData.mMajorIndex;
-            double mMajorMin = mSecData.mMajorMin;
-            double mMajorMax = mSecData.mMajorMax;
-            double mMinorMin = mSecData.mMinorMin;
-            double mMinorMax = mSecData.mMinorMax;
-            string mSliceCache_FolderPath = sliceRecord.mSliceCache_FolderPath;
-            string mSliceTransformDxf_FilePath = sliceRecord.mSliceTransformDxf_FilePath;
-            string mSliceOriginalDxf_FilePath = sliceRecord.mSliceOriginalDxf_FilePath;
+            int sliceNo = sliceRecord.mSliceNo;
+            SecData secData = sliceRecord.mSecData;
+            int majorIndex = secData.mMajorIndex;
+            double majorMin = secData.mMajorMin;
+            double majorMax = secData.mMajorMax;
+            double minorMin = secData.mMinorMin;
+            double minorMax = secData.mMinorMax;
+            string sliceCache_FolderPath = sliceRecord.mSliceCache_FolderPath;
+            string sliceTransformDxf_FilePath = sliceRecord.mSliceTransformDxf_FilePath;
+            string sliceOriginalDxf_FilePath = sliceRecord.mSliceOriginalDxf_FilePath;
 
             bool downsampleFlag = GlobalConfig.mDownsampleFlag_4GenSliceDxf;
-            if (mSliceNo == 0)
+            if (sliceNo == 0)
             {
                 downsampleFlag = true;
             }
 
-            if (!System.IO.Directory.Exists(mSliceCache_FolderPath))
+            if (!System.IO.Directory.Exists(sliceCache_FolderPath))
             {
-                System.IO.Directory.CreateDirectory(mSliceCache_FolderPath);
+                System.IO.Directory.CreateDirectory(sliceCache_FolderPath);
             }
 
-            if (System.IO.File.Exists(mSliceTransformDxf_FilePath) && System.IO.File.Exists(mSliceOriginalDxf_FilePath))
+            if (System.IO.File.Exists(sliceTransformDxf_FilePath) && System.IO.File.Exists(sliceOriginalDxf_FilePath))
             {
-                MessageBox.Show(Encap.mEncap4Lang.mLangInfo.mMsgBox_ExistSliceDxf_Text.Replace("$0", string.Format("\n{0}\n{1}", mSliceTransformDxf_FilePath, mSliceOriginalDxf_FilePath)),
+                MessageBox.Show(Encap.mEncap4Lang.mLangInfo.mMsgBox_ExistSliceDxf_Text.Replace("$0", string.Format("\n{0}\n{1}", sliceTransformDxf_FilePath, sliceOriginalDxf_FilePath)),
                     Encap.mEncap4Lang.mLangInfo.mMsgBox_Warning);
                 return true;
             }
             else
             {
-                System.IO.File.Delete(mSliceTransformDxf_FilePath);
-                System.IO.File.Delete(mSliceOriginalDxf_FilePath);
+                System.IO.File.Delete(sliceTransformDxf_FilePath);
+                System.IO.File.Delete(sliceOriginalDxf_FilePath);
             }
 
             try
             {
                 bool run_RetFlag;
-                if (mMajorIndex == 0 || mMajorIndex == 1)
+                if (majorIndex == 0 || majorIndex == 1)
                 {
-                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax, (float)mMinorMin, (float)mMinorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, majorIndex, (float)majorMin, (float)majorMax, (float)minorMin, (float)minorMax);
                 }
-                else if (mMajorIndex == 2)
+                else if (majorIndex == 2)
                 {
-                    run_RetFlag = run(mHandle, downsampleFlag, mMajorIndex, (float)mMajorMin, (float)mMajorMax);
+                    run_RetFlag = run(mHandle, downsampleFlag, majorIndex, (float)majorMin, (float)majorMax);
                 }
                 else
                 {
                     return false;
                 }
-                bool write_RetFlag = run_RetFlag && write2DXF(mHandle, mSliceTransformDxf_FilePath, true)
-                    && write2DXF(mHandle, mSliceOriginalDxf_FilePath, false);
+                bool write_RetFlag = run_RetFlag && write2DXF(mHandle, sliceTransformDxf_FilePath, true)
+                    && write2DXF(mHandle, sliceOriginalDxf_FilePath, false);
                 clear(mHandle);
                 if (!write_RetFlag)
                 {

@@ -2,7 +2,6 @@ using System.IO;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using Core.Src.Comm;
-using Core.Src.Slice;
 
 namespace Core.Src.Slice
 {

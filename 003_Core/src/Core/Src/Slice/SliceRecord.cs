@@ -261,8 +261,8 @@ namespace Core.Src.Slice
             JObject jObjRoot = new JObject();
             jObjRoot["Slices"] = jArrSlices;
 
-            double psDig = psExt_4Loc.MaxPoint.DistanceTo(psExt_4Loc.MinPoint);
-            jObjRoot["PsDiagLen"] = psDig;
+            double psDiagLen = psExt_4Loc.MaxPoint.DistanceTo(psExt_4Loc.MinPoint);
+            jObjRoot["PsDiagLen"] = psDiagLen;
 
             string jsonStr = jObjRoot.ToString();
             File.WriteAllText(slicesJson_FilePath, jsonStr);

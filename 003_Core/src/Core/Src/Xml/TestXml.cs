@@ -47,10 +47,10 @@ namespace Core.Src.Xml
                 Point3d start = new Point3d(x1, y1, 0);
                 Point3d end = new Point3d(x2, y2, 0);
                 LineSegment3d lineSeg = new LineSegment3d(start, end);
-                Vector3d lineSeg2 = lineSeg.Direction.GetPerpendicularVector().GetNormal();
+                Vector3d perpDir = lineSeg.Direction.GetPerpendicularVector().GetNormal();
 
 
-                LineSegment3d bianOne = new LineSegment3d(start, lineSeg2.MultiplyBy(lineSeg.Length));
+                LineSegment3d bianOne = new LineSegment3d(start, perpDir.MultiplyBy(lineSeg.Length));
                 Vector3d vectorOne = lineSeg.EndPoint - lineSeg.StartPoint;
                 Vector3d vectorTwo = bianOne.EndPoint - bianOne.StartPoint;
 
@@ -82,13 +82,13 @@ namespace Core.Src.Xml
 
                     LayerTableRecord layerRecordOne = new LayerTableRecord();
                     layerRecordOne.Name = string.Format("Xml_Wall");
-                    layerRecordOne.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)2); // 图层颜色设置为黄色;
+                    layerRecordOne.Color = Color.FromColorIndex(ColorMethod.ByAci, 2); // 图层颜色设置为黄色;
                     LayerTableRecord layerRecordTwo = new LayerTableRecord();
                     layerRecordTwo.Name = string.Format("Xml_Door");
-                    layerRecordTwo.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)7); // 图层颜色设置为黑色;
+                    layerRecordTwo.Color = Color.FromColorIndex(ColorMethod.ByAci, 7); // 图层颜色设置为黑色;
                     LayerTableRecord layerRecordThree = new LayerTableRecord();
                     layerRecordThree.Name = string.Format("Xml_Window");
-                    layerRecordThree.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)4); // 图层颜色设置为青色;
+                    layerRecordThree.Color = Color.FromColorIndex(ColorMethod.ByAci, 4); // 图层颜色设置为青色;
                     try
                     {
                         foreach (LayerTableRecord layerRecord in new[] { layerRecordOne, layerRecordTwo, layerRecordThree })
