@@ -131,9 +131,9 @@ namespace Core.Src.BrickPaving
 
             double d = (y2 * x4 - y2 * x3 - y1 * x4 + y1 * x3 - y4 * x2 + y4 * x1 + y3 * x2 - y3 * x1);
             double x = ((x2 - x1) * (x4 * y3 - x3 * y4) - (x4 - x3) * (x2 * y1 - x1 * y2)) / d;
-            double y = x2 * y4 - x2 * y3 - x1 * y4 + x1 * y3 - y2 * x4 + y2 * x3 + y1 * x4 - y1 * x3;
+            double denomY = x2 * y4 - x2 * y3 - x1 * y4 + x1 * y3 - y2 * x4 + y2 * x3 + y1 * x4 - y1 * x3;
             double y0 = ((x2 * y1 - x1 * y2) * (y4 - y3)
-                            - (x4 * y3 - x3 * y4) * (y2 - y1)) / y;
+                            - (x4 * y3 - x3 * y4) * (y2 - y1)) / denomY;
             if ((x1 != x2 ? (x - x1) * (x - x2) : (y0 - y1) * (y0 - y2)) < 0 && (x3 != x4 ? (x - x3) * (x - x4) : (y0 - y3) * (y0 - y4)) < 0)
             {
                 return new Point(x, y0, 0);

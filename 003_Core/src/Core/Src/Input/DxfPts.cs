@@ -129,8 +129,7 @@ namespace Core.Src.Input
 
         public void SetMetadata()
         {
-            string dxf_FilePath = mInput_FilePath;
-            mMetadata = ReadMetadata(dxf_FilePath);
+            mMetadata = ReadMetadata(mInput_FilePath);
         }
 
         public void SetMetadata_UnitDxf(int gap)
@@ -157,7 +156,7 @@ namespace Core.Src.Input
             }
         }
 
-        #region private completed
+        #region private
 
         private Metadata_DxfPts ReadMetadata(string dxf_FilePath)
         {
@@ -219,7 +218,6 @@ namespace Core.Src.Input
             {
                 using (StreamReader reader = new StreamReader(fs))
                 {
-                    #region 已完成
                     int line = 0;
                     if (gap == 1)
                     {
@@ -293,7 +291,6 @@ namespace Core.Src.Input
                             line++;
                         }
                     }
-                    #endregion
 
                     reader.Close();
                     reader.Dispose();

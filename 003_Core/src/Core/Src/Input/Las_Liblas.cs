@@ -105,7 +105,7 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 处理Las的第四步：下采样+读取部分点位
+        /// 处理Las：下采样+读取部分点位
         /// </summary>
         /// <param name="sceneTypeEnum">显示/输出场景类型枚举</param>
         public void HandleLas_4ReadPsDisplay(SceneTypeEnum sceneTypeEnum)
@@ -143,7 +143,7 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 处理Las的第六步1：读取完整点位
+        /// 处理Las：读取完整点位
         /// </summary>
         /// <param name="sceneTypeEnum">显示/输出场景类型枚举</param>
         public void HandleLas_4ReadPsWhole(SceneTypeEnum sceneTypeEnum)
@@ -223,12 +223,11 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 设置Las读取器的el源数据
+        /// 设置Las读取器的源数据
         /// </summary>
         public void SetMetadata()
         {
-            var las_FileInfo = this.mInput_FilePath;
-            this.mMetadata = this.ReadMetadata(las_FileInfo);
+            this.mMetadata = this.ReadMetadata(this.mInput_FilePath);
         }
 
         /// <summary>
@@ -273,12 +272,12 @@ namespace Core.Src.Input
                 logContents.Add($"reader.GetHeader()");
                 LASHeader header = reader.GetHeader();
                 uint count = header.PointRecordsCount;
-                double minX = (double)header.GetMinX();
-                double minY = (double)header.GetMinY();
-                double minZ = (double)header.GetMinZ();
-                double maxX = (double)header.GetMaxX();
-                double maxY = (double)header.GetMaxY();
-                double maxZ = (double)header.GetMaxZ();
+                double minX = header.GetMinX();
+                double minY = header.GetMinY();
+                double minZ = header.GetMinZ();
+                double maxX = header.GetMaxX();
+                double maxY = header.GetMaxY();
+                double maxZ = header.GetMaxZ();
                 double[] min = new double[] { minX, minY, minZ };
                 double[] max = new double[] { maxX, maxY, maxZ };
 
@@ -327,12 +326,12 @@ namespace Core.Src.Input
                     if (next)
                     {
                         var point = reader.GetPoint();
-                        x.Add((double)(point.X));
-                        y.Add((double)(point.Y));
-                        z.Add((double)(point.Z));
+                        x.Add(point.X);
+                        y.Add(point.Y);
+                        z.Add(point.Z);
                         rgb.Add(0);
-                        if (x.Count == 1) extents = new Extents3d(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)), new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
-                        extents.AddPoint(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
+                        if (x.Count == 1) extents = new Extents3d(new Point3d(point.X, point.Y, point.Z), new Point3d(point.X, point.Y, point.Z));
+                        extents.AddPoint(new Point3d(point.X, point.Y, point.Z));
                     }
                 }
             }
@@ -344,12 +343,12 @@ namespace Core.Src.Input
                     var point = reader.GetPointAt((uint)(i * gap));
                     if (point != null)
                     {
-                        x.Add((double)(point.X));
-                        y.Add((double)(point.Y));
-                        z.Add((double)(point.Z));
+                        x.Add(point.X);
+                        y.Add(point.Y);
+                        z.Add(point.Z);
                         rgb.Add(0);
-                        if (x.Count == 1) extents = new Extents3d(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)), new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
-                        extents.AddPoint(new Point3d((double)(point.X), (double)(point.Y), (double)(point.Z)));
+                        if (x.Count == 1) extents = new Extents3d(new Point3d(point.X, point.Y, point.Z), new Point3d(point.X, point.Y, point.Z));
+                        extents.AddPoint(new Point3d(point.X, point.Y, point.Z));
                     }
                 }
             }

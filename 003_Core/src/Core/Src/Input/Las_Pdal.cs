@@ -160,7 +160,7 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 处理Las的第四步：下采样+读取部分点位
+        /// 处理Las：下采样+读取部分点位
         /// </summary>
         /// <param name="sceneTypeEnum">显示/输出场景类型枚举</param>
         public void HandleLas_4ReadPsDisplay(SceneTypeEnum sceneTypeEnum)
@@ -197,7 +197,7 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 处理Las的第六步1：读取完整点位
+        /// 处理Las：读取完整点位
         /// </summary>
         /// <param name="sceneTypeEnum">显示/输出场景类型枚举</param>
         public void HandleLas_4ReadPsWhole(SceneTypeEnum sceneTypeEnum)
@@ -261,12 +261,11 @@ namespace Core.Src.Input
         }
 
         /// <summary>
-        /// 设置Las读取器的el源数据
+        /// 设置Las读取器的源数据
         /// </summary>
         public void SetMetadata()
         {
-            var las_FileInfo = this.mInput_FilePath;
-            this.mMetadata = this.ReadMetadata(las_FileInfo);
+            this.mMetadata = this.ReadMetadata(this.mInput_FilePath);
         }
 
         /// <summary>
@@ -299,8 +298,6 @@ namespace Core.Src.Input
         /// <returns>Las源数据类</returns>
         private Metadata_Pdal ReadMetadata(string las_FilePath)
         {
-            Metadata_Pdal result = null;
-
             List<string> logContents = new List<string>()
             {
                 $"{DateTime.Now.ToString("yyyyMMdd-HHmmss-ffff")}____ThreadId: {Thread.CurrentThread.ManagedThreadId}",
@@ -323,7 +320,7 @@ namespace Core.Src.Input
             double[] min = new double[] { minX, minY, minZ };
             double[] max = new double[] { maxX, maxY, maxZ };
 
-            result = new Metadata_Pdal(las_FilePath, reader, header, count, min, max);
+            Metadata_Pdal result = new Metadata_Pdal(las_FilePath, reader, header, count, min, max);
             logContents.Add($"Pdal ReadMetadata()");
             UniversalLogGenerator.AppendContents2LogFile4Share_ThreadSafe(GlobalFixedConfig.mCoreLog_FilePath, logContents);
 

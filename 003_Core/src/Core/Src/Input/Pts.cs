@@ -169,11 +169,8 @@ namespace Core.Src.Input
 
         public void SetMetadata()
         {
-            // mInput_FilePath
-            var l_pts_FilePath = mInput_FilePath;
-
             // 生成本底数据元数据
-            mMetadata = ReadMetadata(l_pts_FilePath);
+            mMetadata = ReadMetadata(mInput_FilePath);
         }
 
         public void SetMetadata_UnitPts()
@@ -227,11 +224,11 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
+            using (var l_fileStream = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
-                using (StreamReader l_inputStream = new StreamReader(l_streamReader))
+                using (StreamReader l_streamReader = new StreamReader(l_fileStream))
                 {
-                    string l_readLine = l_inputStream.ReadLine();
+                    string l_readLine = l_streamReader.ReadLine();
                     if (l_readLine != null)
                     {
                         string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -248,12 +245,12 @@ namespace Core.Src.Input
                         }
                     }
 
-                    l_inputStream.Close();
-                    l_inputStream.Dispose();
+                    l_streamReader.Close();
+                    l_streamReader.Dispose();
                 }
 
-                l_streamReader.Close();
-                l_streamReader.Dispose();
+                l_fileStream.Close();
+                l_fileStream.Dispose();
             }
 
             l_contents_CoreLogFile.Add(string.Format("Pts ReadMetadata()"));
@@ -290,19 +287,19 @@ namespace Core.Src.Input
 
             // 打开只读的pts文件
             // 设置每次迭代的参数
-            using (var l_streamReader = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
+            using (var l_fileStream = new FileStream(pts_FilePath, FileMode.Open, FileAccess.Read))
             {
-                using (StreamReader l_inputStream = new StreamReader(l_streamReader))
+                using (StreamReader l_streamReader = new StreamReader(l_fileStream))
                 {
-                    int l_hindex = 0;
+                    int l_lineIndex = 0;
                     if (gap == 1)
                     {
-                        while (!l_inputStream.EndOfStream)
+                        while (!l_streamReader.EndOfStream)
                         {
-                            string l_readLine = l_inputStream.ReadLine();
+                            string l_readLine = l_streamReader.ReadLine();
                             if (l_readLine != null)
                             {
-                                if (l_hindex != 0)
+                                if (l_lineIndex != 0)
                                 {
                                     string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
@@ -335,17 +332,17 @@ namespace Core.Src.Input
                                 }
                             }
 
-                            l_hindex++;
+                            l_lineIndex++;
                         }
                     }
                     else if (gap != 1)
                     {
-                        while (!l_inputStream.EndOfStream)
+                        while (!l_streamReader.EndOfStream)
                         {
-                            string l_readLine = l_inputStream.ReadLine();
+                            string l_readLine = l_streamReader.ReadLine();
                             if (l_readLine != null)
                             {
-                                if (l_hindex % gap == 1)
+                                if (l_lineIndex % gap == 1)
                                 {
                                     string[] l_split = l_readLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (l_split.Length < 3)
@@ -378,16 +375,16 @@ namespace Core.Src.Input
                                 }
                             }
 
-                            l_hindex++;
+                            l_lineIndex++;
                         }
                     }
 
-                    l_inputStream.Close();
-                    l_inputStream.Dispose();
+                    l_streamReader.Close();
+                    l_streamReader.Dispose();
                 }
 
-                l_streamReader.Close();
-                l_streamReader.Dispose();
+                l_fileStream.Close();
+                l_fileStream.Dispose();
             }
 
             // 最大最小xyz

@@ -196,27 +196,26 @@ namespace Core.Src.Support
                                 Point3d endPoint = vertices_LineSegs[i][1];
                                 //
                                 Vector3d vector = endPoint - startPoint;
-                                Vector3d normalOrg = Vector3d.ZAxis;
-                                normalOrg = normalOrg.CrossProduct(vector);
+                                Vector3d normalOrg = Vector3d.ZAxis.CrossProduct(vector);
                                 Vector3d normal = normalOrg.GetNormal();
                                 //
                                 var tuple_Res = GetArcSector(startPoint, endPoint, normal);
                                 Arc arc = tuple_Res.arc;
-                                Line line_2 = tuple_Res.line_Normal;
+                                Line line_Normal = tuple_Res.line_Normal;
                                 //
                                 if (layerTable.Has(ltrName))
                                 {
                                     arc.LayerId = layerTable[ltrName];
-                                    line_2.LayerId = layerTable[ltrName];
+                                    line_Normal.LayerId = layerTable[ltrName];
                                 }
                                 //
                                 arc.ColorIndex = 256;//ByLayer
-                                line_2.ColorIndex = 256;//ByLayer
+                                line_Normal.ColorIndex = 256;//ByLayer
                                 //
                                 btr.AppendEntity(arc);
                                 transaction.AddNewlyCreatedDBObject(arc, true);
-                                btr.AppendEntity(line_2);
-                                transaction.AddNewlyCreatedDBObject(line_2, true);
+                                btr.AppendEntity(line_Normal);
+                                transaction.AddNewlyCreatedDBObject(line_Normal, true);
                                 //
                                 BlockReference br = new BlockReference(btr.Origin, btr.Id);
                                 if (layerTable.Has(ltrName))
@@ -397,8 +396,8 @@ namespace Core.Src.Support
                     totalDis += vertices_Polys[i][vertices_Polys[i].Count - 1].DistanceTo(vertices_Polys[i][0]);
                 }
                 double proportion1 = ext.MaxPoint.DistanceTo(ext.MinPoint) > 1000 ? 1d : 0.001;
-                double proportion21 = totalDis / vertices_Polys.Count;
-                double proportion2 = proportion21 > 500 ? 0.35 : 0.2;
+                double avgDis = totalDis / vertices_Polys.Count;
+                double proportion2 = avgDis > 500 ? 0.35 : 0.2;
                 double proportion = proportion1 * proportion2;
                 //
                 using (doc.LockDocument())
@@ -485,10 +484,10 @@ namespace Core.Src.Support
             ObjectId id = ObjectId.Null;
             if (selectDStrId != ObjectId.Null)
             {
-                DimStyleTableRecord standardTSR = transaction.GetObject(selectDStrId, OpenMode.ForRead) as DimStyleTableRecord;
-                if (standardTSR != null)
+                DimStyleTableRecord standardDSR = transaction.GetObject(selectDStrId, OpenMode.ForRead) as DimStyleTableRecord;
+                if (standardDSR != null)
                 {
-                    DimStyleTableRecord dstr = standardTSR.Clone() as DimStyleTableRecord;
+                    DimStyleTableRecord dstr = standardDSR.Clone() as DimStyleTableRecord;
                     if (dstr != null)
                     {
                         dstr.Dimexe = 2.5 * scale;
@@ -544,7 +543,7 @@ namespace Core.Src.Support
             {
                 LayerTableRecord ltr = new LayerTableRecord();
                 ltr.Name = ltrName;
-                ltr.Color = Color.FromColorIndex(ColorMethod.ByAci, (short)1);
+                ltr.Color = Color.FromColorIndex(ColorMethod.ByAci, 1);
                 //
                 try
                 {
@@ -751,17 +750,17 @@ namespace Core.Src.Support
                             //判定非空
                             if (objectId != ObjectId.Null)
                             {
-                                DBPoint line = transaction.GetObject(objectId, OpenMode.ForWrite) as DBPoint;
+                                DBPoint dbPoint = transaction.GetObject(objectId, OpenMode.ForWrite) as DBPoint;
                                 //
-                                if (line != null)
+                                if (dbPoint != null)
                                 {
-                                    if (line.Layer != exLtrName)
+                                    if (dbPoint.Layer != exLtrName)
                                     {
-                                        Point3d pInit = line.Position;
-                                        Point3d midPoint = mat * pInit;
-                                        line.Position = midPoint;
+                                        Point3d pInit = dbPoint.Position;
+                                        Point3d point = mat * pInit;
+                                        dbPoint.Position = point;
                                         //
-                                        ext.AddPoint(midPoint);
+                                        ext.AddPoint(point);
                                     }
                                 }
                             }
@@ -792,15 +791,15 @@ namespace Core.Src.Support
                             //判定非空
                             if (objectId != ObjectId.Null)
                             {
-                                DBPoint line = transaction.GetObject(objectId, OpenMode.ForWrite) as DBPoint;
+                                DBPoint dbPoint = transaction.GetObject(objectId, OpenMode.ForWrite) as DBPoint;
                                 //
-                                if (line != null)
+                                if (dbPoint != null)
                                 {
-                                    if (line.Layer != exLtrName)
+                                    if (dbPoint.Layer != exLtrName)
                                     {
-                                        Point3d pInit = line.Position;
+                                        Point3d pInit = dbPoint.Position;
                                         Point3d point = pInit * scale;
-                                        line.Position = point;
+                                        dbPoint.Position = point;
                                         //
                                         ext.AddPoint(point);
                                     }
@@ -837,17 +836,17 @@ namespace Core.Src.Support
                             //判定非空
                             if (objectId != ObjectId.Null)
                             {
-                                DBPoint line = transaction.GetObject(objectId, OpenMode.ForRead) as DBPoint;
+                                DBPoint dbPoint = transaction.GetObject(objectId, OpenMode.ForRead) as DBPoint;
                                 //
-                                if (line != null)
+                                if (dbPoint != null)
                                 {
-                                    if (line.Layer != exLtrName)
+                                    if (dbPoint.Layer != exLtrName)
                                     {
                                         idx++;
                                         //按间隔采样点
                                         if ((idx - 1) % gap == 0)
                                         {
-                                            ext.AddPoint(line.Position);
+                                            ext.AddPoint(dbPoint.Position);
                                         }
                                         else
                                         {

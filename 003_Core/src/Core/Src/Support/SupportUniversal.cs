@@ -85,8 +85,6 @@ public class SupportUniversal
     /// <returns></returns>
     public static unsafe Matrix3d ConvertPtr2Mat_3x3(IntPtr intPtr)
     {
-        Matrix3d matrix3d = Matrix3d.Identity;
-
         float* realPtr = (float*)intPtr.ToPointer();
         double[] data = new double[16]
                         {
@@ -95,7 +93,7 @@ public class SupportUniversal
                             realPtr[6], realPtr[7], realPtr[8], 0,
                             0, 0, 0, 1,
                         };
-        matrix3d = new Matrix3d(data);
+        Matrix3d matrix3d = new Matrix3d(data);
 
         return matrix3d;
     }
@@ -106,8 +104,6 @@ public class SupportUniversal
     /// <returns></returns>
     public static unsafe Matrix3d ConvertPtr2Mat_4x4(IntPtr intPtr)
     {
-        Matrix3d matrix3d = Matrix3d.Identity;
-
         float* realPtr = (float*)intPtr.ToPointer();
         double[] data = new double[16]
                         {
@@ -116,7 +112,7 @@ public class SupportUniversal
                             realPtr[8],realPtr[9],realPtr[10],realPtr[11],
                             realPtr[12],realPtr[13],realPtr[14],realPtr[15],
                         };
-        matrix3d = new Matrix3d(data);
+        Matrix3d matrix3d = new Matrix3d(data);
 
         return matrix3d;
     }
@@ -440,9 +436,7 @@ public class SupportUniversal
         Point3d newPs2 = p2 + vs[2] * offsetVal;
         Point3d newPs3 = p3 + vs[3] * offsetVal;
         #endregion
-        Point3dCollection ps_Ail = new Point3dCollection() { newPs0, newPs1, newPs2, newPs3 };
-
-        return ps_Ail;
+        return new Point3dCollection() { newPs0, newPs1, newPs2, newPs3 };
     }
 
     /// <summary>
@@ -900,7 +894,7 @@ public class SupportUniversal
     /// </summary>
     /// <param name="content"></param>
     /// <returns></returns>
-    private static string GalcMD5(string content)
+    private static string CalcMD5(string content)
     {
         var md5 = new MD5CryptoServiceProvider();
         var buffer = System.Text.Encoding.UTF8.GetBytes(content);
@@ -927,7 +921,7 @@ public class SupportUniversal
             tempString += d2.Value;
         }
         tempString += secret;
-        var token = GalcMD5(tempString);
+        var token = CalcMD5(tempString);
         return token;
     }
     #endregion
@@ -990,28 +984,28 @@ public class SupportUniversal
     /// 获取LeafIndef4Xyz与VoxelsSize
     /// </summary>
     /// <param name="leafDisInit"></param>
-    /// <param name="n1"></param>
+    /// <param name="n"></param>
     /// <param name="min"></param>
     /// <param name="max"></param>
     /// <returns></returns>
-    private static VoxelsInfo GetLeafDimSize(double leafDisInit, int n1, double[] min, double[] max)
+    private static VoxelsInfo GetLeafDimSize(double leafDisInit, int n, double[] min, double[] max)
     {
-        double dis1 = 0;
-        double[] dim1 = new double[n1];
-        double multiplyAccumulate1 = 1;
-        int translate1 = 0;
-        while (translate1 >= int.MaxValue / 100 || translate1 <= 0)
+        double leafDis = 0;
+        double[] dim = new double[n];
+        double multiplyAccumulate = 1;
+        int voxelsSize = 0;
+        while (voxelsSize >= int.MaxValue / 100 || voxelsSize <= 0)
         {
-            dis1 += leafDisInit;
-            multiplyAccumulate1 = 1;
-            for (int i = 0; i < n1; i++)
+            leafDis += leafDisInit;
+            multiplyAccumulate = 1;
+            for (int i = 0; i < n; i++)
             {
-                dim1[i] = Math.Max((max[i] - min[i]) / dis1, 1);
-                multiplyAccumulate1 *= dim1[i];
+                dim[i] = Math.Max((max[i] - min[i]) / leafDis, 1);
+                multiplyAccumulate *= dim[i];
             }
-            translate1 = (int)Math.Ceiling(multiplyAccumulate1);
+            voxelsSize = (int)Math.Ceiling(multiplyAccumulate);
         }
-        return new VoxelsInfo(dis1, dim1, translate1);
+        return new VoxelsInfo(leafDis, dim, voxelsSize);
     }
     #endregion
 
@@ -1063,14 +1057,14 @@ public class SupportUniversal
     public static string CheckDll()
     {
         //获取当前进程的引用
-        Process weChatProcess = Process.GetCurrentProcess();
+        Process currentProcess = Process.GetCurrentProcess();
         //获取当前进程中已经加载的程序集模块。
-        ProcessModuleCollection modules = weChatProcess.Modules;
+        ProcessModuleCollection modules = currentProcess.Modules;
         //查找liblas_c.dll
         ProcessModule dllModuleLiblasC = modules.Cast<ProcessModule>().FirstOrDefault(m => m.ModuleName.Equals("liblas_c.dll", StringComparison.OrdinalIgnoreCase));
         ProcessModule dllModuleLiblas = modules.Cast<ProcessModule>().FirstOrDefault(m => m.ModuleName.Equals("liblas.dll", StringComparison.OrdinalIgnoreCase));
-        if (dllModuleLiblasC != null) Console.WriteLine($"{"liblas_c.dll"}:\n    {dllModuleLiblasC.FileName}");
-        if (dllModuleLiblas != null) Console.WriteLine($"{"liblas.dll"}:\n    {dllModuleLiblas.FileName}");
+        if (dllModuleLiblasC != null) Console.WriteLine($"liblas_c.dll:\n    {dllModuleLiblasC.FileName}");
+        if (dllModuleLiblas != null) Console.WriteLine($"liblas.dll:\n    {dllModuleLiblas.FileName}");
 
         string res = "";
         for (int i = 0; i < modules.Count; i++)
